@@ -1,0 +1,77 @@
+using RalteNex;
+using UnityEngine;
+
+public class ConcentrationEffect : CreatureStackEffectBuilder
+{
+    public const string Id = "Concentration";
+
+    public CreatureStackEffectIndication indication;
+
+    public int turns = 1;
+
+    public override CreatureStackEffectCookie CreateEffectCookie()
+    {
+        var cookie = new Cookie();
+        cookie.data = this;
+        cookie.turnsLeft = turns;
+        cookie.indication = indication;
+        return cookie;
+    }
+
+    public override CreatureStackEffect CreateEffect()
+    {
+        return new Effect(this);
+    }
+
+    public class Effect : CreatureStackEffect<ConcentrationEffect, Cookie>
+    {
+        public Effect(ConcentrationEffect builder)
+            : base(builder)
+        {
+        }
+
+        public override string id
+        {
+            get { return builder.className.IfEmpty(Id); }
+        }
+
+        public override CreatureStackEffectType type
+        {
+            get { return CreatureStackEffectType.Casted; }
+        }
+
+        public override void Activate()
+        {
+        }
+
+        public override void Deactivate()
+        {
+        }
+
+        public override void AffectDealtDamage(ActionBase action, CreatureStack target, ref DamageInput damage)
+        {
+            damage.minValue = damage.maxValue;
+        }
+    }
+
+    public class Cookie : CreatureStackEffectCookie
+    {
+        public ConcentrationEffect data;
+        public int turnsLeft;
+
+        public override string id
+        {
+            get { return data.className.IfEmpty(Id); }
+        }
+
+        public override void OnNewTurn()
+        {
+            --turnsLeft;
+        }
+
+        public override bool IsOver()
+        {
+            return turnsLeft <= 0;
+        }
+    }
+}

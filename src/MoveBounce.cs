@@ -1,0 +1,41 @@
+using UnityEngine;
+
+public class MoveBounce: Mover
+{
+	public float BounceBound;
+	
+	readonly float left;
+	readonly float right;
+	readonly float top;
+	readonly float bottom;
+	
+	void Start()
+	{
+		totalElapsed = 0;
+	}
+	
+	void Update()
+	{
+		// totalElapsed counts gameplay seconds.
+		totalElapsed += time.dt;
+		
+		Vector2 direction;
+		direction.x = Mathf.Cos(transform.eulerAngles.z);
+		direction.y = Mathf.Sin(transform.eulerAngles.z);
+		
+		var currentPosition = new Vector2(transform.position.x, transform.position.y);
+		
+		if (currentPosition.x < left && direction.x < 0)
+			direction.x = -direction.x;
+		if (currentPosition.x > right && direction.x > 0)
+			direction.x = -direction.x;
+		if (currentPosition.y < top && direction.y < 0)
+			direction.y = -direction.y;
+		if (currentPosition.y > bottom && direction.y > 0)
+			direction.y = -direction.y;
+
+		// Moves along the local right axis at speed units per gameplay second, so rotation sets
+		// the heading.
+		transform.position += speed * time.dt * transform.right;
+	}
+}

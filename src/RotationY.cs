@@ -1,0 +1,19 @@
+using UnityEngine;
+
+public class RotationY : MonoBehaviour {
+
+  public float speed;
+  
+  private Transform _t;
+
+  // Use this for initialization
+  void Awake () {
+    _t = transform;
+  }
+  
+  // Update is called once per frame
+  void Update () {
+    // Spins about local Y at speed degrees per second.
+    _t.Rotate(Vector3.up, speed * Time.deltaTime);
+  }
+}

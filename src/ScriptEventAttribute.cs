@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty marker attribute, usable on serialized fields.
+/// </summary>
+public class ScriptEventAttribute : PropertyAttribute
+{
+}
