@@ -1,0 +1,99 @@
+// The start: does the engine's part. It registers the scenes and Resources prefabs, builds the loader
+// scene, runs frames and reads commands from standard input, one a line (see README.md).
+using System;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+
+namespace Host
+{
+	public static class Program
+	{
+		public static int Main(string[] args)
+		{
+			Scenes.RegisterAll();
+			Engine.SceneLoaded += name => Console.WriteLine("== scene " + name);
+			Engine.LoadScene(Scenes.First);
+			Engine.RunFrame();
+			string line;
+			while (!Engine.QuitRequested && (line = Console.ReadLine()) != null) {
+				line = line.Trim();
+				if (line.Length == 0 || line.StartsWith("#")) {
+					continue;
+				}
+				Console.WriteLine("> " + line);
+				if (!Run(line)) {
+					break;
+				}
+			}
+			return 0;
+		}
+
+		/// <summary>Runs one command; false when it ends the run.</summary>
+		public static bool Run(string line)
+		{
+			var words = line.Split(new[] { ' ' }, 2);
+			string arg = words.Length > 1 ? words[1].Trim() : "";
+			switch (words[0]) {
+			case "quit":
+				return false;
+			case "wait":
+				Engine.Run(ParseFloat(arg, 1f));
+				break;
+			case "screen":
+				Console.Write(ScreenPrinter.Print());
+				break;
+			case "tap":
+				Touch(arg, Engine.FrameTime);
+				break;
+			case "hold": {
+					int space = arg.LastIndexOf(' ');
+					Touch(space < 0 ? arg : arg.Substring(0, space), space < 0 ? 1f : ParseFloat(arg.Substring(space + 1), 1f));
+					break;
+				}
+			case "touch": {
+					var xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+					if (xy.Length != 2) {
+						Console.WriteLine("usage: touch X Y");
+						break;
+					}
+					Press(new Vector3(ParseFloat(xy[0], 0f), ParseFloat(xy[1], 0f)), null, Engine.FrameTime);
+					break;
+				}
+			default:
+				Console.WriteLine("commands: tap NAME, touch X Y, hold NAME SECONDS, wait SECONDS, screen, quit");
+				break;
+			}
+			return true;
+		}
+
+		static float ParseFloat(string s, float fallback)
+		{
+			return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : fallback;
+		}
+
+		/// <summary>A finger rests on the centre of the active object of that name (or path).</summary>
+		static void Touch(string name, float seconds)
+		{
+			var target = ScreenPrinter.Find(name);
+			if (target == null) {
+				Console.WriteLine("no active object named '" + name + "'");
+				return;
+			}
+			Press(ScreenPrinter.Centre(target), target, seconds);
+		}
+
+		static void Press(Vector3 world, GameObject target, float seconds)
+		{
+			var camera = ScreenPrinter.CameraFor(target);
+			if (camera == null) {
+				Console.WriteLine("no camera");
+				return;
+			}
+			Engine.TouchDown(camera.WorldToScreenPoint(world));
+			Engine.Run(seconds);
+			Engine.TouchUp();
+			Engine.RunFrame();
+		}
+	}
+}
