@@ -502,7 +502,7 @@ public class AILogicState : BattleStateBase
 		// NewCreature.
 		if (_decideEscape && !_escaped && ranged != null)
 		{
-			if (ranged.proximity != ActionRangedProximity.NoMelee || ranged.rangeAccurate > 0)
+			if (ranged.proximity != ActionRangedProximity.None || ranged.rangeAccurate > 0)
 			{
 				var escapeTile = DecideRangedEscape(mainTarget, ranged, _moverActionPoints, out debugString);
 				if (escapeTile && escapeTile != _mover.tile)
@@ -632,7 +632,7 @@ public class AILogicState : BattleStateBase
 
 				foreach (var forTile in fromTile)
 				{
-					if (forTile.creature != null && ranged.proximity != ActionRangedProximity.NoMelee && IsEnemy(forTile.creature))
+					if (forTile.creature != null && ranged.proximity != ActionRangedProximity.None && IsEnemy(forTile.creature))
 					{
 						if (fromTile == _mover.tile)
 							standingNearEnemy = true;
@@ -1868,7 +1868,7 @@ public class AILogicState : BattleStateBase
 			// No reachable target: consider waiting only before waiting this round, weighted by
 			// the share of enemies with higher initiative that can still act. Example: 2 of 4 give
 			// 50 + 100 = 150.
-			if (!_mover.isWaiting && scene.currentActor.type == BattleActorType.Creature)
+			if (!_mover.isWaiting && scene.currentActor.type == BattleSceneActorType.Creature)
 			{
 				var total = 0;
 				var total2 = 0;

@@ -54,7 +54,7 @@ public class ActionTargetingRanged : ActionTargetingBase {
 		// With no range limits and adjacency allowed, any target is reachable from where the owner
 		// stands.
 		bool useRange = (this.range >= 0 || this.rangeMin > 0);
-		if (!useRange && this.proximity == ActionRangedProximity.Allowed) {
+		if (!useRange && this.proximity == ActionRangedProximity.None) {
 			from = this.owner.tile;
 			return 0;
 		}
@@ -255,7 +255,7 @@ public class ActionTargetingRanged : ActionTargetingBase {
 		
 		// Tiles next to living enemies get -1, so no firing position can be adjacent to an enemy.
 		// This overwrites range values.
-		if (this.proximity != ActionRangedProximity.Allowed) {
+		if (this.proximity != ActionRangedProximity.None) {
 			foreach (CreatureStack stack in scene.totalCreatures) {
 				if (stack.isDead || stack.player == this.owner.player) {
 					continue;

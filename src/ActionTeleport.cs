@@ -22,7 +22,7 @@ public class ActionTeleport : TargetedCreatureAction
 
         if (owner != null)
         {
-            CreatureEffectiveAttributes attributes = owner.GetEffectiveAttributes();
+            CreatureAttributes attributes = owner.GetEffectiveAttributes();
             // A stack whose effective speed is zero cannot teleport either.
             if (attributes.effectiveSpeed == 0)
                 return false;

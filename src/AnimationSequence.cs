@@ -47,7 +47,7 @@ public class AnimationSequence : PooledObject<AnimationSequence, System.Object> 
 		}
 	}
 
-	public void Play(IAnimation animation, CreatureStack owner, FieldTile target) {
+	public void Play(IAnimation animation, CreatureStack owner = null, FieldTile target = null) {
 		if (animation == null) {
 			return;
 		}

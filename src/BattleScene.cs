@@ -290,11 +290,11 @@ public partial class BattleScene : SingletonBehaviour<BattleScene> {
 		return GetDistance(a.x, a.y, b.x, b.y, out _dummy0, out _dummy1, path, passThroughImpassable);
 	}
 
-	public int GetDistance(RalteNex.IntVector2 a, RalteNex.IntVector2 b, out RalteNex.IntVector2 prev, bool passThroughImpassable) {
+	public int GetDistance(RalteNex.IntVector2 a, RalteNex.IntVector2 b, out RalteNex.IntVector2 prev, bool passThroughImpassable = false) {
 		return GetDistance(a.x, a.y, b.x, b.y, out prev.x, out prev.y, null, passThroughImpassable);
 	}
 
-	public int GetDistance(int x0, int y0, int x1, int y1, bool passThroughImpassable) {
+	public int GetDistance(int x0, int y0, int x1, int y1, bool passThroughImpassable = true) {
 		int _dummy0, _dummy1;
 		return GetDistance(x0, y0, x1, y1, out _dummy0, out _dummy1, null, passThroughImpassable);
 	}
@@ -1007,7 +1007,7 @@ public partial class BattleScene : SingletonBehaviour<BattleScene> {
 		Save.Current.Player.AdvancePlayTime(Time.deltaTime);
 	}
 
-	public BattleTutorialMessage ShowTutorialMessageLocalized(FieldTile tile, string key, string text, bool follow) {
+	public BattleTutorialMessage ShowTutorialMessageLocalized(FieldTile tile, string key, string text, bool follow = true) {
 		var position = tile.transform.position;
 		if (tile.creature != null) {
 			position.y += tile.creature.creature.visualHeight + 10.0f;
@@ -1025,22 +1025,22 @@ public partial class BattleScene : SingletonBehaviour<BattleScene> {
 		return ShowTutorialMessageLocalized(tutorialMessagePrototype, position, key, text, !follow || tile.creature == null ? null : tile.creature.transform);
 	}
 
-	public BattleTutorialMessageArrow ShowTutorialMessageArrowLocalized(FieldTile tile, string key, string text, bool follow) {
+	public BattleTutorialMessageArrow ShowTutorialMessageArrowLocalized(FieldTile tile, string key, string text, bool follow = true) {
 		var position = uiCamera.ScreenToWorldPoint(worldCamera.WorldToScreenPoint(tile.transform.position));
 		return (BattleTutorialMessageArrow)ShowTutorialMessageLocalized(tutorialMessageArrowPrototype, position, key, text, !follow || tile.creature == null ? null : tile.creature.transform);
 	}
 
-	public BattleTutorialMessageCorner ShowTutorialMessageWaitLocalized(FieldTile tile, string key, string text, bool follow) {
+	public BattleTutorialMessageCorner ShowTutorialMessageWaitLocalized(FieldTile tile, string key, string text, bool follow = true) {
 		var position = uiCamera.ScreenToWorldPoint(worldCamera.WorldToScreenPoint(tile.transform.position));
 		return (BattleTutorialMessageCorner)ShowTutorialMessageLocalized(tutorialMessageWaitPrototype, position, key, text, !follow || tile.creature == null ? null : tile.creature.transform);
 	}
 
-	public BattleTutorialMessageCorner ShowTutorialMessageCenterLocalized(FieldTile tile, string key, string text, bool follow) {
+	public BattleTutorialMessageCorner ShowTutorialMessageCenterLocalized(FieldTile tile, string key, string text, bool follow = true) {
 		var position = uiCamera.ScreenToWorldPoint(worldCamera.WorldToScreenPoint(tile.transform.position));
 		return (BattleTutorialMessageCorner)ShowTutorialMessageLocalized(tutorialMessageCenterPrototype, position, key, text, !follow || tile.creature == null ? null : tile.creature.transform);
 	}
 
-	public BattleTutorialMessage ShowTutorialMessageLocalized(BattleTutorialMessage prototype, Vector3 pos, string key, string text, Transform follow) {
+	public BattleTutorialMessage ShowTutorialMessageLocalized(BattleTutorialMessage prototype, Vector3 pos, string key, string text, Transform follow = null) {
 		pos.z = 10.0f;
 		var go = (BattleTutorialMessage)Instantiate(prototype, pos, Quaternion.identity);
 		go.SetLocalizedText(key, text);

@@ -72,7 +72,7 @@ public class BattleTutorial {
 		}
 	}
 
-	public static BattleTutorialState WaitForUser(BattleTutorialCommand command, FieldTile target) {
+	public static BattleTutorialState WaitForUser(BattleTutorialCommand command, FieldTile target = null) {
 		return WaitForUser (command, target, false);
 	}
 

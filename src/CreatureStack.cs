@@ -112,7 +112,7 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 	BattleSceneActorType IBattleSceneActor.type { get { return BattleSceneActorType.Creature; } }
 
 	bool IBattleSceneActor.expired { get { return isDead; } }
-	bool IBattleSceneActor.isWaitingOrder { get { return isWaiting; } }
+	public bool isWaitingOrder { get { return isWaiting; } }
 	void IBattleSceneActor.StartTurn() {}
 	void IBattleSceneActor.FinishTurn() { hasFinishedTurn = true; }
 
@@ -400,7 +400,7 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 		return action.GetAverageDamage(null);
 	}
 
-	public static DamageData CalculateDamageData(CreatureStack defender, CreatureStack attacker, ActionBase action, ActionDamage damage, float factor)
+	public static DamageData CalculateDamageData(CreatureStack defender, CreatureStack attacker, ActionBase action, ActionDamage damage, float factor = 1f)
 	{
 		return CalculateDamageData(defender, attacker, ! attacker ? 1 : attacker.count, action, damage.CreateDamageInput(factor), null);
 	}
@@ -667,7 +667,7 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 
 		if (sb != null)
 		{
-			sb.AppendFormat("<color={3}>{0}</color> -> <color={4}>{1}</color> ({2})", !attacker ? null : attacker.creature.metadata.className, this.creature.metadata.className, !action ? "-" : action.className.IfWhiteSpace(action.GetType().Name), !attacker ? "white" : attacker.player.side == BattlePlayerSide.Upper ? "red" : "blue", player.side == BattlePlayerSide.Upper ? "red" : "blue");
+			sb.AppendFormat("<color={3}>{0}</color> -> <color={4}>{1}</color> ({2})", !attacker ? null : attacker.creature.metadata.className, this.creature.metadata.className, !action ? "-" : action.className.IfWhiteSpace(action.GetType().Name), !attacker ? "white" : attacker.player.side == PlayerSide.Enemy ? "red" : "blue", player.side == PlayerSide.Enemy ? "red" : "blue");
 			sb.AppendLine();
 		}
 
@@ -809,7 +809,7 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 
 		if (debugDamage)
 		{
-			Debug.Log(string.Format("<color={3}>{0}</color> -> <color={4}>{1}</color> ({2})\n<color=yellow>Raw</color>: {5}\n", !attacker ? null : attacker.creature.metadata.className, this.creature.metadata.className, !action ? "-" : action.className.IfWhiteSpace(action.GetType().Name), !attacker ? "white" : attacker.player.side == BattlePlayerSide.Upper ? "red" : "blue", player.side == BattlePlayerSide.Upper ? "red" : "blue", value), base.gameObject);
+			Debug.Log(string.Format("<color={3}>{0}</color> -> <color={4}>{1}</color> ({2})\n<color=yellow>Raw</color>: {5}\n", !attacker ? null : attacker.creature.metadata.className, this.creature.metadata.className, !action ? "-" : action.className.IfWhiteSpace(action.GetType().Name), !attacker ? "white" : attacker.player.side == PlayerSide.Enemy ? "red" : "blue", player.side == PlayerSide.Enemy ? "red" : "blue", value), base.gameObject);
 		}
 
 		var attrs = GetEffectiveAttributes();

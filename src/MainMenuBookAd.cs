@@ -97,7 +97,7 @@ public class MainMenuBookAd : MonoBehaviour
 
         // The highest player level across all slots is only used for the tap statistic. Slots
         // whose save or player is null are skipped.
-        for (var i = 0; i < SaveManager.SlotCount; i++)
+        for (var i = 0; i < Save.SlotCount; i++)
         {
             var save = Save.PeekSaveAtSlot(i);
             if (save != null && save.Player != null && save.Player.Level > _level)

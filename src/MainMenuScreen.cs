@@ -305,7 +305,7 @@ public abstract class MainMenuScreen : MonoBehaviour
 	void OnStartTap(PPButtonBase button)
 	{
 		bool hadProgress = false;
-		for (int i = 0; i < SaveManager.SlotCount; ++i)
+		for (int i = 0; i < Save.SlotCount; ++i)
 		{
 			var save = Save.PeekSaveAtSlot(i);
 			// Only slots with a real save date count as progress. This assumes a non-null save
@@ -476,7 +476,7 @@ public abstract class MainMenuScreen : MonoBehaviour
 		}
 		
 		bool hadProgress = false;
-		for (int i = 0; i < SaveManager.SlotCount; ++i)
+		for (int i = 0; i < Save.SlotCount; ++i)
 		{
 			var save = Save.PeekSaveAtSlot(i);
 			if (save != null && save.Player.DateSaved != DateTime.MinValue)

@@ -81,7 +81,7 @@ public abstract class Popup : MonoBehaviour, IAnimation {
 	TouchLayerArea _touchLayerArea;
 
 	bool _isDone;
-	protected void Close(PPButtonBase button) {
+	protected void Close(PPButtonBase button = null) {
 		// Repeated close requests are ignored once the popup is closing.
 		if (this._isDone) {
 			return;

@@ -227,7 +227,7 @@ public class ShopPopupItemSlot : MonoBehaviour {
 			image.ChangeBundle(ii.bundle);
 			image.Play(ii.sprite);
 
-			if (ii.position == ShopItemIconInfo.PositionType.Top)
+			if (ii.position == ShopItemIconPosition.Top)
 				image.offset = new Vector2(0.0f, 57.0f);
 
 			if (ii.scale != 1.0f)

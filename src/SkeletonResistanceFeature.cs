@@ -26,7 +26,7 @@ public class SkeletonResistanceFeature : CreatureFeature {
             // Zero damage stays zero. Without this check the Max below would raise it to 1.
             if (value == 0) return;
             ActionRanged actionRanged = action as ActionRanged;
-            if (actionRanged && actionRanged.damage.type == DamageType.Physical) {
+            if (actionRanged && actionRanged.damage.type == ActionDamageType.Physical) {
                 // A non-zero hit never drops below 1. For example, 1 damage gives floor(0.67),
                 // which is 0, and is then clamped to 1.
                 value = Mathf.Max(1, Mathf.FloorToInt(_feature.damageFactor * value));

@@ -11,7 +11,7 @@ public class UnlockCreatureSpecialAction : CreatureScript {
 	
 	public override void OnInitialize() {
 		// Only for actions without an owner or on the left side; a missing action is skipped.
-		if (!action || action.owner && action.owner.player && action.owner.player.side != BattleSide.Left) {
+		if (!action || action.owner && action.owner.player && action.owner.player.side != PlayerSide.Player) {
 			return;
 		}
 
@@ -24,7 +24,7 @@ public class UnlockCreatureSpecialAction : CreatureScript {
 	}
 	public bool GetIsLocked() {
 		// Keeps the current lock state for stacks that are not on the left side.
-		if (action.owner && action.owner.player && action.owner.player.side != BattleSide.Left) {
+		if (action.owner && action.owner.player && action.owner.player.side != PlayerSide.Player) {
 			return action.isLocked;
 		}
 

@@ -32,6 +32,16 @@ public static class Utilities {
     return dic.TryGetValue(key, out value) && value;
   }
   
+  /// <summary>
+  /// Returns the length of v and gives its direction in normalized; a zero vector gives a zero
+  /// direction.
+  /// </summary>
+  public static float Normalize(Vector2 v, out Vector2 normalized) {
+    var length = v.magnitude;
+    normalized = length > float.Epsilon ? v / length : Vector2.zero;
+    return length;
+  }
+  
   public static Vector2 Bezier(float t, Vector2 p0, Vector2 p1, Vector2 p2) {
     var d = 1.0f - t;
     return d * d * p0 + 2.0f * d * t * p1 + t * t * p2;

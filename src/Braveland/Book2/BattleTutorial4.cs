@@ -73,7 +73,7 @@ namespace Braveland.Book2 {
 
     private class WaitForUserState : BattleTutorialState {
       public override bool ProcessPhase(BattleScene scene, BattleTutorialPhase phase, out bool done) {
-        done = scene.currentStack != null && scene.currentStack.player.side == BattleSide.Left && phase == BattleTutorialPhase.SelectStart;
+        done = scene.currentStack != null && scene.currentStack.player.side == PlayerSide.Player && phase == BattleTutorialPhase.SelectStart;
         return false;
       }
     }

@@ -18,7 +18,7 @@ namespace Braveland.Book2
 			stack.isSummoned = true;
 		}
 
-		public override IEnumerator OnTakeDamage(ActionBase dealerAction, CreatureStack dealer, BattlePlayer dealerPlayer, ref int damage, ref bool isAlive)
+		public override IEnumerator OnTakeDamage(ActionBase dealerAction, CreatureStack dealer, global::BattlePlayer dealerPlayer, ref int damage, ref bool isAlive)
 		{
 			// Forcing isAlive to false kills the decoy regardless of the damage value. Returning
 			// null means no coroutine is run for the hit.

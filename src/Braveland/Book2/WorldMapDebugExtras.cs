@@ -2,6 +2,7 @@ using UnityEngine;
 using Braveland.Book2.GameData;
 using Braveland.GameData;
 using LitJson;
+using Player = Braveland.Book2.GameData.Player;
 
 namespace Braveland.Book2 {
 public class WorldMapDebugExtras : MonoBehaviour {

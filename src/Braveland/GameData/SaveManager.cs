@@ -103,6 +103,18 @@ namespace Braveland.GameData
 			_pendingSave.Clear();
 		}
 
+		/// <summary>Writes at once the loaded slot data stored under that name.</summary>
+		public void Save(string name)
+		{
+			foreach (var data in _loadedSlots)
+			{
+				if (MakeSlotName(data.DataId, currentSlot) == name)
+				{
+					_storage.Write(name, data.ToElementary());
+				}
+			}
+		}
+
 		public void Save(string name, JValue data)
 		{
 			_storage.Write(name, data);

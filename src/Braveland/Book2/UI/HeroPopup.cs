@@ -2,6 +2,7 @@ using System.Collections;
 using Braveland.Book2.GameData;
 using Braveland.GameData;
 using UnityEngine;
+using Player = Braveland.Book2.GameData.Player;
 
 namespace Braveland.Book2.UI
 {

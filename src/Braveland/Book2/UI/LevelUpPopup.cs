@@ -2,6 +2,8 @@ using System.Collections;
 using Braveland.Book2.GameData;
 using Braveland.GameData;
 using UnityEngine;
+using Player = Braveland.Book2.GameData.Player;
+using Tables = Braveland.GameData.Tables;
 
 namespace Braveland.Book2.UI
 {

@@ -5,6 +5,8 @@ using Braveland.Book2.GameData;
 using Braveland.GameData;
 using PPTech;
 using UnityEngine;
+using Player = Braveland.Book2.GameData.Player;
+using Tables = Braveland.Book2.GameData.Tables;
 
 namespace Braveland.Book2.UI
 {
