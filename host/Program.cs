@@ -12,6 +12,8 @@ namespace Host
 		public static int Main(string[] args)
 		{
 			Scenes.RegisterAll();
+			// The 2D framework's touch manager reads the finger from the first frame on.
+			PPTouchManager.current.enabled = true;
 			Engine.SceneLoaded += name => Console.WriteLine("== scene " + name);
 			Engine.LoadScene(Scenes.First);
 			Engine.RunFrame();
@@ -57,7 +59,7 @@ namespace Host
 						Console.WriteLine("usage: touch X Y");
 						break;
 					}
-					Press(new Vector3(ParseFloat(xy[0], 0f), ParseFloat(xy[1], 0f)), null, Engine.FrameTime);
+					Press(PPTouchManager.GroundToScreen(new Vector2(ParseFloat(xy[0], 0f), ParseFloat(xy[1], 0f))), Engine.FrameTime);
 					break;
 				}
 			default:
@@ -80,20 +82,16 @@ namespace Host
 				Console.WriteLine("no active object named '" + name + "'");
 				return;
 			}
-			Press(ScreenPrinter.Centre(target), target, seconds);
+			PPTouchManager.GetTapPoint(target, out Vector2 screenPoint);
+			Press(screenPoint, seconds);
 		}
 
-		static void Press(Vector3 world, GameObject target, float seconds)
+		static void Press(Vector2 screenPoint, float seconds)
 		{
-			var camera = ScreenPrinter.CameraFor(target);
-			if (camera == null) {
-				Console.WriteLine("no camera");
-				return;
-			}
-			Engine.TouchDown(camera.WorldToScreenPoint(world));
+			Engine.TouchDown(screenPoint);
 			Engine.Run(seconds);
 			Engine.TouchUp();
-			Engine.RunFrame();
+			Engine.Run(2 * Engine.FrameTime);
 		}
 	}
 }

@@ -26,24 +26,6 @@ namespace Host
 				.LastOrDefault(o => o.name == name || Path(o) == name || Path(o).EndsWith("/" + name, StringComparison.Ordinal));
 		}
 
-		public static Vector3 Centre(GameObject go)
-		{
-			return go.transform.position;
-		}
-
-		/// <summary>The camera that shows the object's layer, else the main camera.</summary>
-		public static Camera CameraFor(GameObject go)
-		{
-			var cameras = Camera.allCameras;
-			if (go != null) {
-				var seeing = cameras.LastOrDefault(c => (c.cullingMask & (1 << go.layer)) != 0);
-				if (seeing != null) {
-					return seeing;
-				}
-			}
-			return Camera.main;
-		}
-
 		public static string Print()
 		{
 			var sb = new StringBuilder();
@@ -66,9 +48,18 @@ namespace Host
 		static string Describe(GameObject go)
 		{
 			var parts = new List<string>();
-			var text = go.GetComponent<TextMesh>();
-			if (text != null && !string.IsNullOrEmpty(text.text)) {
-				parts.Add("text \"" + text.text.Replace("\n", "\\n") + "\"");
+			var ppText = go.GetComponent<PPTextMesh>();
+			var text = ppText != null ? ppText.text : go.GetComponent<TextMesh>()?.text;
+			if (!string.IsNullOrEmpty(text) && (ppText == null || ppText.effectiveOpacity > 0f)) {
+				parts.Add("text \"" + text.Replace("\n", "\\n") + "\"");
+			}
+			var sprite = go.GetComponent<PPSprite>();
+			if (sprite != null && !string.IsNullOrEmpty(sprite.spriteName) && sprite.effectiveOpacity > 0f) {
+				parts.Add("sprite " + sprite.spriteName);
+			}
+			var button = go.GetComponent<PPButtonBase>();
+			if (button != null) {
+				parts.Add(button.IsEnabled ? "button" : "button (disabled)");
 			}
 			return parts.Count == 0 ? null : " " + string.Join(", ", parts);
 		}

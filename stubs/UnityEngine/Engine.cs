@@ -138,12 +138,12 @@ namespace UnityEngine
 			Time.Advance();
 			Input.NextFrame();
 			foreach (var mb in _behaviours.ToArray()) {
-				if (!mb._destroyed && !mb._started && mb.isActiveAndEnabled) {
+				if (!mb._destroyed && !mb._startCalled && mb.isActiveAndEnabled) {
 					CallStart(mb);
 				}
 			}
 			foreach (var mb in _behaviours.ToArray()) {
-				if (!mb._destroyed && mb._started && mb.isActiveAndEnabled) {
+				if (!mb._destroyed && mb._startCalled && mb.isActiveAndEnabled) {
 					Call(mb, "Update");
 				}
 			}
@@ -154,7 +154,7 @@ namespace UnityEngine
 				}
 			}
 			foreach (var mb in _behaviours.ToArray()) {
-				if (!mb._destroyed && mb._started && mb.isActiveAndEnabled) {
+				if (!mb._destroyed && mb._startCalled && mb.isActiveAndEnabled) {
 					Call(mb, "LateUpdate");
 				}
 			}
@@ -305,7 +305,7 @@ namespace UnityEngine
 
 		static void CallStart(MonoBehaviour mb)
 		{
-			mb._started = true;
+			mb._startCalled = true;
 			var method = FindMethod(mb.GetType(), "Start", 0);
 			if (method == null) {
 				return;

@@ -284,7 +284,7 @@ namespace UnityEngine
 	{
 		internal bool _enabled = true;
 		internal bool _onEnableCalled;
-		internal bool _started;
+		internal bool _startCalled;
 
 		public bool enabled {
 			get { return _enabled; }

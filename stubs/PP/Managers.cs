@@ -1,0 +1,211 @@
+// Stand-in for the 2D framework's managers: sound (plays nothing, keeps the music, sounds and
+// volumes asked for), textures (there are none; nothing is ever loading) and the graphics core (the
+// main camera, its original size, and the OnPPGraphicsCoreConfigured message to each camera once its scene is built).
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>A sound asked for by its alias.</summary>
+public class PPSound : UnityEngine.Object
+{
+	public readonly string alias;
+
+	public PPSound(string alias)
+	{
+		this.alias = alias;
+		name = alias;
+	}
+}
+
+public class PPSoundManager : GlobalSingletonBehaviour<PPSoundManager>
+{
+	/// <summary>How many sounds the log below keeps.</summary>
+	const int LogSize = 100;
+
+	public float musicVolume = 1f;
+	public float soundVolume = 1f;
+
+	[NonSerialized] string _music;
+	[NonSerialized] bool _musicLoop;
+	[NonSerialized] readonly List<string> _played = new List<string>();
+	[NonSerialized] readonly Dictionary<string, int> _requested = new Dictionary<string, int>();
+
+	/// <summary>The music playing (null: none).</summary>
+	public string music {
+		get { return _music; }
+	}
+
+	public bool musicLoop {
+		get { return _musicLoop; }
+	}
+
+	/// <summary>The last sounds played, oldest first.</summary>
+	public List<string> playedSounds {
+		get { return _played; }
+	}
+
+	/// <summary>Sounds held (requested and not released), by alias.</summary>
+	public Dictionary<string, int> requestedSounds {
+		get { return _requested; }
+	}
+
+	public bool isLoading {
+		get { return false; }
+	}
+
+	public void PlayMusic(string path, bool loop)
+	{
+		_music = path;
+		_musicLoop = loop;
+	}
+
+	public void StopMusic()
+	{
+		_music = null;
+	}
+
+	public PPSound RequestSound(string alias)
+	{
+		if (string.IsNullOrEmpty(alias)) {
+			return null;
+		}
+		int count;
+		_requested.TryGetValue(alias, out count);
+		_requested[alias] = count + 1;
+		return new PPSound(alias);
+	}
+
+	public void PreloadSound(string alias)
+	{
+	}
+
+	public void PlaySound(PPSound sound)
+	{
+		if (ReferenceEquals(sound, null)) {
+			return;
+		}
+		_played.Add(sound.alias);
+		if (_played.Count > LogSize) {
+			_played.RemoveAt(0);
+		}
+	}
+
+	public void ReleaseSound(PPSound sound)
+	{
+		int count;
+		if (ReferenceEquals(sound, null) || !_requested.TryGetValue(sound.alias, out count)) {
+			return;
+		}
+		if (count > 1) {
+			_requested[sound.alias] = count - 1;
+		} else {
+			_requested.Remove(sound.alias);
+		}
+	}
+}
+
+public enum PPTextureStorage
+{
+	Full,
+	Half,
+}
+
+public class PPTextureManager : GlobalSingletonBehaviour<PPTextureManager>
+{
+	public bool isLoading {
+		get { return false; }
+	}
+
+	/// <summary>A blank texture standing for the one at path.</summary>
+	public Texture RequestTexture(string path, PPTextureStorage storage, object owner, ref object handle)
+	{
+		var texture = new Texture();
+		texture.name = path;
+		handle = texture;
+		return texture;
+	}
+
+	public void ReleaseTexture(object handle, bool unload)
+	{
+	}
+
+	public void IncrementBatch()
+	{
+	}
+
+	public void UnloadUnusedTextures()
+	{
+	}
+}
+
+/// <summary>
+/// The main camera and its size as the scene set it (originalCameraSize). Each camera gets the
+/// OnPPGraphicsCoreConfigured message once, as soon as its scene is built (else on the next Update).
+/// </summary>
+public class PPGraphicsCore : AutoSingletonBehaviour<PPGraphicsCore>
+{
+	[NonSerialized] readonly Dictionary<Camera, float> _sizes = new Dictionary<Camera, float>();
+
+	public new Camera camera {
+		get { return Camera.main; }
+	}
+
+	public float originalCameraSize {
+		get {
+			var cam = camera;
+			return cam == null ? 0f : OriginalSize(cam);
+		}
+	}
+
+	float OriginalSize(Camera cam)
+	{
+		float size;
+		if (!_sizes.TryGetValue(cam, out size)) {
+			size = cam.orthographicSize;
+			_sizes[cam] = size;
+		}
+		return size;
+	}
+
+	protected override void DoAwake()
+	{
+		Engine.SceneLoaded += OnSceneLoaded;
+	}
+
+	protected override void DoDestroy()
+	{
+		Engine.SceneLoaded -= OnSceneLoaded;
+	}
+
+	void OnSceneLoaded(string scene)
+	{
+		if (this != null) {
+			ConfigureCameras();
+		}
+	}
+
+	void Update()
+	{
+		ConfigureCameras();
+	}
+
+	/// <summary>Sends OnPPGraphicsCoreConfigured to each camera not told yet (right after its scene is built).</summary>
+	void ConfigureCameras()
+	{
+		foreach (var cam in new List<Camera>(_sizes.Keys)) {
+			if (cam == null) {
+				_sizes.Remove(cam);
+			}
+		}
+		_configured.RemoveWhere(c => c == null);
+		foreach (var cam in Camera.allCameras) {
+			if (!_configured.Contains(cam)) {
+				_configured.Add(cam);
+				OriginalSize(cam);
+				cam.SendMessage("OnPPGraphicsCoreConfigured", SendMessageOptions.DontRequireReceiver);
+			}
+		}
+	}
+
+	[NonSerialized] readonly HashSet<Camera> _configured = new HashSet<Camera>();
+}
