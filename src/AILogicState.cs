@@ -1868,7 +1868,7 @@ public class AILogicState : BattleStateBase
 			// No reachable target: consider waiting only before waiting this round, weighted by
 			// the share of enemies with higher initiative that can still act. Example: 2 of 4 give
 			// 50 + 100 = 150.
-			if (!_mover.isWaiting && scene.currentActor.type == BattleSceneActorType.Creature)
+			if (!_mover.isWaiting && scene.currentActor.type == BattleSceneActorType.Object)
 			{
 				var total = 0;
 				var total2 = 0;

@@ -109,7 +109,7 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 	int IBattleSceneActor.initiative { get { return GetEffectiveAttributes().initiative; } }
 	float IBattleSceneActor.order { get { return randomSort; } }
 	int IBattleSceneActor.extraOrder { get { return 0; } }
-	BattleSceneActorType IBattleSceneActor.type { get { return BattleSceneActorType.Creature; } }
+	BattleSceneActorType IBattleSceneActor.type { get { return BattleSceneActorType.Object; } }
 
 	bool IBattleSceneActor.expired { get { return isDead; } }
 	public bool isWaitingOrder { get { return isWaiting; } }

@@ -6,6 +6,7 @@
 // JSON null is C# null, everywhere (as a value, in objects and in arrays). The accessors
 // (Bool, Int, String, Object, Array, Value, Count...) are extension methods so that they also work
 // on a null value: a missing value reads as the default.
+using LitJson;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -425,159 +426,160 @@ namespace LitJson
 			writer.WriteArrayEnd();
 		}
 	}
+}
+
+// Global, as the game calls these accessors in files that do not import LitJson.
+/// <summary>
+/// The accessors of JValue (the class name is not known from the game's code). Each one works
+/// on null and on a value of another kind, and then gives the default.
+/// </summary>
+public static class JValueExtensions
+{
+	/// <summary>
+	/// The value under the key of an object; null if this is not an object or has no such key.
+	/// </summary>
+	public static JValue Value(this JValue value, string key)
+	{
+		var obj = value as JObject;
+		return obj == null || key == null ? null : obj[key];
+	}
+
+	public static bool IsNull(this JValue value, string key)
+	{
+		return value.Value(key) == null;
+	}
+
+	public static JObject Object(this JValue value)
+	{
+		return value as JObject;
+	}
+
+	public static JObject Object(this JValue value, string key)
+	{
+		return value.Value(key) as JObject;
+	}
+
+	public static JObject Object(this JValue value, int index)
+	{
+		return Item(value, index) as JObject;
+	}
+
+	public static JArray Array(this JValue value, string key)
+	{
+		return value.Value(key) as JArray;
+	}
 
 	/// <summary>
-	/// The accessors of JValue (the class name is not known from the game's code). Each one works
-	/// on null and on a value of another kind, and then gives the default.
+	/// The text of a string; a number or a boolean gives its JSON text, anything else null.
 	/// </summary>
-	public static class JValueExtensions
+	public static string String(this JValue value)
 	{
-		/// <summary>
-		/// The value under the key of an object; null if this is not an object or has no such key.
-		/// </summary>
-		public static JValue Value(this JValue value, string key)
+		if (value == null || value is JObject || value is JArray)
 		{
-			var obj = value as JObject;
-			return obj == null || key == null ? null : obj[key];
+			return null;
 		}
+		return value.ToString();
+	}
 
-		public static bool IsNull(this JValue value, string key)
-		{
-			return value.Value(key) == null;
-		}
+	public static string String(this JValue value, string key)
+	{
+		return value.Value(key).String();
+	}
 
-		public static JObject Object(this JValue value)
-		{
-			return value as JObject;
-		}
+	public static string String(this JValue value, int index)
+	{
+		return Item(value, index).String();
+	}
 
-		public static JObject Object(this JValue value, string key)
-		{
-			return value.Value(key) as JObject;
-		}
+	public static bool Bool(this JValue value, string key)
+	{
+		return ToBool(value.Value(key), false);
+	}
 
-		public static JObject Object(this JValue value, int index)
-		{
-			return Item(value, index) as JObject;
-		}
+	public static bool Bool(this JValue value, string key, bool defaultValue)
+	{
+		return ToBool(value.Value(key), defaultValue);
+	}
 
-		public static JArray Array(this JValue value, string key)
-		{
-			return value.Value(key) as JArray;
-		}
+	public static int Int(this JValue value, string key)
+	{
+		return ToInt(value.Value(key), 0);
+	}
 
-		/// <summary>
-		/// The text of a string; a number or a boolean gives its JSON text, anything else null.
-		/// </summary>
-		public static string String(this JValue value)
-		{
-			if (value == null || value is JObject || value is JArray)
-			{
-				return null;
-			}
-			return value.ToString();
-		}
+	public static int Int(this JValue value, string key, int defaultValue)
+	{
+		return ToInt(value.Value(key), defaultValue);
+	}
 
-		public static string String(this JValue value, string key)
-		{
-			return value.Value(key).String();
-		}
+	public static int Int(this JValue value, int index)
+	{
+		return ToInt(Item(value, index), 0);
+	}
 
-		public static string String(this JValue value, int index)
+	public static float Float(this JValue value, string key)
+	{
+		var item = value.Value(key);
+		var number = item as JNumber;
+		if (number != null)
 		{
-			return Item(value, index).String();
+			return (float)number.DoubleValue;
 		}
+		float parsed;
+		var s = item as JString;
+		return s != null && float.TryParse(s.value, NumberStyles.Float, CultureInfo.InvariantCulture, out parsed) ? parsed : 0f;
+	}
 
-		public static bool Bool(this JValue value, string key)
+	/// <summary>
+	/// The number of items of an array or of keys of an object; 0 for anything else.
+	/// </summary>
+	public static int Count(this JValue value)
+	{
+		var array = value as JArray;
+		if (array != null)
 		{
-			return ToBool(value.Value(key), false);
+			return array.Count;
 		}
+		var obj = value as JObject;
+		return obj != null ? obj.Count : 0;
+	}
 
-		public static bool Bool(this JValue value, string key, bool defaultValue)
-		{
-			return ToBool(value.Value(key), defaultValue);
-		}
+	private static JValue Item(JValue value, int index)
+	{
+		var array = value as JArray;
+		return array == null || index < 0 || index >= array.Count ? null : array[index];
+	}
 
-		public static int Int(this JValue value, string key)
+	private static bool ToBool(JValue value, bool defaultValue)
+	{
+		var b = value as JBoolean;
+		if (b != null)
 		{
-			return ToInt(value.Value(key), 0);
+			return b.value;
 		}
+		var number = value as JNumber;
+		if (number != null)
+		{
+			return number.DoubleValue != 0.0;
+		}
+		bool parsed;
+		var s = value as JString;
+		return s != null && bool.TryParse(s.value, out parsed) ? parsed : defaultValue;
+	}
 
-		public static int Int(this JValue value, string key, int defaultValue)
+	private static int ToInt(JValue value, int defaultValue)
+	{
+		var number = value as JNumber;
+		if (number != null)
 		{
-			return ToInt(value.Value(key), defaultValue);
+			return number.IntValue;
 		}
-
-		public static int Int(this JValue value, int index)
+		var b = value as JBoolean;
+		if (b != null)
 		{
-			return ToInt(Item(value, index), 0);
+			return b.value ? 1 : 0;
 		}
-
-		public static float Float(this JValue value, string key)
-		{
-			var item = value.Value(key);
-			var number = item as JNumber;
-			if (number != null)
-			{
-				return (float)number.DoubleValue;
-			}
-			float parsed;
-			var s = item as JString;
-			return s != null && float.TryParse(s.value, NumberStyles.Float, CultureInfo.InvariantCulture, out parsed) ? parsed : 0f;
-		}
-
-		/// <summary>
-		/// The number of items of an array or of keys of an object; 0 for anything else.
-		/// </summary>
-		public static int Count(this JValue value)
-		{
-			var array = value as JArray;
-			if (array != null)
-			{
-				return array.Count;
-			}
-			var obj = value as JObject;
-			return obj != null ? obj.Count : 0;
-		}
-
-		private static JValue Item(JValue value, int index)
-		{
-			var array = value as JArray;
-			return array == null || index < 0 || index >= array.Count ? null : array[index];
-		}
-
-		private static bool ToBool(JValue value, bool defaultValue)
-		{
-			var b = value as JBoolean;
-			if (b != null)
-			{
-				return b.value;
-			}
-			var number = value as JNumber;
-			if (number != null)
-			{
-				return number.DoubleValue != 0.0;
-			}
-			bool parsed;
-			var s = value as JString;
-			return s != null && bool.TryParse(s.value, out parsed) ? parsed : defaultValue;
-		}
-
-		private static int ToInt(JValue value, int defaultValue)
-		{
-			var number = value as JNumber;
-			if (number != null)
-			{
-				return number.IntValue;
-			}
-			var b = value as JBoolean;
-			if (b != null)
-			{
-				return b.value ? 1 : 0;
-			}
-			int parsed;
-			var s = value as JString;
-			return s != null && int.TryParse(s.value, NumberStyles.Integer, CultureInfo.InvariantCulture, out parsed) ? parsed : defaultValue;
-		}
+		int parsed;
+		var s = value as JString;
+		return s != null && int.TryParse(s.value, NumberStyles.Integer, CultureInfo.InvariantCulture, out parsed) ? parsed : defaultValue;
 	}
 }

@@ -63,19 +63,3 @@ namespace PPTech
 		}
 	}
 }
-
-namespace PPTech.GeometryUtils
-{
-	/// <summary>Keeps the namespace, which the game imports for nothing.</summary>
-	internal static class Namespace
-	{
-	}
-}
-
-namespace PixelPizza
-{
-	/// <summary>Keeps the namespace, which the game imports for nothing.</summary>
-	internal static class Namespace
-	{
-	}
-}

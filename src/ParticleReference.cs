@@ -1,0 +1,87 @@
+using UnityEngine;
+
+/// <summary>
+/// Plays a particle effect kept as a prefab: the first Play makes a copy of `reference` under this
+/// object. With no reference, the particle systems on this object and its children are played.
+/// </summary>
+public class ParticleReference : MonoBehaviour
+{
+	public GameObject reference;
+	/// <summary>
+	/// The opacity controller the particles follow, as sprites do.
+	/// </summary>
+	public PPOpacityController opacityController;
+
+	private GameObject _instance;
+	private ParticleSystem[] _systems;
+
+	public void Play()
+	{
+		var systems = GetSystems();
+		for (var i = 0; i < systems.Length; ++i)
+		{
+			if (systems[i])
+			{
+				systems[i].Play();
+			}
+		}
+	}
+
+	public void Stop()
+	{
+		if (_systems == null)
+		{
+			return;
+		}
+		for (var i = 0; i < _systems.Length; ++i)
+		{
+			if (_systems[i])
+			{
+				_systems[i].Stop();
+			}
+		}
+	}
+
+	/// <summary>
+	/// True while some of the particles still live (before Play: false).
+	/// </summary>
+	public bool IsAlive()
+	{
+		if (_systems == null)
+		{
+			return false;
+		}
+		for (var i = 0; i < _systems.Length; ++i)
+		{
+			if (_systems[i] && _systems[i].IsAlive())
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	private ParticleSystem[] GetSystems()
+	{
+		if (_systems != null)
+		{
+			return _systems;
+		}
+		if (reference)
+		{
+			var t = transform;
+			_instance = (GameObject)Instantiate(reference, t.position, t.rotation);
+			_instance.transform.parent = t;
+			if (!_instance.activeSelf)
+			{
+				_instance.SetActive(true);
+			}
+			_systems = _instance.GetComponentsInChildren<ParticleSystem>(true);
+		}
+		else
+		{
+			_systems = GetComponentsInChildren<ParticleSystem>(true);
+		}
+		return _systems;
+	}
+}
