@@ -197,7 +197,6 @@ public partial class BattleScene {
 	/// </summary>
 	private IEnumerator TurnPass() {
 		CalculateActionMap(currentStack.GetActionPoints());
-		MarkActivatableTiles();
 		YieldInstruction yi;
 		EnableBottomButtons(out yi);
 		if (yi != null) {
@@ -256,22 +255,6 @@ public partial class BattleScene {
 		if (tutorial != null && decided == BattleScenePlayerAction.Action && !_logicEndBattle) {
 			while (tutorial.ProcessPhase(this, BattleTutorialPhase.AttackEnd)) {
 				yield return null;
-			}
-		}
-	}
-
-	/// <summary>
-	/// CalculateActionMap marks tiles with objects by passability; a passable one is reached by
-	/// moving onto it, any other is activated from beside it.
-	/// </summary>
-	private void MarkActivatableTiles() {
-		for (var x = 0; x < mapWidth; ++x) {
-			for (var y = 0; y < mapHeight; ++y) {
-				if (map[x, y].type == BattleTileType.ActivatablePassable) {
-					map[x, y].type = BattleTileType.MoveActivate;
-				} else if (map[x, y].type == BattleTileType.ActivatableNonPassable) {
-					map[x, y].type = BattleTileType.Activate;
-				}
 			}
 		}
 	}

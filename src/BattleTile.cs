@@ -8,11 +8,15 @@ public enum BattleTileType
 	Self,
 	Move,
 	MoveLast,
-	MoveActivate,
-	Activate,
-	Action,
+	/// <summary>An object the stack activates by moving onto it (CalculateActionMap's name).</summary>
 	ActivatablePassable,
+	/// <summary>An object the stack activates from beside it (CalculateActionMap's name).</summary>
 	ActivatableNonPassable,
+	Action,
+	/// <summary>The name the player's state reads for ActivatablePassable.</summary>
+	MoveActivate = ActivatablePassable,
+	/// <summary>The name the player's state reads for ActivatableNonPassable.</summary>
+	Activate = ActivatableNonPassable,
 }
 
 /// <summary>

@@ -56,9 +56,9 @@ public class Chest : Activatable
 		}
 		if (rewards != null) {
 			foreach (var r in rewards) {
-				// Only enemy-side activators add rewards to the battle; gold indicators show for
+				// Only the player's activators add rewards to the battle; gold indicators show for
 				// either side.
-				if (activator.player.side == PlayerSide.Enemy) {
+				if (activator.player.side == PlayerSide.Player) {
 					SingletonBehaviour<BattleScene>.current.AddReward(r);
 				}
 				if (r.gold > 0) {

@@ -23,8 +23,6 @@ public class MoveToTileState : BattleStateBase {
 	/// </summary>
 	const float MoveStartEventTimeout = 1.0f;
 
-	readonly List<IntVector2> _path = new List<IntVector2>(8);
-
 	public override IEnumerator Logic() {
 		CreatureStack stack = scene.currentStack;
 		FieldTile target = scene.targetTile;
@@ -32,10 +30,10 @@ public class MoveToTileState : BattleStateBase {
 		// Reachability first: an unreachable target must not be asked for a path.
 		int distance = scene.GetDistance(stack.tile.index, target.index, false);
 		if (distance == int.MaxValue || distance <= 0) yield break;
-		_path.Clear();
 		// The path comes back from the target toward the stack, without the stack's own tile.
-		scene.GetDistance(stack.tile.index, target.index, _path, false);
-		if (_path.Count == 0) yield break;
+		List<IntVector2> path = new List<IntVector2>(distance);
+		scene.GetDistance(stack.tile.index, target.index, path, false);
+		if (path.Count == 0) yield break;
 
 		Creature creature = stack.creature;
 		IAnimation moving = creature.SetMoving();
@@ -51,8 +49,8 @@ public class MoveToTileState : BattleStateBase {
 		}
 
 		int steps = 0;
-		for (int i = _path.Count - 1; i >= 0; --i) {
-			FieldTile next = scene.field.GetTileAtIndex(_path[i]);
+		for (int i = path.Count - 1; i >= 0; --i) {
+			FieldTile next = scene.field.GetTileAtIndex(path[i]);
 			// Something took the tile while walking: the stack stays where it is.
 			if (next == null || !next.IsFreeFor(stack)) break;
 			Vector2 from = stack.transform.position;
@@ -93,8 +91,6 @@ public class MoveToTileState : BattleStateBase {
 				if (activatable.stopMovement || stack.isDead) break;
 			}
 		}
-		_path.Clear();
-
 		if (!stack.isDead) {
 			creature.SetIdle();
 			creature.LookDefault();

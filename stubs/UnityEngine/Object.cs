@@ -138,14 +138,17 @@ namespace UnityEngine
 		public Transform transform { get { return _transform; } }
 		public bool activeSelf { get { return _activeSelf; } }
 
+		/// <summary>Active along the whole chain of parents, in a scene (a prefab asset is not).</summary>
+		public bool activeInHierarchy { get { return activeChain && !_transform.root.gameObject.isAsset; } }
+
 		/// <summary>Active along the whole chain of parents.</summary>
-		public bool activeInHierarchy {
+		internal bool activeChain {
 			get {
 				if (_destroyed || !_activeSelf) {
 					return false;
 				}
 				var parent = _transform.parent;
-				return ReferenceEquals(parent, null) || parent.gameObject.activeInHierarchy;
+				return ReferenceEquals(parent, null) || parent.gameObject.activeChain;
 			}
 		}
 
@@ -219,7 +222,7 @@ namespace UnityEngine
 
 		internal static void Collect<T>(GameObject go, bool includeInactive, List<T> result)
 		{
-			if (go._destroyed || (!includeInactive && !go.activeInHierarchy)) {
+			if (go._destroyed || (!includeInactive && !go.activeChain)) {
 				return;
 			}
 			foreach (var c in go._components) {
