@@ -11,12 +11,8 @@ namespace Host
 	{
 		public static int Main(string[] args)
 		{
-			Scenes.RegisterAll();
-			// The 2D framework's touch manager reads the finger from the first frame on.
-			PPTouchManager.current.enabled = true;
 			Engine.SceneLoaded += name => Console.WriteLine("== scene " + name);
-			Engine.LoadScene(Scenes.First);
-			Engine.RunFrame();
+			Start();
 			string line;
 			while (!Engine.QuitRequested && (line = Console.ReadLine()) != null) {
 				line = line.Trim();
@@ -29,6 +25,16 @@ namespace Host
 				}
 			}
 			return 0;
+		}
+
+		/// <summary>Registers the scenes and prefabs, builds the first scene and runs its first frame.</summary>
+		public static void Start()
+		{
+			Scenes.RegisterAll();
+			// The 2D framework's touch manager reads the finger from the first frame on.
+			PPTouchManager.current.enabled = true;
+			Engine.LoadScene(Scenes.First);
+			Engine.RunFrame();
 		}
 
 		/// <summary>Runs one command; false when it ends the run.</summary>
