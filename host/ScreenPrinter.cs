@@ -58,7 +58,8 @@ namespace Host
 				parts.Add("sprite " + sprite.spriteName);
 			}
 			var button = go.GetComponent<PPButtonBase>();
-			if (button != null) {
+			var faded = button != null && button.OpacityController != null && button.OpacityController.effectiveOpacity <= 0f;
+			if (button != null && !faded) {
 				parts.Add(button.IsEnabled ? "button" : "button (disabled)");
 			}
 			return parts.Count == 0 ? null : " " + string.Join(", ", parts);

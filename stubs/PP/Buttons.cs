@@ -112,6 +112,11 @@ public class PPButtonBase : MonoBehaviour
 			if (!PPTouchManager.InScene(this) || !_isEnabled || !_shouldReceiveInput) {
 				return false;
 			}
+			// A button whose look is made fully transparent (a hidden help icon) lets taps pass.
+			var sprite = GetVisualSprite();
+			if (sprite != null && sprite.opacity <= 0f) {
+				return false;
+			}
 			var controller = OpacityController;
 			return controller == null || controller.effectiveOpacity > 0f;
 		}

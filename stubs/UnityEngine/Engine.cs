@@ -180,6 +180,14 @@ namespace UnityEngine
 		/// <summary>Forgets every object, scene, resource and setting (tests start clean with it).</summary>
 		public static void Reset()
 		{
+			// The objects of the last run end as they do when a program quits: OnDisable, OnDestroy.
+			_deferred = null;
+			_deferDepth = 0;
+			foreach (var go in _objects.ToArray()) {
+				if (!go._destroyed && !go.isAsset && ReferenceEquals(go.transform.parent, null)) {
+					DestroyNow(go);
+				}
+			}
 			foreach (var go in _objects.ToArray()) {
 				go._destroyed = true;
 				foreach (var c in go._components) {

@@ -347,12 +347,13 @@ namespace UnityEngine
 
 		public Coroutine StartCoroutine(string methodName, object value)
 		{
-			var method = Engine.FindMethod(GetType(), methodName, value == null ? 0 : 1);
+			// As with SendMessage, a method with no parameter may take the call and ignore the value.
+			var method = Engine.FindMethod(GetType(), methodName, value == null ? 0 : 1) ?? (value == null ? null : Engine.FindMethod(GetType(), methodName, 0));
 			if (method == null) {
 				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
 				return null;
 			}
-			var routine = method.Invoke(this, value == null ? null : new[] { value }) as IEnumerator;
+			var routine = method.Invoke(this, method.GetParameters().Length == 1 ? new[] { value } : null) as IEnumerator;
 			return routine == null ? null : Engine.StartCoroutine(this, routine, methodName);
 		}
 

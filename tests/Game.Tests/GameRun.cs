@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using Braveland.GameData;
 using UnityEngine;
 
 namespace Game.Tests
@@ -13,10 +15,23 @@ namespace Game.Tests
 		public static void Start()
 		{
 			Engine.Reset();
+			ForgetLastRun();
 			var dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
 			Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
 			Host.Program.Start();
+		}
+
+		/// <summary>
+		/// What a new process would not remember and the engine does not hold: the game's cached
+		/// save and system data, and the creatures found in the last run's Resources.
+		/// </summary>
+		static void ForgetLastRun()
+		{
+			const BindingFlags Static = BindingFlags.Static | BindingFlags.NonPublic;
+			typeof(Save).GetField("_current", Static).SetValue(null, null);
+			typeof(SystemData).GetField("_current", Static).SetValue(null, null);
+			typeof(CreatureMetadata).GetField("_palette", Static).SetValue(null, null);
 		}
 
 		/// <summary>Runs host commands, one a line (tap NAME, touch X Y, hold NAME S, wait S).</summary>

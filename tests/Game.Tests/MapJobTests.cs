@@ -1,0 +1,326 @@
+using System;
+using System.Reflection;
+using Braveland.GameData;
+using LitJson;
+using RalteNex;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The world map's jobs (J6-J9, the map's side of J22, J23-J25, J28), each from the program's
+	/// start: the main menu's Start, a difficulty, the intro comics, then the map, driven by typed
+	/// commands. Then the map rules these jobs rest on.
+	/// </summary>
+	public class MapJobTests
+	{
+		/// <summary>From the program's start: Start, a difficulty, the intro comics, then the map.</summary>
+		static void NewGame(string difficulty = "Normal")
+		{
+			ForgetLastRun();
+			GameRun.Start();
+			GameRun.Do("wait 2", "tap Start", "wait 1", "tap " + difficulty, "wait 2");
+			for (int i = 0; i < 20 && Application.loadedLevelName != "b2_worldmap"; i++) {
+				GameRun.Do("tap ChatComics(Clone)", "wait 1");
+			}
+			GameRun.Do("wait 2");
+			Assert.Equal("b2_worldmap", Application.loadedLevelName);
+		}
+
+		/// <summary>
+		/// What a new process would not remember and Engine.Reset does not clear: the game's cached
+		/// save and system data, the creatures found in the last run's Resources, and the count of
+		/// popups whose objects the reset dropped without their OnDestroy (else the map waits for
+		/// them to close).
+		/// </summary>
+		static void ForgetLastRun()
+		{
+			const BindingFlags Static = BindingFlags.Static | BindingFlags.NonPublic;
+			typeof(Save).GetField("_current", Static).SetValue(null, null);
+			typeof(SystemData).GetField("_current", Static).SetValue(null, null);
+			typeof(Popup).GetField("_popups", Static).SetValue(null, 0);
+			typeof(CreatureMetadata).GetField("_palette", Static).SetValue(null, null);
+		}
+
+		/// <summary>Taps through the open dialogue, a line a tap.</summary>
+		static void Talk()
+		{
+			for (int i = 0; i < 30 && Host.ScreenPrinter.Find("Chat(Clone)") != null; i++) {
+				GameRun.Do("tap Chat(Clone)", "wait 0.5");
+			}
+			Assert.Null(Host.ScreenPrinter.Find("Chat(Clone)"));
+		}
+
+		/// <summary>New game, the intro, then the Neophytes join at 10_0_1 (the reward's OK tapped).</summary>
+		static void NewGameWithNeophytes()
+		{
+			NewGame();
+			Talk();
+			GameRun.Do("tap 10_0_1", "wait 2");
+			Talk();
+			GameRun.Do("wait 1", "tap OK", "wait 1");
+		}
+
+		/// <summary>Walks to 10_1, talks, and enters the first battle.</summary>
+		static void EnterFirstBattle()
+		{
+			NewGameWithNeophytes();
+			GameRun.Do("tap 10_1", "wait 2");
+			Talk();
+			GameRun.Do("wait 2");
+			Assert.Equal("b2_mission1", Application.loadedLevelName);
+		}
+
+		/// <summary>
+		/// Ends the battle the way BattleScene.Win/Exit end it (the result in the map's save, the
+		/// XP granted, then LoadPreviousScene) and comes back to the map.
+		/// </summary>
+		static void EndBattle(JObject result, int xp = 0)
+		{
+			Save.Current.Player.AddXP(xp);
+			Save.Current.WorldMap.NotifyEvent(BattleScene.missionNode, BattleScene.missionEvent, result);
+			BattleScene.current.LoadPreviousScene();
+			GameRun.Do("wait 3");
+			Assert.Equal("b2_worldmap", Application.loadedLevelName);
+		}
+
+		/// <summary>What `screen` prints shows that part (the screen is the failure's message).</summary>
+		static void Shows(string part)
+		{
+			string screen = GameRun.Screen();
+			Assert.True(screen.Contains(part), "no \"" + part + "\" on:\n" + screen);
+		}
+
+		static JObject Node(string name)
+		{
+			return Save.Current.WorldMap.data.Object("nodes").Object(name);
+		}
+
+		// Jobs
+
+		[Fact]
+		public void J6_TheMapOpensFromTheSaveWithNodesHeroHudAndTheIntro()
+		{
+			NewGame();
+			string screen = GameRun.Screen();
+			Shows("scene b2_worldmap");
+			Shows("View/Hero (-420, -120) sprite hero_idle");
+			Shows("Nodes/10_0 (-420, -120) sprite spot_active, button");
+			Shows("Nodes/10_0_1 (-300, -10) sprite spot_active, button");
+			Shows("HUD/XPBar/XP (-260, 350) text \"0/200\"");
+			Shows("HUD/GoldBar/Gold");
+			// The hero's node fires its event: the intro dialogue.
+			Shows("sprite face_hero_wizard");
+			Shows("text \"B2ChatH1.Intro.1\"");
+		}
+
+		[Fact]
+		public void J7_TheHeroWalksToATappedNodeAndLandsOutsideTheDemoStayBehindTheTrialGate()
+		{
+			NewGame();
+			Talk();
+			GameRun.Do("tap 10_0_1", "wait 0.3");
+			Shows("View/Hero");
+			Shows("sprite hero_walk");
+			GameRun.Do("wait 2");
+			Assert.Equal("10_0_1", Save.Current.WorldMap.data.String("heroNode"));
+			Assert.Equal("10_0", Save.Current.WorldMap.data.String("heroNodePrev"));
+			Talk();
+			GameRun.Do("wait 1", "tap OK", "wait 1");
+
+			// The road south leaves the demo: the buy prompt opens and the hero stays.
+			GameRun.Do("tap 10_0_2", "wait 1");
+			string screen = GameRun.Screen();
+			Shows("BuyGamePopup(Clone)/Buy");
+			Assert.Equal("10_0_1", Save.Current.WorldMap.data.String("heroNode"));
+			GameRun.Do("tap Buy", "wait 1");
+			Assert.False(SystemData.Current.IsUnlocked);
+			Shows("Purchases are not available.");
+			GameRun.Do("tap OK", "wait 1", "tap Close", "wait 1");
+			Assert.DoesNotContain("BuyGamePopup", GameRun.Screen());
+			Assert.Equal("10_0_1", Save.Current.WorldMap.data.String("heroNode"));
+		}
+
+		[Fact]
+		public void J8_AStoryEventRunsItsScriptTheNeophytesJoinAndTheNextNodeOpens()
+		{
+			NewGame();
+			Talk();
+			Assert.True(Node("10_0_1").Object("scripts").Object("TutorialArrow").Bool("enabled"));
+			GameRun.Do("tap 10_0_1", "wait 2");
+			Shows("sprite face_neophyte");
+			Talk();
+			GameRun.Do("wait 1");
+			string screen = GameRun.Screen();
+			Shows("RewardPopup(Clone)/Count/Text");
+			Shows("text \"3\"");
+			Assert.Contains(Save.Current.Player.AvailableArmy, a => a.Creature.className == "Neophyte" && a.Count == 3);
+			GameRun.Do("tap OK", "wait 1");
+			Assert.False(Node("10_0_1").Object("events").Object("JoinNeophyte").Bool("enabled", true));
+			Assert.True(Node("10_1").Bool("enabled"));
+			Assert.True(Node("10_1").Object("scripts").Object("TutorialArrow").Bool("enabled"));
+			Shows("Nodes/10_1 (-170, 80) sprite spot_battle, button");
+		}
+
+		[Fact]
+		public void J9_ABattleNodeTalksThenEntersTheFirstTutorialBattle()
+		{
+			EnterFirstBattle();
+			Assert.Equal("10_1", BattleScene.missionNode);
+			Assert.Equal("Battle", BattleScene.missionEvent);
+			Assert.Equal("10_1", Save.Current.WorldMap.data.String("heroNode"));
+		}
+
+		[Fact]
+		public void J22_AWinRunsTheOutroAndOpensTheRoadALossStepsBack()
+		{
+			EnterFirstBattle();
+			EndBattle(new JObject { { "win", false }, { "gold", 0 }, { "round", 1 } });
+			// Retreating in the first round earns no compensation; the hero steps back.
+			Shows("You retreated too early to get any");
+			GameRun.Do("tap OK", "wait 2");
+			Assert.Equal("10_0_1", Save.Current.WorldMap.data.String("heroNode"));
+			Assert.False(Node("10_2").Bool("enabled", false));
+
+			GameRun.Do("tap 10_1", "wait 2");
+			Talk();
+			GameRun.Do("wait 2");
+			EndBattle(new JObject { { "win", true } });
+			Shows("sprite face_neophyte");
+			Talk();
+			GameRun.Do("wait 1");
+			Assert.True(Node("10_2").Bool("enabled"));
+			Assert.False(Node("10_1").Object("events").Object("Battle").Bool("enabled", true));
+			Assert.Equal(0, Save.Current.Progress.consecutiveLosses);
+			Shows("Nodes/10_2 (-40, 10) sprite spot_active, button");
+		}
+
+		[Fact]
+		public void J23_EnoughXPLevelsUpAndASkillIsLearned()
+		{
+			EnterFirstBattle();
+			EndBattle(new JObject { { "win", true } }, 250);
+			Shows("LevelUpPopup(Clone)/Level");
+			Assert.Equal(2, Save.Current.Player.Level);
+			int points = Braveland.Book2.GameData.Player.Current.AvailableSkillPoints;
+			Assert.True(points >= 2);
+			GameRun.Do("tap OK", "wait 5");
+			Shows("SkillsPopup(Clone)/Skills/MightTactics");
+			int leadership = Save.Current.Player.GetAttributeValue(PlayerAttribute.Leadership);
+			GameRun.Do("tap MightTactics/Skill(Clone)", "wait 1", "tap Learn", "wait 1");
+			Assert.Contains("MightTactics", Braveland.Book2.GameData.Player.Current.Skills);
+			Assert.Equal(points - 2, Braveland.Book2.GameData.Player.Current.AvailableSkillPoints);
+			Assert.Equal(leadership + 1, Save.Current.Player.GetAttributeValue(PlayerAttribute.Leadership));
+		}
+
+		[Fact]
+		public void J24_TheArmyPopupShowsTheUnitsAndKeepsTheLastOneInTheArmy()
+		{
+			NewGameWithNeophytes();
+			GameRun.Do("tap HeroMenu", "wait 1", "tap ArmyTab", "wait 1");
+			string screen = GameRun.Screen();
+			Shows("ArmyPopup(Clone)/Unit1/Unit(Clone)/Count (-330, -35) text \"<color=#fff>3</color>/");
+			Shows("ArmyPopup(Clone)/Slot1/InArmy(Clone)/Icon (-300, 170) sprite");
+			Shows("ArmyPopup(Clone)/Stars (300, 200) text \"" + Save.Current.Player.GetEquippedArmy(0).Creature.level + "/15\"");
+			// The only unit of the army cannot be taken out.
+			GameRun.Do("tap Slot1/InArmy(Clone)", "wait 1");
+			Assert.NotNull(Save.Current.Player.GetEquippedArmy(0));
+			GameRun.Do("tap OK", "wait 1");
+			Assert.DoesNotContain("ArmyPopup(Clone)", GameRun.Screen());
+		}
+
+		[Fact]
+		public void J25_TheHeroScreenShowsTheSlotsAndTheStaffIsTakenOffAndSold()
+		{
+			NewGame();
+			Talk();
+			var staff = Item.Find("WeaponWStaffSimple");
+			Assert.NotNull(staff);
+			Assert.Equal(staff, Save.Current.Player.GetEquippedItem(staff.slot));
+			GameRun.Do("tap HeroMenu", "wait 1", "tap Weapon/Slot(Clone)", "wait 1");
+			Shows("HeroItemsPopup(Clone)/Items/ItemCard(Clone)");
+			GameRun.Do("tap ItemCard(Clone)", "wait 0.5");
+			Assert.Null(Save.Current.Player.GetEquippedItem(staff.slot));
+			int gold = Save.Current.Player.Gold;
+			GameRun.Do("tap Sell", "wait 1", "tap Yes", "wait 1");
+			Assert.DoesNotContain(Save.Current.Player.Items, i => i.Item == staff);
+			Assert.Equal(gold + Mathf.RoundToInt(staff.cost * Save.Current.Player.ItemsSellFactor), Save.Current.Player.Gold);
+		}
+
+		[Fact]
+		public void J28_TheMapsSettingsChangeTheDifficultyAndTheMusic()
+		{
+			NewGame();
+			Talk();
+			GameRun.Do("tap Settings", "wait 1");
+			Shows("SettingsPopup(Clone)/Normal/Mark/Sprite");
+			GameRun.Do("tap Hard", "wait 0.5");
+			Assert.Equal(2, Save.Current.Progress.difficulty);
+			GameRun.Do("tap Volume", "wait 1", "tap Music", "wait 0.5");
+			Assert.Equal(0f, PPSoundManager.current.musicVolume);
+			GameRun.Do("tap Close", "wait 1", "tap Close", "wait 1");
+			Assert.DoesNotContain("SettingsPopup(Clone)", GameRun.Screen());
+		}
+
+		// Rules the map jobs rest on
+
+		[Fact]
+		public void TheMapStateComesBackFromTheSaveAndTheIntroDoesNotReplay()
+		{
+			NewGameWithNeophytes();
+			// Back to the main menu through the map's settings, then the slot is continued.
+			GameRun.Do("tap Settings", "wait 1", "tap MainMenu", "wait 2");
+			Assert.Equal("b2_mainmenu", Application.loadedLevelName);
+			GameRun.Do("tap Start", "wait 1", "tap Slot1", "wait 3");
+			Assert.Equal("b2_worldmap", Application.loadedLevelName);
+			Shows("View/Hero (-300, -10) sprite hero_idle");
+			Shows("Nodes/10_1 (-170, 80) sprite spot_battle, button");
+			Shows("Nodes/10_0 (-420, -120) sprite spot_common, button");
+			Assert.Null(Host.ScreenPrinter.Find("Chat(Clone)"));
+			Assert.Contains(Save.Current.Player.AvailableArmy, a => a.Creature.className == "Neophyte" && a.Count == 3);
+		}
+
+		[Fact]
+		public void EverySecondLossOffersALowerDifficultyAndALateRetreatIsCompensated()
+		{
+			EnterFirstBattle();
+			var late = new JObject { { "win", false }, { "gold", 40 }, { "round", 3 } };
+			EndBattle(late);
+			Assert.Equal(1, Save.Current.Progress.consecutiveLosses);
+			Assert.Equal(1, Save.Current.Progress.difficulty);
+			Assert.Null(Host.ScreenPrinter.Find("PromptPopup(Clone)"));
+			Shows("You get 40 gold as compensation.");
+			GameRun.Do("tap OK", "wait 2");
+			Assert.Equal(40, Save.Current.Player.Gold);
+			Assert.Equal("10_0_1", Save.Current.WorldMap.data.String("heroNode"));
+
+			GameRun.Do("tap 10_1", "wait 2");
+			Talk();
+			GameRun.Do("wait 2");
+			EndBattle(late);
+			Shows("You have lost several battles in a");
+			GameRun.Do("tap Yes", "wait 1");
+			Assert.Equal(0, Save.Current.Progress.difficulty);
+			Assert.Equal(2, Save.Current.Progress.consecutiveLosses);
+			Shows("You get 40 gold as compensation.");
+			GameRun.Do("tap OK", "wait 2");
+			Assert.Equal(80, Save.Current.Player.Gold);
+			Assert.Equal("10_0_1", Save.Current.WorldMap.data.String("heroNode"));
+		}
+
+		[Fact]
+		public void ATapWhileTheMapTalksDoesNotMoveTheHeroAndAHiddenNodeIsNotReached()
+		{
+			NewGame();
+			// The intro's dialogue holds the map's controls.
+			GameRun.Do("tap 10_0_1", "wait 2");
+			Assert.Equal(string.Empty, Save.Current.WorldMap.data.String("heroNode") ?? string.Empty);
+			Talk();
+			// 10_1 opens only when the Neophytes have joined.
+			GameRun.Do("touch -170 80", "wait 2");
+			Assert.Equal(string.Empty, Save.Current.WorldMap.data.String("heroNode") ?? string.Empty);
+			Shows("View/Hero (-420, -120)");
+		}
+	}
+}
