@@ -33,7 +33,6 @@ namespace Game.Tests
 
 		private static BattleScene StartBattle(string mission, Action setup, int difficulty = 1, bool tutorial = false, params (string creature, int count)[] army)
 		{
-			ForgetStatics();
 			GameRun.Start();
 			Assert.True(WaitFor(() => Application.loadedLevelName == "b2_mainmenu"), "the main menu did not load");
 			GameRun.Do("wait 0.5");
@@ -51,28 +50,6 @@ namespace Game.Tests
 			BattleScene.StartBattle(mission);
 			GameRun.Do("wait 2");
 			return BattleScene.current;
-		}
-
-		/// <summary>
-		/// The game's static state that a new run of the program starts without (the engine is reset
-		/// by GameRun.Start, the game's own statics are not): the current save, the creature palette,
-		/// the popup fader, the loader and the battle's way back.
-		/// </summary>
-		private static void ForgetStatics()
-		{
-			const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static;
-			foreach (var type in new[] { typeof(Save), typeof(CreatureMetadata), typeof(Popup), typeof(Loader), typeof(BattleScene) }) {
-				foreach (var f in type.GetFields(flags)) {
-					if (f.IsLiteral || f.IsInitOnly) {
-						continue;
-					}
-					var value = f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null;
-					if (value == null && f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) {
-						value = Activator.CreateInstance(f.FieldType);
-					}
-					f.SetValue(null, value);
-				}
-			}
 		}
 
 		private static CreatureStack Stack(BattleScene scene, string name)

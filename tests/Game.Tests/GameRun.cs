@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Braveland.GameData;
@@ -23,15 +24,25 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// What a new process would not remember and the engine does not hold: the game's cached
-		/// save and system data, and the creatures found in the last run's Resources.
+		/// What a new process would not remember and the engine does not hold: the game's own static
+		/// state (the current save and system data, the creature palette, the popup count, the loader,
+		/// the battle's way back).
 		/// </summary>
 		static void ForgetLastRun()
 		{
-			const BindingFlags Static = BindingFlags.Static | BindingFlags.NonPublic;
-			typeof(Save).GetField("_current", Static).SetValue(null, null);
-			typeof(SystemData).GetField("_current", Static).SetValue(null, null);
-			typeof(CreatureMetadata).GetField("_palette", Static).SetValue(null, null);
+			const BindingFlags Static = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static;
+			foreach (var type in new[] { typeof(Save), typeof(SystemData), typeof(CreatureMetadata), typeof(Popup), typeof(Loader), typeof(BattleScene) }) {
+				foreach (var f in type.GetFields(Static)) {
+					if (f.IsLiteral || f.IsInitOnly) {
+						continue;
+					}
+					var value = f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null;
+					if (value == null && f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) {
+						value = Activator.CreateInstance(f.FieldType);
+					}
+					f.SetValue(null, value);
+				}
+			}
 		}
 
 		/// <summary>Runs host commands, one a line (tap NAME, touch X Y, hold NAME S, wait S).</summary>

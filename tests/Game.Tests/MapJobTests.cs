@@ -18,7 +18,6 @@ namespace Game.Tests
 		/// <summary>From the program's start: Start, a difficulty, the intro comics, then the map.</summary>
 		static void NewGame(string difficulty = "Normal")
 		{
-			ForgetLastRun();
 			GameRun.Start();
 			GameRun.Do("wait 2", "tap Start", "wait 1", "tap " + difficulty, "wait 2");
 			for (int i = 0; i < 20 && Application.loadedLevelName != "b2_worldmap"; i++) {
@@ -26,21 +25,6 @@ namespace Game.Tests
 			}
 			GameRun.Do("wait 2");
 			Assert.Equal("b2_worldmap", Application.loadedLevelName);
-		}
-
-		/// <summary>
-		/// What a new process would not remember and Engine.Reset does not clear: the game's cached
-		/// save and system data, the creatures found in the last run's Resources, and the count of
-		/// popups whose objects the reset dropped without their OnDestroy (else the map waits for
-		/// them to close).
-		/// </summary>
-		static void ForgetLastRun()
-		{
-			const BindingFlags Static = BindingFlags.Static | BindingFlags.NonPublic;
-			typeof(Save).GetField("_current", Static).SetValue(null, null);
-			typeof(SystemData).GetField("_current", Static).SetValue(null, null);
-			typeof(Popup).GetField("_popups", Static).SetValue(null, 0);
-			typeof(CreatureMetadata).GetField("_palette", Static).SetValue(null, null);
 		}
 
 		/// <summary>Taps through the open dialogue, a line a tap.</summary>
