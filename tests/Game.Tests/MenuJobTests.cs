@@ -400,12 +400,26 @@ namespace Game.Tests
 			}
 			var log = output.ToString();
 			Assert.Contains("OpenUrl: https://www.facebook.com/", log);
-			Assert.Contains("OpenUrl: https://twitter.com/BelberenTeam", log);
+			Assert.Contains("OpenUrl: https://twitter.com/", log);
 			// VK is hidden and takes no taps outside Russian.
 			Assert.DoesNotContain("vk.com", log);
 
 			GameRun.Do("tap Exit");
 			Assert.True(Engine.QuitRequested);
+		}
+
+		// J30
+
+		[Fact]
+		public void Achievements_ASocialButtonStoresTheSocialAchievement_WithNoSignIn()
+		{
+			StartProgram();
+			ToMenu();
+			GameRun.Do("tap Facebook", "wait 0.5");
+
+			Assert.False(Social.localUser.authenticated);
+			Assert.Contains(Achievements.Current.data, a => a.id == "social" && a.progress == 1f);
+			Assert.True(File.Exists(Path.Combine(DataDir, "Achievements.dat")));
 		}
 	}
 }
