@@ -16,15 +16,9 @@ public class InstantCreatureActor : IBattleSceneActor
 	/// </summary>
 	public CreatureStack creature { get; private set; }
 
-	/// <summary>
-	/// The stack whose turn the extra turn follows.
-	/// </summary>
-	public CreatureStack caller { get; private set; }
-
 	public InstantCreatureActor(CreatureStack creature, CreatureStack current)
 	{
 		this.creature = creature;
-		caller = current;
 		IBattleSceneActor after = current;
 		if (after != null)
 		{

@@ -34,11 +34,6 @@ public class RageButton : PPSpriteButton
 		}
 	}
 
-	public bool isSelected
-	{
-		get { return _isSelected; }
-	}
-
 	public void Enable()
 	{
 		IsEnabled = true;

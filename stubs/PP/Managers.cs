@@ -26,27 +26,12 @@ public class PPSoundManager : GlobalSingletonBehaviour<PPSoundManager>
 	public float soundVolume = 1f;
 
 	[NonSerialized] string _music;
-	[NonSerialized] bool _musicLoop;
 	[NonSerialized] readonly List<string> _played = new List<string>();
 	[NonSerialized] readonly Dictionary<string, int> _requested = new Dictionary<string, int>();
 
 	/// <summary>The music playing (null: none).</summary>
 	public string music {
 		get { return _music; }
-	}
-
-	public bool musicLoop {
-		get { return _musicLoop; }
-	}
-
-	/// <summary>The last sounds played, oldest first.</summary>
-	public List<string> playedSounds {
-		get { return _played; }
-	}
-
-	/// <summary>Sounds held (requested and not released), by alias.</summary>
-	public Dictionary<string, int> requestedSounds {
-		get { return _requested; }
 	}
 
 	public bool isLoading {
@@ -56,7 +41,6 @@ public class PPSoundManager : GlobalSingletonBehaviour<PPSoundManager>
 	public void PlayMusic(string path, bool loop)
 	{
 		_music = path;
-		_musicLoop = loop;
 	}
 
 	public void StopMusic()

@@ -12,16 +12,6 @@ public class PPSpriteAnimationEventInfo
 {
 	public int frame;
 	public string name;
-
-	public PPSpriteAnimationEventInfo()
-	{
-	}
-
-	public PPSpriteAnimationEventInfo(int frame, string name)
-	{
-		this.frame = frame;
-		this.name = name;
-	}
 }
 
 /// <summary>A sprite or animation of a bundle: frames, speed, looping, size and frame events.</summary>

@@ -187,10 +187,6 @@ public class PPTouchLayer
 		_collection = new TouchesCollection(this);
 	}
 
-	internal TouchLayerArea area {
-		get { return _area; }
-	}
-
 	/// <summary>The camera that shows the layer: for an area, the deepest camera that renders its object; else the main camera.</summary>
 	public Camera camera {
 		get {

@@ -129,15 +129,12 @@ public static class PPGizmos
 [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
 public class PPSpritePropertyAttribute : Attribute
 {
-	public readonly string bundleField;
-
 	public PPSpritePropertyAttribute()
 	{
 	}
 
 	public PPSpritePropertyAttribute(string bundleField)
 	{
-		this.bundleField = bundleField;
 	}
 }
 
@@ -157,10 +154,7 @@ public class PPTextAreaAttribute : Attribute
 [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
 public class InstanceOfAttribute : Attribute
 {
-	public readonly Type type;
-
 	public InstanceOfAttribute(Type t)
 	{
-		type = t;
 	}
 }

@@ -13,7 +13,6 @@ public class PPTextMesh : MonoBehaviour
 
 	[NonSerialized] internal PPOpacityController _listedBy;
 	[NonSerialized] TextMesh _textMesh;
-	[NonSerialized] string _key;
 
 	public TextMesh textMesh {
 		get {
@@ -50,21 +49,14 @@ public class PPTextMesh : MonoBehaviour
 		get { return _listedBy != null ? _opacity * _listedBy.effectiveOpacity : _opacity; }
 	}
 
-	/// <summary>The localization key of the text, if it was set by key.</summary>
-	public string localizationKey {
-		get { return _key; }
-	}
-
 	public void SetLocalizedText(string key)
 	{
-		_key = key;
 		text = key == null ? string.Empty : RalteNex.Localization.GetMessage(key);
 	}
 
 	/// <summary>Shows text (the key's message when text is null), wrapped at wrap characters when wrap is above 0.</summary>
 	public void SetLocalizedText(string key, string text, int wrap)
 	{
-		_key = key;
 		var value = text ?? (key == null ? string.Empty : RalteNex.Localization.GetMessage(key));
 		this.text = wrap > 0 ? RalteNex.PPText.WrapRich(value, wrap) : value;
 	}
@@ -212,11 +204,6 @@ public class PPQuadMesh
 
 	public void Adjust(Rect area, Vector2 scale, Vector2 offset, Rect uv)
 	{
-		float x1 = area.xMin * scale.x + offset.x, x2 = area.xMax * scale.x + offset.x;
-		float y1 = area.yMin * scale.y + offset.y, y2 = area.yMax * scale.y + offset.y;
-		_mesh.vertices = new[] { new Vector3(x1, y1, 0f), new Vector3(x1, y2, 0f), new Vector3(x2, y2, 0f), new Vector3(x2, y1, 0f) };
-		_mesh.uv = new[] { new Vector2(uv.xMin, uv.yMin), new Vector2(uv.xMin, uv.yMax), new Vector2(uv.xMax, uv.yMax), new Vector2(uv.xMax, uv.yMin) };
-		_mesh.triangles = new[] { 0, 1, 2, 0, 2, 3 };
 	}
 }
 

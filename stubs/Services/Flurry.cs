@@ -7,11 +7,8 @@ namespace RalteNex.Flurry
 {
 	public class FlurryManager : GlobalSingletonBehaviour<FlurryManager>
 	{
-		private bool _debugLog;
-
 		public void Initialize(string apiKey, bool debugLog)
 		{
-			_debugLog = debugLog;
 			Debug.Log("Analytics: would start Flurry with key " + apiKey);
 		}
 

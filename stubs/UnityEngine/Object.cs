@@ -27,8 +27,6 @@ namespace UnityEngine
 			}
 		}
 
-		public int GetInstanceID() { return _id; }
-
 		static bool IsNull(Object o) { return ReferenceEquals(o, null) || o._destroyed; }
 
 		public static implicit operator bool(Object o) { return !IsNull(o); }
@@ -50,8 +48,6 @@ namespace UnityEngine
 				Engine._destroyQueue.Add(obj);
 			}
 		}
-
-		public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
 
 		public static void DontDestroyOnLoad(Object target)
 		{
@@ -166,10 +162,8 @@ namespace UnityEngine
 		public Component AddComponent(Type type)
 		{
 			foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true)) {
-				foreach (var t in new[] { req.m_Type0, req.m_Type1 }) {
-					if (t != null && GetComponent(t) == null) {
-						AddComponent(t);
-					}
+				if (req.m_Type0 != null && GetComponent(req.m_Type0) == null) {
+					AddComponent(req.m_Type0);
 				}
 			}
 			var c = (Component)Activator.CreateInstance(type, true);
@@ -235,8 +229,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-
 		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
@@ -265,9 +257,7 @@ namespace UnityEngine
 		public Camera camera { get { return GetComponent<Camera>(); } }
 		public Animation animation { get { return GetComponent<Animation>(); } }
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
-		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
 
-		public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
 		public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
 		public T[] GetComponents<T>() { return _gameObject.GetComponents<T>(); }
 		public T GetComponentInChildren<T>() { return _gameObject.GetComponentInChildren<T>(); }
@@ -279,7 +269,6 @@ namespace UnityEngine
 			GameObject.Collect(_gameObject, false, results);
 		}
 
-		public void SendMessage(string methodName) { _gameObject.SendMessage(methodName); }
 		public void SendMessage(string methodName, SendMessageOptions options) { _gameObject.SendMessage(methodName, options); }
 	}
 
@@ -366,13 +355,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void StopCoroutine(Coroutine routine)
-		{
-			if (routine != null) {
-				Engine.Stop(routine);
-			}
-		}
-
 		public void StopCoroutine(string methodName)
 		{
 			foreach (var c in _coroutines.ToArray()) {
@@ -420,8 +402,6 @@ namespace UnityEngine
 			}
 			return current;
 		}
-
-		public void SetParent(Transform newParent) { SetParent(newParent, true); }
 
 		public void SetParent(Transform newParent, bool worldPositionStays)
 		{
@@ -471,14 +451,7 @@ namespace UnityEngine
 			set { rotation = Quaternion.Euler(value.x, value.y, value.z); }
 		}
 
-		public Vector3 localEulerAngles {
-			get { return _localRotation.eulerAngles; }
-			set { _localRotation = Quaternion.Euler(value.x, value.y, value.z); }
-		}
-
 		public Vector3 right { get { return rotation * Vector3.right; } set { rotation = FromTo(Vector3.right, value); } }
-		public Vector3 up { get { return rotation * Vector3.up; } }
-		public Vector3 forward { get { return rotation * Vector3.forward; } }
 
 		static Quaternion FromTo(Vector3 from, Vector3 to)
 		{
@@ -502,7 +475,6 @@ namespace UnityEngine
 
 		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
 		public void Translate(float x, float y, float z, Space relativeTo) { Translate(new Vector3(x, y, z), relativeTo); }
-		public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
 		public void Translate(Vector3 translation, Space relativeTo)
 		{
 			position += relativeTo == Space.World ? translation : TransformDirection(translation);

@@ -2,7 +2,6 @@
 // particles and animations. They keep what is set on them and draw nothing; the camera maps screen
 // points to the world and back for real.
 using System;
-using System.Collections;
 using System.Linq;
 
 namespace UnityEngine
@@ -16,7 +15,6 @@ namespace UnityEngine
 		[SerializeField] int _cullingMask = -1;
 
 		public float orthographicSize { get { return _orthographicSize; } set { _orthographicSize = value; } }
-		public bool orthographic { get { return true; } set { } }
 		public float depth { get { return _depth; } set { _depth = value; } }
 		public int cullingMask { get { return _cullingMask; } set { _cullingMask = value; } }
 
@@ -96,16 +94,11 @@ namespace UnityEngine
 
 	public class Mesh : Object
 	{
-		public Vector3[] vertices { get; set; } = new Vector3[0];
-		public Vector2[] uv { get; set; } = new Vector2[0];
-		public int[] triangles { get; set; } = new int[0];
 		public Color32[] colors32 { get; set; } = new Color32[0];
 	}
 
 	public class Material : Object
 	{
-		readonly System.Collections.Generic.Dictionary<string, float> _floats = new System.Collections.Generic.Dictionary<string, float>();
-
 		public Material() { }
 
 		public Material(Material source)
@@ -113,16 +106,12 @@ namespace UnityEngine
 			name = source.name;
 			color = source.color;
 			mainTexture = source.mainTexture;
-			foreach (var p in source._floats) {
-				_floats[p.Key] = p.Value;
-			}
 		}
 
 		public Color color { get; set; } = Color.white;
 		public Texture mainTexture { get; set; }
 
-		public void SetFloat(string name, float value) { _floats[name] = value; }
-		public float GetFloat(string name) { return _floats.TryGetValue(name, out float v) ? v : 0f; }
+		public void SetFloat(string name, float value) { }
 
 		internal override Object CloneAsset() { return new Material(this); }
 	}
@@ -135,8 +124,6 @@ namespace UnityEngine
 
 	public class Texture : Object
 	{
-		public int width { get; set; }
-		public int height { get; set; }
 		public TextureWrapMode wrapMode { get; set; }
 	}
 
@@ -175,10 +162,6 @@ namespace UnityEngine
 
 		public float emissionRate { get { return _emissionRate; } set { _emissionRate = value; } }
 		public float startSpeed { get { return _startSpeed; } set { _startSpeed = value; } }
-		public float duration { get { return _duration; } set { _duration = value; } }
-		public float startLifetime { get { return _startLifetime; } set { _startLifetime = value; } }
-		public bool loop { get { return _loop; } set { _loop = value; } }
-		public bool playOnAwake { get { return _playOnAwake; } set { _playOnAwake = value; } }
 
 		public void Play()
 		{
@@ -190,13 +173,6 @@ namespace UnityEngine
 		{
 			if (!float.IsNaN(_playedAt) && float.IsNaN(_stoppedAt)) {
 				_stoppedAt = Math.Min(Time.time, _loop ? float.MaxValue : _playedAt + _duration);
-			}
-		}
-
-		public bool isPlaying {
-			get {
-				Begin();
-				return !float.IsNaN(_playedAt) && float.IsNaN(_stoppedAt) && (_loop || Time.time < _playedAt + _duration);
 			}
 		}
 
@@ -220,12 +196,10 @@ namespace UnityEngine
 	}
 
 	/// <summary>A legacy animation: its clip is length seconds long and animates nothing.</summary>
-	public class Animation : Behaviour, IEnumerable
+	public class Animation : Behaviour
 	{
 		[SerializeField] float _length;
 		float _playedAt = float.NaN;
-
-		public float length { get { return _length; } set { _length = value; } }
 
 		public bool Play()
 		{
@@ -239,8 +213,6 @@ namespace UnityEngine
 		public void Stop() { _playedAt = float.NaN; }
 
 		public bool isPlaying { get { return !float.IsNaN(_playedAt) && Time.time < _playedAt + _length; } }
-
-		public IEnumerator GetEnumerator() { return new object[0].GetEnumerator(); }
 	}
 
 	public class Animator : Behaviour

@@ -14,7 +14,6 @@ namespace UnityEngine
 	{
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; }
-		public static float unscaledDeltaTime { get { return Engine.FrameTime; } }
 		public static float realtimeSinceStartup { get; private set; }
 		public static int frameCount { get; private set; }
 		public static float timeScale { get; set; } = 1f;
@@ -81,13 +80,7 @@ namespace UnityEngine
 		}
 
 		public static int touchCount { get { return _touches.Length; } }
-		public static Touch[] touches { get { return (Touch[])_touches.Clone(); } }
 		public static Touch GetTouch(int index) { return _touches[index]; }
-
-		public static Vector3 mousePosition { get { return _position; } }
-		public static bool GetMouseButton(int button) { return button == 0 && _isDown; }
-		public static bool GetMouseButtonDown(int button) { return button == 0 && _isDown && !_wasDown; }
-		public static bool GetMouseButtonUp(int button) { return button == 0 && !_isDown && _wasDown; }
 	}
 
 	public enum LogType
@@ -105,9 +98,7 @@ namespace UnityEngine
 		public static void Log(object message) { Console.WriteLine(message); }
 		public static void Log(object message, Object context) { Console.WriteLine(message); }
 		public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message) { Console.WriteLine("Error: " + message); }
-		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogException(Exception exception) { Console.WriteLine("Exception: " + exception); }
 	}
 
@@ -137,7 +128,6 @@ namespace UnityEngine
 
 		internal static void Forget() { _values = null; }
 
-		public static bool HasKey(string key) { return values.ContainsKey(key); }
 		public static void DeleteKey(string key) { values.Remove(key); }
 
 		public static int GetInt(string key) { return GetInt(key, 0); }
@@ -192,8 +182,6 @@ namespace UnityEngine
 			return asset;
 		}
 
-		public static T Load<T>(string path) where T : Object { return Load(path) as T; }
-
 		public static Object[] LoadAll(string path, Type systemTypeInstance)
 		{
 			string prefix = path.TrimEnd('/') + "/";
@@ -219,7 +207,6 @@ namespace UnityEngine
 
 		public static string loadedLevelName { get { return _loadedLevelName; } }
 		public static int loadedLevel { get { return Engine.SceneIndex(_loadedLevelName); } }
-		public static bool isPlaying { get { return true; } }
 		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
 
 		public static void LoadLevel(string name) { Engine.RequestScene(name); }
@@ -267,8 +254,6 @@ namespace UnityEngine
 			Screen.height = height;
 			fullScreen = fullscreen;
 		}
-
-		public static void SetResolution(int width, int height, bool fullscreen) { SetResolution(width, height, fullscreen, 0); }
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]
@@ -281,14 +266,8 @@ namespace UnityEngine
 	public sealed class RequireComponent : Attribute
 	{
 		public Type m_Type0;
-		public Type m_Type1;
 
 		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2)
-		{
-			m_Type0 = requiredComponent;
-			m_Type1 = requiredComponent2;
-		}
 	}
 
 	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
@@ -296,14 +275,7 @@ namespace UnityEngine
 
 	public sealed class RangeAttribute : PropertyAttribute
 	{
-		public readonly float min;
-		public readonly float max;
-
-		public RangeAttribute(float min, float max)
-		{
-			this.min = min;
-			this.max = max;
-		}
+		public RangeAttribute(float min, float max) { }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
