@@ -2,7 +2,6 @@
 // web addresses). Saves go to GAME_DATA_DIR, by default data/ under the working folder; an
 // address is printed, never opened.
 using System;
-using System.IO;
 
 namespace RalteNex
 {
@@ -13,16 +12,7 @@ namespace RalteNex
 		/// </summary>
 		public static string saveDataDirectory
 		{
-			get
-			{
-				var dir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
-				if (string.IsNullOrEmpty(dir))
-				{
-					dir = Path.Combine(Directory.GetCurrentDirectory(), "data");
-				}
-				Directory.CreateDirectory(dir);
-				return dir;
-			}
+			get { return UnityEngine.Engine.DataDirectory; }
 		}
 
 		/// <summary>
