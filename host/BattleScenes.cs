@@ -1,9 +1,8 @@
 // The engine's part of the battle scenes and their prefabs (see Scenes.cs): the mission scenes
 // b2_mission1..5 (a BattleSceneBuilder with the battle scene prefab, a Field, the two armies and the
-// placeables; missions 1-4 also hold their Book 2 battle tutorial), the creatures of
+// placeables; missions 1-4 also hold their battle tutorial), the creatures of
 // Resources/Creatures, the hero spells of Book 2/Spells, the spells popup and the coins indicator.
 using System;
-using System.Reflection;
 using Braveland.Book2;
 using UnityEngine;
 
@@ -95,7 +94,6 @@ namespace Host
 			// The hero's followers (WorldMapScript: Neophyte, ArcherIce joins).
 			new CreatureData { name = "Neophyte", hp = 12, initiative = 5, speed = 3, pdef = 0, mdef = 0, min = 2, max = 3, leadership = 20, cost = 20, level = 1 },
 			new CreatureData { name = "ArcherIce", hp = 8, initiative = 6, speed = 2, pdef = 0, mdef = 10, min = 2, max = 3, leadership = 25, cost = 30, level = 1, shooter = true, range = 20 },
-			new CreatureData { name = "Smith", hp = 20, initiative = 4, speed = 3, pdef = 10, mdef = 0, min = 3, max = 5, leadership = 40, cost = 50, level = 2 },
 			// The tutorials' enemies.
 			new CreatureData { name = "Goblin", hp = 6, initiative = 4, speed = 4, pdef = 0, mdef = 0, min = 1, max = 2, leadership = 10, cost = 10, level = 1 },
 			new CreatureData { name = "Wolf", hp = 10, initiative = 7, speed = 4, pdef = 0, mdef = 0, min = 2, max = 3, leadership = 15, cost = 15, level = 1 },
@@ -201,7 +199,7 @@ namespace Host
 				spell.minDamageFactor = 0.05f;
 				spell.maxDamageFactor = 0.1f;
 				spell.wisdomBonus = 0.1f;
-				Set(spell, "rageCost", 3);
+				Scenes.SetField(spell, "rageCost", 3);
 				return go;
 			});
 		}
@@ -227,8 +225,7 @@ namespace Host
 		static Battle BuildBattle()
 		{
 			Scenes.MakeCamera("WorldCamera", cullingMask: 1 << 0);
-			var ui = Scenes.MakeCamera("UICamera", cullingMask: 1 << UILayer, depth: 1f);
-			ui.gameObject.tag = "Untagged";
+			Scenes.MakeCamera("UICamera", cullingMask: 1 << UILayer, depth: 1f);
 			var b = new Battle();
 			b.field = BuildField();
 			var left = Scenes.Make("LeftArmy");
@@ -255,8 +252,7 @@ namespace Host
 		static Field BuildField()
 		{
 			var go = Scenes.Make("Field", null, 0f, FieldY);
-			var prototype = Scenes.Make("TilePrototype", go.transform);
-			prototype.AddComponent<PPSprite>().startSprite = "tile";
+			var prototype = Scenes.Sprite("TilePrototype", go.transform, "tile").gameObject;
 			prototype.SetActive(false);
 			var field = go.AddComponent<Field>();
 			field.tilePrototype = prototype;
@@ -291,11 +287,10 @@ namespace Host
 
 		static Chest Chest(Battle b, int c, int y, int gold)
 		{
-			var go = Scenes.Make("Chest", b.placeables);
-			go.transform.position = TilePosition(b.field, c, y);
-			var chest = go.AddComponent<Chest>();
-			chest.sprite = go.AddComponent<PPSprite>();
-			chest.sprite.startSprite = "chest";
+			var sprite = Scenes.Sprite("Chest", b.placeables, "chest");
+			sprite.transform.position = TilePosition(b.field, c, y);
+			var chest = sprite.gameObject.AddComponent<Chest>();
+			chest.sprite = sprite;
 			chest.openedAnimation = "chest_opened";
 			chest.visualHeight = 60f;
 			chest.rewards = new[] { new BattleReward { gold = gold } };
@@ -368,7 +363,6 @@ namespace Host
 			}
 			scene.preloadSpriteBundles = new PPSpriteBundle[0];
 			scene.preloadSounds = new string[0];
-			SetLayer(ui.transform, UILayer);
 			return root;
 		}
 
@@ -503,7 +497,7 @@ namespace Host
 			var back = go.AddComponent<PPSprite>();
 			back.startSprite = "battle_end";
 			var p = go.AddComponent<BattleEndPopup>();
-			Set(p, "opacityController", go.AddComponent<PPOpacityController>());
+			Scenes.SetField(p, "opacityController", go.AddComponent<PPOpacityController>());
 			p.bundleFor5 = new PPSpriteBundle { name = "battle_end_5" };
 			p.bundleFor7 = new PPSpriteBundle { name = "battle_end_7" };
 			p.okButton = SpriteButton<PPSpriteButton>("OK", t, 0f, -200f, "button_ok");
@@ -550,7 +544,7 @@ namespace Host
 			var t = go.transform;
 			go.AddComponent<PPSprite>().startSprite = "unit_info";
 			var p = go.AddComponent<T>();
-			Set(p, "opacityController", go.AddComponent<PPOpacityController>());
+			Scenes.SetField(p, "opacityController", go.AddComponent<PPOpacityController>());
 			p.okButton = SpriteButton<PPSpriteButton>("OK", t, 0f, -200f, "button_ok");
 			p.titleText = Mesh("Title", t, 0f, 200f);
 			p.descriptionText = Scenes.Text("Description", t, "", 0f, 60f);
@@ -576,11 +570,11 @@ namespace Host
 			var t = go.transform;
 			go.AddComponent<PPSprite>().startSprite = "info";
 			var p = go.AddComponent<InfoPopup>();
-			Set(p, "opacityController", go.AddComponent<PPOpacityController>());
-			Set(p, "_okButton", SpriteButton<PPSpriteButton>("OK", t, 0f, -200f, "button_ok"));
-			Set(p, "_title", Mesh("Title", t, 0f, 200f));
-			Set(p, "_description", Scenes.Text("Description", t));
-			Set(p, "_image", Scenes.Sprite("Image", t, null, -200f, 100f));
+			Scenes.SetField(p, "opacityController", go.AddComponent<PPOpacityController>());
+			Scenes.SetField(p, "_okButton", SpriteButton<PPSpriteButton>("OK", t, 0f, -200f, "button_ok"));
+			Scenes.SetField(p, "_title", Mesh("Title", t, 0f, 200f));
+			Scenes.SetField(p, "_description", Scenes.Text("Description", t));
+			Scenes.SetField(p, "_image", Scenes.Sprite("Image", t, null, -200f, 100f));
 			go.SetActive(false);
 			return p;
 		}
@@ -594,19 +588,19 @@ namespace Host
 			var m = go.AddComponent<T>();
 			m.opacityController = go.AddComponent<PPOpacityController>();
 			var text = Scenes.Text("Text", go.transform, "", -150f, 80f);
-			Set(m, "textMesh", text);
+			Scenes.SetField(m, "textMesh", text);
 			if (m is BattleTutorialMessageCorner) {
-				Set(m, "transforms", new[] { text.transform });
+				Scenes.SetField(m, "transforms", new[] { text.transform });
 			}
 			if (m is BattleTutorialMessageArrow) {
 				var arrow = Scenes.Sprite("Arrow", go.transform, "tutorial_arrow");
 				arrow.scale = new Vector2(1f, 1f);
-				Set(m, "arrow", arrow);
+				Scenes.SetField(m, "arrow", arrow);
 				var pulse = arrow.gameObject.AddComponent<PositionPulse>();
 				pulse.target = arrow.transform;
 				pulse.offset = new Vector3(0f, 10f, 0f);
 				pulse.period = 0.5f;
-				Set(m, "arrowPulse", pulse);
+				Scenes.SetField(m, "arrowPulse", pulse);
 			}
 			go.SetActive(false);
 			return m;
@@ -620,25 +614,26 @@ namespace Host
 			var t = go.transform;
 			go.AddComponent<PPSprite>().startSprite = "spells_popup";
 			var p = go.AddComponent<WizardSpellsPopup>();
-			Set(p, "opacityController", go.AddComponent<PPOpacityController>());
-			Set(p, "_closeButton", SpriteButton<PPSpriteButton>("Close", t, 300f, 200f, "button_close"));
-			Set(p, "_rageValue", Mesh("Mana", t, 0f, 200f));
+			Scenes.SetField(p, "opacityController", go.AddComponent<PPOpacityController>());
+			Scenes.SetField(p, "_closeButton", SpriteButton<PPSpriteButton>("Close", t, 300f, 200f, "button_close"));
+			Scenes.SetField(p, "_rageValue", Mesh("Mana", t, 0f, 200f));
 			// The slots, by the class name each one shows (Ice, Fire, Nature spells).
 			var container = Scenes.Make("Spells", t);
 			string[] slots = { "Wizard.IceArrow", "Wizard.IceShield", "Wizard.IceTrap", "Wizard.FireRain", "Wizard.FireInfernal", "Wizard.FireArmorBreak", "Wizard.NatureConcentration", "Wizard.NatureResurrection", "Wizard.NatureSpeed", "Wizard.NatureDispell" };
 			for (int i = 0; i < slots.Length; ++i) {
 				Scenes.Make(slots[i], container.transform, -300f + (i % 5) * 150f, 80f - (i / 5) * 160f);
 			}
-			Set(p, "_spellContainer", container.transform);
+			Scenes.SetField(p, "_spellContainer", container.transform);
 			// The slot prototypes are prefab assets of their own: the popup copies them into its slots.
-			Set(p, "_spellLockedPrototype", Asset("SpellLocked", () => {
+			Scenes.SetField(p, "_spellLockedPrototype", Asset("SpellLocked", () => {
 				var locked = new GameObject("Locked");
 				locked.layer = UILayer;
 				locked.AddComponent<PPSprite>().startSprite = "spell_locked";
 				return locked;
 			}).GetComponent<PPSprite>());
-			Set(p, "_spellPrototype", Asset("SpellSlot", () => {
+			Scenes.SetField(p, "_spellPrototype", Asset("SpellSlot", () => {
 				var spell = new GameObject("Spell");
+				spell.layer = UILayer;
 				var s = spell.AddComponent<WizardSpellsPopupSpell>();
 				s.opacityController = spell.AddComponent<PPOpacityController>();
 				s.cost = Mesh("Cost", spell.transform, 0f, -50f);
@@ -647,10 +642,8 @@ namespace Host
 				s.button.ComponentReference = s;
 				s.helpButton = SpriteButton<PPSpriteButton>("Help", spell.transform, 50f, 50f, "help_icon", 30f, 30f);
 				s.helpButton.ComponentReference = s;
-				SetLayer(spell.transform, UILayer);
 				return spell;
 			}).GetComponent<WizardSpellsPopupSpell>());
-			SetLayer(t, UILayer);
 			return go;
 		}
 
@@ -664,27 +657,6 @@ namespace Host
 			var path = "Host/Battle/" + name;
 			Scenes.Prefab(path, build);
 			return (GameObject)Resources.Load(path);
-		}
-
-		/// <summary>Sets an inspector field that the class keeps protected or private.</summary>
-		static void Set(object target, string field, object value)
-		{
-			for (var type = target.GetType(); type != null; type = type.BaseType) {
-				var f = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (f != null) {
-					f.SetValue(target, value);
-					return;
-				}
-			}
-			throw new ArgumentException(target.GetType().Name + " has no field " + field);
-		}
-
-		static void SetLayer(Transform t, int layer)
-		{
-			t.gameObject.layer = layer;
-			for (int i = 0; i < t.childCount; ++i) {
-				SetLayer(t.GetChild(i), layer);
-			}
 		}
 
 		#endregion

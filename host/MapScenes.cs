@@ -3,7 +3,6 @@
 // inspector fields point to, built from the game's real classes with blank art.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Braveland.Book2.UI;
 using UnityEngine;
 
@@ -24,8 +23,8 @@ namespace Host
 
 		static void BuildWorldMap()
 		{
-			var worldCamera = Scenes.MakeCamera("WorldCamera", Scenes.ScreenHalfHeight, 1 << 0, 0f);
-			var uiCamera = Scenes.MakeCamera("UICamera", Scenes.ScreenHalfHeight, 1 << UILayer, 1f);
+			var worldCamera = Scenes.MakeCamera("WorldCamera", cullingMask: 1 << 0);
+			Scenes.MakeCamera("UICamera", cullingMask: 1 << UILayer, depth: 1f);
 
 			// Prefabs that the map's fields point to lie in an inactive holder: each is an active
 			// object there, so a copy made by Instantiate is live at once, as a prefab's is.
@@ -55,8 +54,7 @@ namespace Host
 			view.limitVisibleArea = true;
 			view.nodeVisibleRadius = 350f;
 
-			var heroObject = Scenes.Make("Hero", viewObject.transform);
-			heroObject.AddComponent<PPSprite>();
+			var heroObject = Scenes.Sprite("Hero", viewObject.transform, null).gameObject;
 			var hero = heroObject.AddComponent<WorldMapHero>();
 			hero.idleAnimation = "hero_idle";
 			hero.walkAnimation = "hero_walk";
@@ -75,10 +73,6 @@ namespace Host
 			builder.nodes = nodes.transform;
 
 			BuildHud(map);
-			// The developers' panel is part of the scene and removes itself on wake.
-			var debug = Scenes.Make("DebugPanel");
-			debug.layer = UILayer;
-			debug.AddComponent<WorldMapDebugPanel>().uiCamera = uiCamera;
 			BuildPrototypes(map, prototypes.transform);
 		}
 
@@ -165,13 +159,10 @@ namespace Host
 
 		static Node MakeNode(Transform parent, PPSpriteBundle objs, string name, float x, float y, bool enabled)
 		{
-			var go = Scenes.Make(name, parent, x, y);
-			var sprite = go.AddComponent<PPSprite>();
-			sprite.spriteBundle = objs;
-			var button = go.AddComponent<PPSpriteButton>();
-			button.visual = sprite;
-			button.TouchArea = new Rect(-40f, -30f, 80f, 60f);
-			var node = go.AddComponent<Node>();
+			var button = Scenes.Button<PPSpriteButton>(name, parent, x, y, 80f, 60f);
+			button.visual = button.gameObject.AddComponent<PPSprite>();
+			button.visual.spriteBundle = objs;
+			var node = button.gameObject.AddComponent<Node>();
 			node.startEnabled = enabled;
 			node.availableInDemo = true;
 			node.connections = new Node[0];
@@ -292,9 +283,9 @@ namespace Host
 			go.AddComponent<PPSprite>().startSprite = "tutorial_box";
 			var message = go.AddComponent<T>();
 			message.opacityController = fade;
-			SetField(message, "textMesh", Scenes.Text("Text", go.transform));
+			Scenes.SetField(message, "textMesh", Scenes.Text("Text", go.transform));
 			if (message is BattleTutorialMessageCorner) {
-				SetField(message, "transforms", new Transform[0]);
+				Scenes.SetField(message, "transforms", new Transform[0]);
 			}
 			if (message is BattleTutorialMessageArrow) {
 				var arrow = Scenes.Sprite("Arrow", go.transform, "tutorial_arrow", 0f, -60f);
@@ -302,8 +293,8 @@ namespace Host
 				pulse.target = arrow.transform;
 				pulse.offset = new Vector3(0f, -10f, 0f);
 				pulse.period = 1f;
-				SetField(message, "arrow", arrow);
-				SetField(message, "arrowPulse", pulse);
+				Scenes.SetField(message, "arrow", arrow);
+				Scenes.SetField(message, "arrowPulse", pulse);
 			}
 			FinishPopup(go);
 			return message;
@@ -311,7 +302,7 @@ namespace Host
 
 		static Braveland.Book2.UI.HeroPopup BuildHeroPopup(Transform holder)
 		{
-			var go = PopupObject("HeroPopup", holder, "popup_back");
+			var go = PopupObject("HeroPopup", holder);
 			var popup = go.AddComponent<Braveland.Book2.UI.HeroPopup>();
 			popup.level = Scenes.Text("Level", go.transform, "", -300f, 200f).textMesh;
 			popup.xp = Scenes.Text("XP", go.transform, "", -150f, 200f).textMesh;
@@ -363,7 +354,7 @@ namespace Host
 
 		static Braveland.Book2.UI.HeroItemsPopup BuildHeroItemsPopup(Transform holder)
 		{
-			var go = PopupObject("HeroItemsPopup", holder, "popup_back");
+			var go = PopupObject("HeroItemsPopup", holder);
 			var popup = go.AddComponent<Braveland.Book2.UI.HeroItemsPopup>();
 			popup.itemsContainer = Scenes.Make("Items", go.transform, -150f, 150f).transform;
 			popup.columns = 2;
@@ -417,7 +408,7 @@ namespace Host
 
 		static Braveland.Book2.UI.ArmyPopup BuildArmyPopup(Transform holder, BattleTutorialMessageArrow tutorialMessage)
 		{
-			var go = PopupObject("ArmyPopup", holder, "popup_back");
+			var go = PopupObject("ArmyPopup", holder);
 			var popup = go.AddComponent<Braveland.Book2.UI.ArmyPopup>();
 			popup.tutorialMessagePrototype = tutorialMessage;
 			popup.starCount = Scenes.Text("Stars", go.transform, "", 300f, 200f).textMesh;
@@ -477,7 +468,7 @@ namespace Host
 		/// <summary>The skill tree: a place for each skill of the tables, named by its id.</summary>
 		static Braveland.Book2.UI.SkillsPopup BuildSkillsPopup(Transform holder)
 		{
-			var go = PopupObject("SkillsPopup", holder, "popup_back");
+			var go = PopupObject("SkillsPopup", holder);
 			var popup = go.AddComponent<Braveland.Book2.UI.SkillsPopup>();
 			popup.slotsContainer = Scenes.Make("Skills", go.transform).transform;
 			var skills = Braveland.Book2.GameData.Tables.Skills;
@@ -553,11 +544,11 @@ namespace Host
 			area.TouchArea = new Rect(-150f, -80f, 300f, 160f);
 			var content = Scenes.Make("Content", go.transform).transform;
 			tooltip.textMesh.transform.parent = content;
-			SetField(tooltip, "layer", area);
-			SetField(tooltip, "content", content);
-			SetField(tooltip, "titleText", Scenes.Text("Title", content, "", 0f, 60f));
-			SetField(tooltip, "costText", Scenes.Text("Cost", content, "", 120f, 60f));
-			SetField(tooltip, "messageText", Scenes.Text("Message", content, "", 0f, -40f));
+			Scenes.SetField(tooltip, "layer", area);
+			Scenes.SetField(tooltip, "content", content);
+			Scenes.SetField(tooltip, "titleText", Scenes.Text("Title", content, "", 0f, 60f));
+			Scenes.SetField(tooltip, "costText", Scenes.Text("Cost", content, "", 120f, 60f));
+			Scenes.SetField(tooltip, "messageText", Scenes.Text("Message", content, "", 0f, -40f));
 			tooltip.button = SpriteButton("Learn", content, 0f, -60f, "button_learn", 120f, 50f);
 			tooltip.button.gameObject.AddComponent<PPOpacityController>();
 			FinishPopup(go);
@@ -566,7 +557,7 @@ namespace Host
 
 		static Braveland.Book2.UI.LevelUpPopup BuildLevelUpPopup(Transform holder, Popup skills)
 		{
-			var go = PopupObject("LevelUpPopup", holder, "popup_back");
+			var go = PopupObject("LevelUpPopup", holder);
 			var popup = go.AddComponent<Braveland.Book2.UI.LevelUpPopup>();
 			popup.level = Scenes.Text("Level", go.transform, "", 0f, 120f).textMesh;
 			popup.leadership = Scenes.Text("Leadership", go.transform, "", 0f, 40f).textMesh;
@@ -656,7 +647,7 @@ namespace Host
 
 		static RewardPopup BuildRewardPopup(Transform holder)
 		{
-			var go = PopupObject("RewardPopup", holder, "popup_back");
+			var go = PopupObject("RewardPopup", holder);
 			var popup = go.AddComponent<RewardPopup>();
 			popup.text = Scenes.Text("Text", go.transform, "", 0f, 110f).textMesh;
 			popup.image = Scenes.Sprite("Image", go.transform, null, 0f, 0f);
@@ -673,13 +664,13 @@ namespace Host
 
 		static T BuildInfoPopup<T>(string name, Transform holder) where T : InfoPopup
 		{
-			var go = PopupObject(name, holder, "popup_back");
+			var go = PopupObject(name, holder);
 			var popup = go.AddComponent<T>();
-			SetField(popup, "_title", Scenes.Text("Title", go.transform, "", 0f, 130f).textMesh);
-			SetField(popup, "_image", Scenes.Sprite("Image", go.transform, null, -130f, 20f));
-			SetField(popup, "_description", Scenes.Text("Description", go.transform, "", 60f, 20f));
-			SetField(popup, "_comment", Scenes.Text("Comment", go.transform, "", 0f, -70f));
-			SetField(popup, "_okButton", SpriteButton("OK", go.transform, 0f, -130f, "button_ok", 140f, 60f));
+			Scenes.SetField(popup, "_title", Scenes.Text("Title", go.transform, "", 0f, 130f).textMesh);
+			Scenes.SetField(popup, "_image", Scenes.Sprite("Image", go.transform, null, -130f, 20f));
+			Scenes.SetField(popup, "_description", Scenes.Text("Description", go.transform, "", 60f, 20f));
+			Scenes.SetField(popup, "_comment", Scenes.Text("Comment", go.transform, "", 0f, -70f));
+			Scenes.SetField(popup, "_okButton", SpriteButton("OK", go.transform, 0f, -130f, "button_ok", 140f, 60f));
 			return popup;
 		}
 
@@ -687,9 +678,9 @@ namespace Host
 		{
 			var popup = BuildInfoPopup<ItemInfoPopup>("ItemInfoPopup", holder);
 			var go = popup.gameObject;
-			SetField(popup, "_attributes", Scenes.Make("Attributes", go.transform, 0f, -80f).transform);
-			SetField(popup, "_attributeSpacing", 90f);
-			SetField(popup, "_attributePrototype", BuildAttribute(holder));
+			Scenes.SetField(popup, "_attributes", Scenes.Make("Attributes", go.transform, 0f, -80f).transform);
+			Scenes.SetField(popup, "_attributeSpacing", 90f);
+			Scenes.SetField(popup, "_attributePrototype", BuildAttribute(holder));
 			FinishPopup(go);
 			return popup;
 		}
@@ -710,7 +701,7 @@ namespace Host
 
 		static UnitInfoShortPopup BuildUnitInfoPopup(Transform holder)
 		{
-			var go = PopupObject("UnitInfoShortPopup", holder, "popup_back");
+			var go = PopupObject("UnitInfoShortPopup", holder);
 			var popup = go.AddComponent<UnitInfoShortPopup>();
 			popup.titleText = Scenes.Text("Title", go.transform, "", 0f, 130f).textMesh;
 			popup.image = Scenes.Sprite("Image", go.transform, null, -130f, 20f);
@@ -723,7 +714,7 @@ namespace Host
 
 		static BuyGamePopup BuildBuyGamePopup(Transform holder)
 		{
-			var go = PopupObject("BuyGamePopup", holder, "popup_back");
+			var go = PopupObject("BuyGamePopup", holder);
 			var popup = go.AddComponent<BuyGamePopup>();
 			Scenes.Text("Title", go.transform, "Full version", 0f, 120f);
 			Scenes.Text("Text", go.transform, "This land lies outside the demo.\nBuy the full game to travel on.", 0f, 40f);
@@ -738,7 +729,7 @@ namespace Host
 		/// <summary>The in-game settings (the map's and the battle's): sound, difficulty, the main menu.</summary>
 		static GameObject BuildSettingsPopup()
 		{
-			var go = PopupObject("SettingsPopup", null, "popup_back");
+			var go = PopupObject("SettingsPopup", null);
 			var popup = go.AddComponent<SettingsPopup>();
 			Scenes.Text("Title", go.transform, "Settings", 0f, 200f);
 			popup.volumeButton = SpriteButton("Volume", go.transform, 0f, 120f, "button_sound", 240f, 60f);
@@ -757,40 +748,21 @@ namespace Host
 			popup.menuButton = SpriteButton("MainMenu", go.transform, 0f, -90f, "button_menu", 240f, 60f);
 			popup.closeButton = SpriteButton("Close", go.transform, 0f, -190f, "button_ok", 140f, 60f);
 			FinishPopup(go);
-			popup.volumePopup = BuildVolumePopup();
+			// The music and sound switches: the main menu's prefab.
+			popup.volumePopup = ((GameObject)Resources.Load(MenuScenes.VolumePopupPath)).GetComponent<SettingsVolumePopup>();
 			return go;
-		}
-
-		/// <summary>The music and sound switches (a prefab of its own that the settings open).</summary>
-		static SettingsVolumePopup BuildVolumePopup()
-		{
-			var go = PopupObject("SettingsVolumePopup", null, "popup_back");
-			var popup = go.AddComponent<SettingsVolumePopup>();
-			popup.musicButton = SpriteButton("Music", go.transform, -120f, 40f, "button_music", 180f, 60f);
-			popup.soundButton = SpriteButton("Sounds", go.transform, 120f, 40f, "button_sounds", 180f, 60f);
-			var musicOn = Scenes.Make("On", popup.musicButton.transform, 0f, -45f);
-			popup.musicOnMark = musicOn.AddComponent<PPOpacityController>();
-			Scenes.Sprite("Sprite", musicOn.transform, "mark_on");
-			var soundOn = Scenes.Make("On", popup.soundButton.transform, 0f, -45f);
-			popup.soundOnMark = soundOn.AddComponent<PPOpacityController>();
-			Scenes.Sprite("Sprite", soundOn.transform, "mark_on");
-			popup.closeButton = SpriteButton("Close", go.transform, 0f, -120f, "button_ok", 140f, 60f);
-			FinishPopup(go);
-			return popup;
 		}
 
 		// Helpers
 
 		/// <summary>A popup's root on the UI layer, with its background sprite and its opacity controller.</summary>
-		static GameObject PopupObject(string name, Transform holder, string background)
+		static GameObject PopupObject(string name, Transform holder)
 		{
 			var go = Scenes.Make(name, holder);
 			// Before the children are made, so that they take the layer.
 			go.layer = UILayer;
 			go.AddComponent<PPOpacityController>();
-			if (background != null) {
-				go.AddComponent<PPSprite>().startSprite = background;
-			}
+			go.AddComponent<PPSprite>().startSprite = "popup_back";
 			return go;
 		}
 
@@ -801,14 +773,14 @@ namespace Host
 		static void FinishPopup(GameObject go)
 		{
 			var controller = go.GetComponent<PPOpacityController>();
-			Link(go.transform, controller, controller);
+			Link(go.transform, controller);
 			var popup = go.GetComponent<Popup>();
 			if (popup != null) {
-				SetField(popup, "opacityController", controller);
+				Scenes.SetField(popup, "opacityController", controller);
 			}
 		}
 
-		static void Link(Transform t, PPOpacityController controller, PPOpacityController root)
+		static void Link(Transform t, PPOpacityController controller)
 		{
 			var own = t.GetComponent<PPOpacityController>();
 			if (own != null && own != controller) {
@@ -831,7 +803,7 @@ namespace Host
 				controller.controllables = list.ToArray();
 			}
 			foreach (Transform child in t) {
-				Link(child, controller, root);
+				Link(child, controller);
 			}
 		}
 
@@ -845,19 +817,6 @@ namespace Host
 				button.visual = visual;
 			}
 			return button;
-		}
-
-		/// <summary>Sets an inspector field that the class keeps protected or private ([SerializeField]).</summary>
-		static void SetField(object target, string name, object value)
-		{
-			for (var t = target.GetType(); t != null; t = t.BaseType) {
-				var f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (f != null) {
-					f.SetValue(target, value);
-					return;
-				}
-			}
-			throw new MissingFieldException(target.GetType().Name, name);
 		}
 	}
 }

@@ -5,7 +5,6 @@
 // blank art.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using RalteNex;
 using UnityEngine;
 
@@ -23,7 +22,7 @@ namespace Host
 
 		// Prefabs that scene fields point to (not loaded by path by the game).
 		const string SettingsPopupPath = "Host/Menu/MainMenuSettingsPopup";
-		const string VolumePopupPath = "Host/Menu/SettingsVolumePopup";
+		internal const string VolumePopupPath = "Host/Menu/SettingsVolumePopup";
 		const string ChatPath = "Host/Menu/ChatComics";
 		const string ChatMessagePath = "Host/Menu/ChatComicsMessage";
 
@@ -88,13 +87,8 @@ namespace Host
 
 		static GameObject LoaderCamera(string name)
 		{
-			var go = new GameObject(name);
+			var go = Scenes.MakeCamera(name, cullingMask: 1 << LoaderLayer, depth: LoaderCameraDepth).gameObject;
 			go.layer = LoaderLayer;
-			go.transform.position = new Vector3(0f, 0f, -100f);
-			var camera = go.AddComponent<Camera>();
-			camera.orthographicSize = Scenes.ScreenHalfHeight;
-			camera.cullingMask = 1 << LoaderLayer;
-			camera.depth = LoaderCameraDepth;
 			return go;
 		}
 
@@ -188,10 +182,9 @@ namespace Host
 			Scenes.Text("Title", go.transform, L("MainMenu.ChooseSlot"), 0f, 250f);
 			slots.slots = new MainMenuSlot[Braveland.GameData.Save.SlotCount];
 			for (int i = 0; i < slots.slots.Length; ++i) {
-				var slotObject = Scenes.Make("Slot" + (i + 1), go.transform, -40f, 140f - 130f * i);
-				var sprite = slotObject.AddComponent<PPSprite>();
+				var sprite = Scenes.Sprite("Slot" + (i + 1), go.transform, "slot", -40f, 140f - 130f * i);
 				sprite.spriteBundle = art;
-				sprite.startSprite = "slot";
+				var slotObject = sprite.gameObject;
 				var slot = slots.slots[i] = slotObject.AddComponent<MainMenuSlot>();
 				slot.index = i;
 				slot.button = slotObject.AddComponent<PPSpriteButton>();
@@ -341,9 +334,9 @@ namespace Host
 			var go = PopupObject("PromptPopup");
 			var popup = go.AddComponent<PromptPopup>();
 			var message = Scenes.Text("Message", go.transform, "", 0f, 60f, -1f);
-			SetField(popup, "_messageLabel", message.textMesh);
-			SetField(popup, "_yesButton", LabelButton("Yes", go.transform, -120f, -110f, "Popups.Yes", null));
-			SetField(popup, "_noButton", LabelButton("No", go.transform, 120f, -110f, "Popups.No", null));
+			Scenes.SetField(popup, "_messageLabel", message.textMesh);
+			Scenes.SetField(popup, "_yesButton", LabelButton("Yes", go.transform, -120f, -110f, "Popups.Yes", null));
+			Scenes.SetField(popup, "_noButton", LabelButton("No", go.transform, 120f, -110f, "Popups.No", null));
 			return FinishPopup(go);
 		}
 
@@ -352,8 +345,8 @@ namespace Host
 			var go = PopupObject("AlertPopup");
 			var popup = go.AddComponent<AlertPopup>();
 			var message = Scenes.Text("Message", go.transform, "", 0f, 60f, -1f);
-			SetField(popup, "_messageLabel", message.textMesh);
-			SetField(popup, "_okButton", LabelButton("OK", go.transform, 0f, -110f, "Popups.OK", null));
+			Scenes.SetField(popup, "_messageLabel", message.textMesh);
+			Scenes.SetField(popup, "_okButton", LabelButton("OK", go.transform, 0f, -110f, "Popups.OK", null));
 			return FinishPopup(go);
 		}
 
@@ -369,8 +362,8 @@ namespace Host
 			Scenes.Text("Tester1", qa.transform, "Tester One");
 			Scenes.Text("Tester2", qa.transform, "Tester Two");
 			Scenes.Text("Tester3", qa.transform, "Tester Three");
-			SetField(popup, "_qaContainer", qa.transform);
-			SetField(popup, "_closeButton", SpriteButton("Close", go.transform, 260f, 170f, "button_close", null, 70f, 70f));
+			Scenes.SetField(popup, "_qaContainer", qa.transform);
+			Scenes.SetField(popup, "_closeButton", SpriteButton("Close", go.transform, 260f, 170f, "button_close", null, 70f, 70f));
 			// The testers' names get their own controllers from the popup (one shows at a time).
 			return FinishPopup(go, qa.transform);
 		}
@@ -381,13 +374,13 @@ namespace Host
 			var go = PopupObject("MainMenuSettingsPopup");
 			var popup = go.AddComponent<MainMenuSettingsPopup>();
 			Scenes.Text("Title", go.transform, L("Settings.Title"), 0f, 160f, -1f);
-			SetField(popup, "_volumeButton", LabelButton("Volume", go.transform, 0f, 70f, "Settings.Volume", null));
+			Scenes.SetField(popup, "_volumeButton", LabelButton("Volume", go.transform, 0f, 70f, "Settings.Volume", null));
 			var games = LabelButton("GooglePlay", go.transform, 0f, -20f, "Settings.SignIn", null);
 			games.IsEnabled = false;
-			SetField(popup, "_difficultyButton", games);
-			SetField(popup, "_creditsButton", LabelButton("Credits", go.transform, 0f, -110f, "Settings.Credits", null));
-			SetField(popup, "_closeButton", SpriteButton("Close", go.transform, 260f, 170f, "button_close", null, 70f, 70f));
-			SetField(popup, "_volumePopup", ((GameObject)Resources.Load(VolumePopupPath)).GetComponent<SettingsVolumePopup>());
+			Scenes.SetField(popup, "_difficultyButton", games);
+			Scenes.SetField(popup, "_creditsButton", LabelButton("Credits", go.transform, 0f, -110f, "Settings.Credits", null));
+			Scenes.SetField(popup, "_closeButton", SpriteButton("Close", go.transform, 260f, 170f, "button_close", null, 70f, 70f));
+			Scenes.SetField(popup, "_volumePopup", ((GameObject)Resources.Load(VolumePopupPath)).GetComponent<SettingsVolumePopup>());
 			return FinishPopup(go);
 		}
 
@@ -459,22 +452,13 @@ namespace Host
 			return go;
 		}
 
-		/// <summary>Puts the popup's parts on its layer and under its controller, and hands the controller to the popup.</summary>
+		/// <summary>Puts the popup's parts under its controller, and hands the controller to the popup.</summary>
 		static GameObject FinishPopup(GameObject go, params Transform[] skip)
 		{
-			SetLayer(go.transform, go.layer);
 			var controller = go.GetComponent<PPOpacityController>();
 			Link(go.transform, controller, skip);
-			SetField(go.GetComponent<Popup>(), "opacityController", controller);
+			Scenes.SetField(go.GetComponent<Popup>(), "opacityController", controller);
 			return go;
-		}
-
-		static void SetLayer(Transform t, int layer)
-		{
-			t.gameObject.layer = layer;
-			foreach (Transform child in t) {
-				SetLayer(child, layer);
-			}
 		}
 
 		/// <summary>
@@ -508,19 +492,6 @@ namespace Host
 			foreach (Transform child in t) {
 				Link(child, controller, skip);
 			}
-		}
-
-		/// <summary>Sets an inspector field (public or [SerializeField], of the class or a base).</summary>
-		static void SetField(object target, string name, object value)
-		{
-			for (var type = target.GetType(); type != null; type = type.BaseType) {
-				var field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (field != null) {
-					field.SetValue(target, value);
-					return;
-				}
-			}
-			throw new MissingFieldException(target.GetType().Name, name);
 		}
 	}
 }

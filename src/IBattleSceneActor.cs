@@ -24,8 +24,8 @@ public interface IBattleSceneActor
 	float order { get; }
 
 	/// <summary>
-	/// Tie-breaker after order: 0 for a stack's own turn; a positive number puts the actor after the
-	/// actors it ties with.
+	/// Tie-breaker after order: 0 for a stack's own turn. A positive number puts the actor before a
+	/// tied actor with 0, and after a tied actor with a smaller positive number.
 	/// </summary>
 	int extraOrder { get; }
 

@@ -1,7 +1,8 @@
 /// <summary>
 /// An extra turn for a creature stack, taken right after the turn of the stack that called it
 /// (ActionTargetedCall). It copies the caller's place in the initiative line at the time of the
-/// call and sorts just behind it; the called stack's own turn in the round is left untouched.
+/// call, so once the caller's turn is over and the caller has left the line it is next; the called
+/// stack's own turn in the round is left untouched.
 /// </summary>
 public class InstantCreatureActor : IBattleSceneActor
 {
@@ -25,8 +26,8 @@ public class InstantCreatureActor : IBattleSceneActor
 			_initiative = after.initiative;
 			_order = after.order;
 			_isWaitingOrder = after.isWaitingOrder;
-			// One more than the caller's, so it ties with the caller on everything else and comes
-			// right after it.
+			// One more than the caller's (a stack's own turn has 0): it ties with the caller on
+			// everything else and sorts ahead of it.
 			_extraOrder = after.extraOrder + 1;
 		}
 		else

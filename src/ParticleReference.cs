@@ -8,7 +8,8 @@ public class ParticleReference : MonoBehaviour
 {
 	public GameObject reference;
 	/// <summary>
-	/// The opacity controller the particles follow, as sprites do.
+	/// The opacity controller above the particles (NodeEvent sets its visuals' one here). It is
+	/// kept, not applied: nothing here fades the particles.
 	/// </summary>
 	public PPOpacityController opacityController;
 

@@ -5,8 +5,9 @@ using LitJson;
 namespace Braveland
 {
 	/// <summary>
-	/// Turns game events into achievements: the counters kept in the slot's Progress, the abilities
-	/// unlocked by variables, the schools of the spells learned and the endings seen.
+	/// Turns game events into achievements (the abilities unlocked by variables, the schools of the
+	/// spells learned, the endings seen) and counts others in the slot's Progress (fire arrow damage,
+	/// chests picked, units inspired), which nothing here turns into an achievement.
 	/// </summary>
 	public static class AchievementHelper
 	{

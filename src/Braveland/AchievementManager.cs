@@ -27,8 +27,9 @@ namespace Braveland
 		}
 
 		/// <summary>
-		/// Signs the player in to the games service; on success every stored achievement is handed
-		/// to it. A silent attempt (at start) does not tell the player when it fails.
+		/// A sign-in attempt: the player counts as signed in when the games service's local user is
+		/// (Social.localUser); then every stored achievement is handed to it. A silent attempt (at
+		/// start) does not tell the player when it fails.
 		/// </summary>
 		public static void Authenticate(bool silent)
 		{
@@ -123,6 +124,7 @@ namespace Braveland
 			return ids != null && Array.IndexOf(ids, id) >= 0;
 		}
 
+		/// <summary>Hands the progress to the games service; it is written to the log, as the service offers no call for it.</summary>
 		static void Push(string id, float progress)
 		{
 			Debug.Log("Achievements: report " + id + " " + Mathf.RoundToInt(progress * 100f) + "%");
