@@ -149,12 +149,36 @@ namespace Host
 			// The fork asks for a tap on a branch's node, so the branches show with it.
 			mission5.enableNodes = new[] { fork, winter, summer };
 
+			// A shop off the start, open from the first step: a spell, an item and two kinds of
+			// creature, each with its stock.
+			var market = MakeNode(parent, objs, "10_0_3", -480f, 30f, true);
+			Connect(start, market);
+			var shop = MakeEvent<ShopEvent>(market, "Shop");
+			shop.isPassable = true;
+			Scenes.Sprite("Tent", shop.transform, "shop_tent", 0f, 40f);
+			var iceArrow = MakeShopItem<SpellShopItem>(shop, "IceArrow", 1);
+			iceArrow.spell = Spell.Find("Wizard.IceArrow");
+			iceArrow.cost = 40;
+			iceArrow.iconBundle = objs;
+			iceArrow.iconSprite = "ice_arrow";
+			MakeShopItem<PlayerItemShopItem>(shop, "Staff", 1).item = Item.Find("WeaponWStaffSimple");
+			MakeShopItem<CreatureShopItem>(shop, "ArcherIce", 3).creature = CreatureMetadata.Find("ArcherIce");
+			MakeShopItem<CreatureShopItem>(shop, "Neophyte", 5).creature = CreatureMetadata.Find("Neophyte");
+
 			var forkEvent = MakeEvent<ForkEvent>(fork, "Fork");
 			forkEvent.onFire = "ChatH1ChooseWinterRoad";
 			forkEvent.branches = new[] {
 				new ForkEvent.Branch { node = winter, onSelect = "ChatH1ChooseWinterRoadSelect", disableNodes = new[] { summer }, effect = MakeEffect(fork, "Avalanche") },
 				new ForkEvent.Branch { node = summer, disableNodes = new[] { winter } },
 			};
+
+			// The story's end, far outside the demo: the road to the Sand King and his fall.
+			var approach = MakeNode(parent, objs, "30_8", 1300f, -60f, false);
+			var sandKing = MakeNode(parent, objs, "30_9", 1420f, 60f, false);
+			approach.availableInDemo = false;
+			sandKing.availableInDemo = false;
+			Connect(approach, sandKing);
+			MakeEvent<CustomEvent>(sandKing, "SandKingOutro").onFire = "ChatH3SandKingOutro";
 		}
 
 		static Node MakeNode(Transform parent, PPSpriteBundle objs, string name, float x, float y, bool enabled)
@@ -179,6 +203,14 @@ namespace Host
 		static T MakeEvent<T>(Node node, string name) where T : NodeEvent
 		{
 			return Scenes.Make(name, node.transform).AddComponent<T>();
+		}
+
+		/// <summary>Goods of a shop, with the stock it starts with.</summary>
+		static T MakeShopItem<T>(ShopEvent shop, string name, int amount) where T : ShopItem
+		{
+			var item = Scenes.Make(name, shop.transform).AddComponent<T>();
+			item.startAmount = amount;
+			return item;
 		}
 
 		static BattleEvent MakeBattle(Node node, string name, string levelName, float power, float powerLight)
@@ -272,6 +304,71 @@ namespace Host
 			map.heroPopupPrototype = hero;
 			map.armyPopupPrototype = army;
 			map.levelUpPopupPrototype = BuildLevelUpPopup(holder, skills);
+			map.shopPopupPrototype = BuildShopPopup(holder, map.tutorialMessageArrowPrototype);
+		}
+
+		/// <summary>The shop: a row of cards, the hero's gold and Close (the cards are made from Slot).</summary>
+		static ShopPopup BuildShopPopup(Transform holder, BattleTutorialMessageArrow tutorialMessage)
+		{
+			var go = PopupObject("ShopPopup", holder);
+			// The narrow background; the popup widens it itself for more than three cards.
+			go.GetComponent<PPSprite>().startSprite = "back";
+			var popup = go.AddComponent<ShopPopup>();
+			Scenes.Text("Title", go.transform, "Shop", 0f, 182f);
+			popup.closeButton = SpriteButton("Close", go.transform, 280f, 177f, "button_close", 60f, 60f);
+			Scenes.Sprite("Coin", go.transform, "icon_gold", -40f, -198f);
+			popup.goldText = Scenes.Text("Gold", go.transform, "", 28f, -203f).textMesh;
+			popup.slots = Scenes.Make("Slots", go.transform, 0f, 0f, -1f).transform;
+			popup.slotsSpacing = 200f;
+			popup.slotPrototype = BuildShopSlot(holder);
+			popup.tutorialMessagePrototype = tutorialMessage;
+			FinishPopup(go);
+			return popup;
+		}
+
+		/// <summary>A card of the shop: the goods' picture, what it costs with Buy, its stock and Hint.</summary>
+		static ShopPopupItemSlot BuildShopSlot(Transform holder)
+		{
+			var go = Scenes.Make("Slot", holder);
+			go.layer = UILayer;
+			var slot = go.AddComponent<ShopPopupItemSlot>();
+			slot.opacityController = go.AddComponent<PPOpacityController>();
+			go.AddComponent<PPSprite>().startSprite = "shop_card";
+			slot.image = Scenes.Sprite("Image", go.transform, null, 0f, 30f);
+			var sold = Scenes.Make("Sold", go.transform, 0f, 30f);
+			slot.doneSprite = sold.AddComponent<PPOpacityController>();
+			Scenes.Sprite("Sprite", sold.transform, "shop_sold");
+			var units = Scenes.Make("Units", go.transform, 0f, -50f);
+			slot.unitLabels = units.AddComponent<PPOpacityController>();
+			slot.unitText = Scenes.Text("Text", units.transform);
+			var amount = Scenes.Make("Amount", go.transform, 60f, 110f);
+			slot.amountLabels = amount.AddComponent<PPOpacityController>();
+			slot.amountText = Scenes.Text("Text", amount.transform);
+			slot.hintSprite = Scenes.Sprite("HintIcon", go.transform, "icon_hint", -60f, 110f);
+			slot.hintButton = SpriteButton("Hint", go.transform, -60f, 110f, null, 50f, 50f);
+			var buy = Scenes.Make("BuyBox", go.transform, 0f, -110f);
+			slot.buyOpacity = buy.AddComponent<PPOpacityController>();
+			slot.buyButton = SpriteButton("Buy", buy.transform, 0f, 0f, "button_buy", 160f, 50f);
+			slot.coinSprite = Scenes.Sprite("Coin", buy.transform, "icon_gold", -30f, 0f);
+			slot.priceText = Scenes.Text("Price", buy.transform, "", 20f, 0f).textMesh;
+			slot.amountAnimation = BuildShopAmountAnimation(holder);
+			FinishPopup(go);
+			return slot;
+		}
+
+		/// <summary>The old stock that floats off a card when it goes down.</summary>
+		static ShopPopupItemSlotAmountAnimation BuildShopAmountAnimation(Transform holder)
+		{
+			var go = Scenes.Make("AmountAnimation", holder);
+			go.layer = UILayer;
+			var animation = go.AddComponent<ShopPopupItemSlotAmountAnimation>();
+			animation.opacityController = go.AddComponent<PPOpacityController>();
+			animation.targetTransform = go.transform;
+			animation.label = Scenes.Text("Label", go.transform);
+			animation.speed = 1f;
+			animation.transformFactor = 1f;
+			FinishPopup(go);
+			return animation;
 		}
 
 		/// <summary>A hint box of the tutorials (with an arrow for BattleTutorialMessageArrow).</summary>

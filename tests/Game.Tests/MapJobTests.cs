@@ -9,7 +9,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The world map's jobs (J6-J9, the map's side of J22, J23-J25, J28), each from the program's
+	/// The world map's jobs (J6-J9, the map's side of J22, J23-J26, J28, J32), each from the program's
 	/// start: the main menu's Start, a difficulty, the intro comics, then the map, driven by typed
 	/// commands. Then the map rules these jobs rest on.
 	/// </summary>
@@ -306,5 +306,144 @@ namespace Game.Tests
 			Assert.Equal(string.Empty, Save.Current.WorldMap.data.String("heroNode") ?? string.Empty);
 			Shows("View/Hero (-420, -120)");
 		}
-	}
+
+		// The shop (J26)
+
+		/// <summary>
+		/// New game, the intro, then gold the way the game gives it at the start: the hero's
+		/// staff sold on the hero's screen (half its cost, 50).
+		/// </summary>
+		static void NewGameWithGold()
+		{
+			NewGame();
+			Talk();
+			GameRun.Do("tap HeroMenu", "wait 1", "tap Weapon/Slot(Clone)", "wait 1", "tap ItemCard(Clone)", "wait 0.5",
+				"tap Sell", "wait 1", "tap Yes", "wait 1", "tap HeroItemsPopup(Clone)/OK", "wait 1", "tap HeroPopup(Clone)/OK", "wait 1");
+			Assert.Equal(50, Save.Current.Player.Gold);
+		}
+
+		static int Neophytes()
+		{
+			var army = Save.Current.Player.AvailableArmy.Find(a => a.Creature.className == "Neophyte");
+			return army == null ? 0 : army.Count;
+		}
+
+		static JObject ShopItemData(string item)
+		{
+			return Node("10_0_3").Object("events").Object("Shop").Object("items").Object(item);
+		}
+
+		[Fact]
+		public void J26_TheShopSellsNeophytesForGoldAndRefusesWhenTheGoldRunsOut()
+		{
+			NewGameWithGold();
+			GameRun.Do("tap 10_0_3", "wait 3");
+			Shows("ShopPopup(Clone)/Gold (28, -203) text \"50\"");
+			// The last card: Neophytes at 20 gold, 5 in stock.
+			Shows("Slot(Clone)/Amount/Text (360, 110) text \"5\"");
+			Shows("Slot(Clone)/BuyBox/Price (320, -110) text \"20\"");
+			GameRun.Do("tap Buy", "wait 1", "tap Buy", "wait 1");
+			Assert.Equal(10, Save.Current.Player.Gold);
+			Assert.Equal(2, Neophytes());
+			Assert.Equal(3, ShopItemData("Neophyte").Int("amount"));
+			Shows("Slot(Clone)/Amount/Text (360, 110) text \"3\"");
+			Shows("ShopPopup(Clone)/Gold (28, -203) text \"10\"");
+
+			// 10 gold is not enough: the card's Buy is off and a tap buys nothing.
+			Shows("Slot(Clone)/BuyBox/Buy (300, -110) sprite button_buy, button (disabled)");
+			GameRun.Do("tap Buy", "wait 1");
+			Assert.Equal(10, Save.Current.Player.Gold);
+			Assert.Equal(2, Neophytes());
+			Assert.Equal(3, ShopItemData("Neophyte").Int("amount"));
+
+			GameRun.Do("tap Close", "wait 1");
+			Assert.DoesNotContain("ShopPopup(Clone)", GameRun.Screen());
+			Assert.Equal("10_0_3", Save.Current.WorldMap.data.String("heroNode"));
+		}
+
+		[Fact]
+		public void TheShopsStockComesBackFromTheSaveAndTheShopOpensAgainOnATap()
+		{
+			NewGameWithGold();
+			GameRun.Do("tap 10_0_3", "wait 3", "tap Buy", "wait 1", "tap Close", "wait 1");
+			Assert.Equal(4, ShopItemData("Neophyte").Int("amount"));
+			GameRun.Do("tap Settings", "wait 1", "tap MainMenu", "wait 2", "tap Start", "wait 1", "tap Slot1", "wait 3");
+			Assert.Equal("b2_worldmap", Application.loadedLevelName);
+			// The shop lets the hero stand on it without opening by itself.
+			Shows("View/Hero (-480, 30) sprite hero_idle");
+			Assert.DoesNotContain("ShopPopup(Clone)", GameRun.Screen());
+			GameRun.Do("tap 10_0_3", "wait 2");
+			Shows("Slot(Clone)/Amount/Text (360, 110) text \"4\"");
+			Shows("ShopPopup(Clone)/Gold (28, -203) text \"30\"");
+			Assert.Equal(1, Neophytes());
+		}
+
+		[Fact]
+		public void ASpellIsBoughtOnceAndTheCardsHintsShowTheGoods()
+		{
+			NewGameWithGold();
+			GameRun.Do("tap 10_0_3", "wait 3");
+			// The first card (the Ice Arrow spell, 40 gold), at the left of the row.
+			GameRun.Do("touch -300 -110", "wait 1");
+			Assert.Equal(10, Save.Current.Player.Gold);
+			Assert.Contains(Save.Current.Player.Spells, s => s != null && s.Spell.className == "Wizard.IceArrow");
+			Assert.Equal(0, ShopItemData("IceArrow").Int("amount"));
+			// Sold out: the picture gives way to the sold mark and the card offers nothing.
+			Shows("Slot(Clone)/Sold/Sprite (-300, 30) sprite shop_sold");
+			Assert.DoesNotContain("(-300, -110) sprite button_buy", GameRun.Screen());
+			GameRun.Do("touch -300 -110", "wait 1");
+			Assert.Equal(10, Save.Current.Player.Gold);
+
+			// The Neophytes' hint: their unit card over the shop.
+			GameRun.Do("tap Slot(Clone)/Hint", "wait 1");
+			Shows("UnitInfoShortPopup(Clone)/Title (0, 130) text \"Creatures.Neophyte.Title\"");
+			GameRun.Do("tap UnitInfoShortPopup(Clone)/OK", "wait 1");
+			Assert.DoesNotContain("UnitInfoShortPopup(Clone)", GameRun.Screen());
+			Shows("ShopPopup(Clone)/Close");
+		}
+	
+		// The story's end (J32)
+
+		[Fact]
+		public void J32_TheSandKingFallsAndTheChosenEndingFinishesTheStory()
+		{
+			NewGame();
+			Talk();
+			// The save as it stands at the end of the story: the hero on the road to the Sand King.
+			Save.Current.WorldMap.SetEnabled("30_8", true);
+			Save.Current.WorldMap.SetEnabled("30_9", true);
+			Save.Current.WorldMap.data["heroNode"] = "30_8";
+			Save.Current.WorldMap.data["heroNodePrev"] = "30_8";
+			Save.Current.Store();
+			GameRun.Do("tap Settings", "wait 1", "tap MainMenu", "wait 2", "tap Start", "wait 1", "tap Slot1", "wait 3");
+			Shows("View/Hero (1300, -60) sprite hero_idle");
+			// The trial stops the hero: the Sand King's land is outside the demo.
+			GameRun.Do("tap 30_9", "wait 1");
+			Shows("BuyGamePopup(Clone)/Buy");
+			GameRun.Do("tap Close", "wait 1");
+			Assert.Equal("30_8", Save.Current.WorldMap.data.String("heroNode"));
+
+			// The test's own mark that the game is bought (the store never sells it here).
+			SystemData.Current.IsTemporaryUnlocked = true;
+			GameRun.Do("tap 30_9", "wait 3");
+			Shows("sprite face_jinn");
+			for (int i = 0; i < 30 && Host.ScreenPrinter.Find("Question(Clone)") == null; i++) {
+				GameRun.Do("tap Chat(Clone)", "wait 0.5");
+			}
+			GameRun.Do("wait 1");
+			Shows("Question(Clone)/Text (0, -220) text \"B2ChatH3.SandKingOutro.7\"");
+			// The answers come shuffled: the one tapped (the last on the screen) picks the ending,
+			// the second answer the second ending.
+			var answer = Host.ScreenPrinter.Find("Answer(Clone)/Text").GetComponent<PPTextMesh>().text;
+			string ending = answer == "B2ChatH3.SandKingOutro.9" ? "b2_comics_end_2" : "b2_comics_end_1";
+			GameRun.Do("tap Answer(Clone)", "wait 1");
+			for (int i = 0; i < 10 && Host.ScreenPrinter.Find("Chat(Clone)") != null; i++) {
+				GameRun.Do("tap Chat(Clone)", "wait 0.5");
+			}
+			GameRun.Do("wait 3");
+			Assert.Equal(ending, Application.loadedLevelName);
+			Assert.Equal(1, PlayerPrefs.GetInt("HasCompletedGame2"));
+			Assert.Contains(Achievements.Current.data, a => a.id == "sand_king_dead");
+		}
+}
 }
