@@ -1,6 +1,7 @@
 // The engine's part of the battle scenes and their prefabs (see Scenes.cs): the mission scenes
 // b2_mission1..5 (a BattleSceneBuilder with the battle scene prefab, a Field, the two armies and the
-// placeables; missions 1-4 also hold their battle tutorial), the creatures of
+// placeables, the world camera with its BattleFieldCameraConfiguration; missions 1-4 also hold their
+// battle tutorial, mission 5 a chest, a trap and a healing potion), the creatures of
 // Resources/Creatures, the hero spells of Book 2/Spells, the spells popup and the coins indicator.
 using System;
 using Braveland.Book2;
@@ -76,6 +77,9 @@ namespace Host
 				Enemy(b, "Wolf", 2, 8, 4);
 				// A chest two steps from the player's first stack.
 				Chest(b, 1, 3, 50);
+				// A trap on the way up from the player's first stack, a healing potion beside it.
+				Trap(b, 0, 1, 4);
+				Potion(b, 0, 0, 10);
 			});
 		}
 
@@ -224,7 +228,12 @@ namespace Host
 
 		static Battle BuildBattle()
 		{
-			Scenes.MakeCamera("WorldCamera", cullingMask: 1 << 0);
+			var world = Scenes.MakeCamera("WorldCamera", cullingMask: 1 << 0);
+			// The field's camera: at most as wide as the screen (a 1024 wide screen keeps its size).
+			var view = world.gameObject.AddComponent<BattleFieldCameraConfiguration>();
+			view.maxWidth = 1024f;
+			view.moveSpeed = 200f;
+			view.zoomSpeed = 200f;
 			Scenes.MakeCamera("UICamera", cullingMask: 1 << UILayer, depth: 1f);
 			var b = new Battle();
 			b.field = BuildField();
@@ -295,6 +304,44 @@ namespace Host
 			chest.visualHeight = 60f;
 			chest.rewards = new[] { new BattleReward { gold = gold } };
 			return chest;
+		}
+
+		/// <summary>A trap that snaps shut on the stack that steps on it (it hurts at the "snap" frame).</summary>
+		static Trap Trap(Battle b, int c, int y, int damage)
+		{
+			var sprite = Scenes.Sprite("Trap", b.placeables, "trap");
+			sprite.transform.position = TilePosition(b.field, c, y);
+			sprite.spriteBundle = new PPSpriteBundle { name = "trap" };
+			sprite.spriteBundle.Add("trap_sprung", 4, 12f, false, new PPSpriteAnimationEventInfo { frame = 2, name = "snap" });
+			var trap = sprite.gameObject.AddComponent<Trap>();
+			trap.damage = new ActionDamage { type = ActionDamageType.Physical, minValue = damage, maxValue = damage };
+			trap.animation = SpriteAnimation(sprite, "trap_sprung");
+			trap.animationEvent = "snap";
+			return trap;
+		}
+
+		/// <summary>A healing potion, taken by the stack that steps on it (it heals at the "drink" frame).</summary>
+		static AnimatedActivatable Potion(Battle b, int c, int y, int healing)
+		{
+			var sprite = Scenes.Sprite("Potion", b.placeables, "potion");
+			sprite.transform.position = TilePosition(b.field, c, y);
+			sprite.spriteBundle = new PPSpriteBundle { name = "potion" };
+			sprite.spriteBundle.Add("potion_taken", 6, 12f, false, new PPSpriteAnimationEventInfo { frame = 3, name = "drink" });
+			var potion = sprite.gameObject.AddComponent<AnimatedActivatable>();
+			potion.animation = SpriteAnimation(sprite, "potion_taken");
+			potion.animationEvent = "drink";
+			var heal = sprite.gameObject.AddComponent<HealingApplicator>();
+			heal.healingMode = CreatureStackHealing.Max;
+			heal.value = healing;
+			return potion;
+		}
+
+		static SimpleSpriteAnimation SpriteAnimation(PPSprite sprite, string animation)
+		{
+			var a = sprite.gameObject.AddComponent<SimpleSpriteAnimation>();
+			a.sprite = sprite;
+			a.animationName = animation;
+			return a;
 		}
 
 		/// <summary>

@@ -96,6 +96,10 @@ namespace Game.Tests
 			Assert.Contains("UnitInfoPopup(Clone)/Title (0, 200) text \"Creatures.Goblin.Title\"", screen);
 			Assert.Contains("Goblin", string.Join(",", Save.Current.Progress.encounteredCreatures));
 			Assert.Equal(0, scene.currentRound);
+			// The field's camera fits the 1024 wide screen as it is, and stays so.
+			var view = Camera.main.GetComponent<BattleFieldCameraConfiguration>();
+			Assert.Equal(Host.Scenes.ScreenHalfHeight, view.camera.orthographicSize);
+			Assert.False(view.enabled);
 		}
 
 		[Fact]
@@ -248,6 +252,49 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void J16_AStackThatStepsOnATrapIsHurtAndStopsThere()
+		{
+			var scene = StartBattle("mission5");
+			GameRun.Do("tap OK", "wait 1", "tap OK");
+			Assert.True(WaitFor(() => scene.currentPlayer == scene.userPlayer));
+			var neophyte = Stack(scene, "Neophyte");
+			var trapTile = FieldOf(scene).GetTileAtIndex(1, 1);
+			Assert.IsType<Trap>(trapTile.GetActivatable());
+			var before = neophyte.totalHitPoints;
+
+			// The only way up to tile 1,0 leads over the trap.
+			GameRun.Do("tap Field/Tile 1,0", "wait 2");
+
+			Assert.Same(trapTile, neophyte.tile);
+			Assert.Equal(before - 4, neophyte.totalHitPoints);
+			Assert.Null(trapTile.GetActivatable());
+			Assert.DoesNotContain("Placeables/Trap", GameRun.Screen());
+			// One step taken: the stack keeps its turn.
+			Assert.Equal(1, neophyte.actionPointsSpent);
+			Assert.Same(scene.userPlayer, scene.currentPlayer);
+		}
+
+		[Fact]
+		public void J16_AHealingPotionHealsTheStackThatTakesIt()
+		{
+			var scene = StartBattle("mission5");
+			GameRun.Do("tap OK", "wait 1", "tap OK");
+			Assert.True(WaitFor(() => scene.currentPlayer == scene.userPlayer));
+			var neophyte = Stack(scene, "Neophyte");
+			var full = neophyte.totalHitPoints;
+			GameRun.Do("tap Field/Tile 1,0", "wait 2");
+			Assert.Equal(full - 4, neophyte.totalHitPoints);
+
+			// The potion beside the trap: the stack steps on it and drinks.
+			GameRun.Do("tap Placeables/Potion", "wait 2");
+
+			Assert.Same(FieldOf(scene).GetTileAtIndex(0, 0), neophyte.tile);
+			Assert.Equal(full, neophyte.totalHitPoints);
+			Assert.Null(neophyte.tile.GetActivatable());
+			Assert.DoesNotContain("Placeables/Potion", GameRun.Screen());
+		}
+
+		[Fact]
 		public void J17_AHeroSpellIsCastFromTheSpellsPopupAndCostsMana()
 		{
 			var scene = StartBattle("mission5", () => Save.Current.Player.AddSpell(Spell.Find("Wizard.IceArrow")));
@@ -296,6 +343,37 @@ namespace Game.Tests
 			// Escaping in round 1 goes back where the battle was started from, with no result popup.
 			GameRun.Do("tap ExitButton", "wait 1", "tap Yes");
 			Assert.True(WaitFor(() => Application.loadedLevelName == "b2_mainmenu"));
+		}
+
+		[Fact]
+		public void J19_TheSpeedButtonSpeedsUpActionsAndIsKeptForTheNextBattle()
+		{
+			var scene = StartBattle("mission5");
+			GameRun.Do("tap OK", "wait 1", "tap OK");
+			Assert.True(WaitFor(() => scene.currentPlayer == scene.userPlayer));
+			var neophyte = Stack(scene, "Neophyte");
+			var target = FieldOf(scene).GetTileAtIndex(3, 2);
+
+			GameRun.Do("tap SpeedButton", "wait 0.2");
+			Assert.True(scene.speedButton.isSelected);
+			Assert.Equal(1, PlayerPrefs.GetInt(BattleScene.SpeedModeActiveKey, 0));
+			Assert.Contains("SpeedButton/Visual (-420, -340) sprite button_speed_on", GameRun.Screen());
+
+			// The walk plays at x1.7; the game's time goes back to normal once it is over.
+			GameRun.Do("tap Field/Tile 3,2");
+			Assert.True(WaitFor(() => Time.timeScale == 1.7f, 1f));
+			Assert.NotSame(target, neophyte.tile);
+			Assert.True(WaitFor(() => neophyte.tile == target && Time.timeScale == 1f, 2f));
+
+			// The next battle starts with the speed mode on.
+			GameRun.Do("tap ExitButton", "wait 1", "tap Yes");
+			Assert.True(WaitFor(() => Application.loadedLevelName == "b2_mainmenu"));
+			GameRun.Do("wait 0.5");
+			BattleScene.StartBattle("mission5");
+			GameRun.Do("wait 2");
+			Assert.Equal("b2_mission5", Application.loadedLevelName);
+			Assert.NotSame(scene, BattleScene.current);
+			Assert.True(BattleScene.current.speedButton.isSelected);
 		}
 
 		[Fact]
