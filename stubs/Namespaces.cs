@@ -1,5 +1,5 @@
-// Namespaces that the game's files import but take nothing from (they held outside libraries'
-// types that the game no longer uses). A namespace exists only with a type in it, so each holds one.
+// Namespaces that the game's files import but take nothing from. A namespace exists only with a
+// type in it, so each holds one.
 
 namespace Advanced
 {

@@ -1,7 +1,5 @@
-// Stand-in for the PPTech namespace of the 2D framework (the newer name of the RalteNex helpers):
-// Localization, PPText, PlatformUtilities and the string extensions, each a thin forward to the
-// RalteNex one. Also declares the framework namespaces that the game imports but takes nothing from
-// (PixelPizza, PPTech.GeometryUtils).
+// Stand-in for the PPTech namespace of the 2D framework: Localization, PPText, PlatformUtilities
+// and the string extensions, each a thin forward to the RalteNex one.
 using UnityEngine;
 
 namespace PPTech

@@ -65,7 +65,7 @@ namespace RalteNex
 	}
 
 	/// <summary>
-	/// Runs the releases that AutoRelease put off, in LateUpdate of a hidden object that lives
+	/// Runs the releases that AutoRelease put off, in LateUpdate of an object of its own that lives
 	/// across scenes.
 	/// </summary>
 	internal sealed class AutoReleaseQueue : MonoBehaviour

@@ -366,7 +366,7 @@ namespace UnityEngine
 		/// <summary>A whole number from min up to, not including, max.</summary>
 		public static int Range(int min, int max) { return max <= min ? min : _random.Next(min, max); }
 
-		/// <summary>A number from min to max, both included.</summary>
+		/// <summary>A number from min up to max.</summary>
 		public static float Range(float min, float max) { return min + (float)_random.NextDouble() * (max - min); }
 
 		public static float value { get { return (float)_random.NextDouble(); } }

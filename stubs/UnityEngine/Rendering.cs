@@ -146,8 +146,10 @@ namespace UnityEngine
 	}
 
 	/// <summary>
-	/// Emits nothing, but keeps its timing: it plays on awake, emits for duration seconds (or until Stop
-	/// when it loops) and is alive while its last particles live, startLifetime seconds more.
+	/// Emits nothing, but keeps its timing: unless played before, it starts on the first Stop or
+	/// IsAlive while its object is active (the engine plays it on awake); it emits for duration
+	/// seconds (or until Stop when it loops) and is alive while its last particles live,
+	/// startLifetime seconds more.
 	/// </summary>
 	public class ParticleSystem : Component
 	{
@@ -171,6 +173,7 @@ namespace UnityEngine
 
 		public void Stop()
 		{
+			Begin();
 			if (!float.IsNaN(_playedAt) && float.IsNaN(_stoppedAt)) {
 				_stoppedAt = Math.Min(Time.time, _loop ? float.MaxValue : _playedAt + _duration);
 			}

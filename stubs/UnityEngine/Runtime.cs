@@ -50,7 +50,7 @@ namespace UnityEngine
 		public TouchPhase phase { get; set; }
 	}
 
-	/// <summary>One finger (and the mouse that mirrors it), put down and lifted by the host.</summary>
+	/// <summary>One finger, put down and lifted by the host.</summary>
 	public static class Input
 	{
 		static bool _down, _wasDown, _isDown;
