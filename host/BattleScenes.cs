@@ -463,6 +463,8 @@ namespace Host
 				Scenes.Make("Value", go.transform).AddComponent<PPTextLabel>();
 			}
 			var indicator = go.AddComponent<FieldTileIndicator>();
+			indicator.time = 1f;
+			indicator.speed = 40f;
 			indicator.value = Scenes.Text("Text", go.transform);
 			indicator.opacityController = go.AddComponent<PPOpacityController>();
 			if (sprite != null) {
