@@ -1,7 +1,7 @@
 // The engine's part of the battle scenes and their prefabs (see Scenes.cs): the mission scenes
-// b2_mission1..5 (a BattleSceneBuilder with the battle scene prefab, a Field, the two armies and the
+// b2_mission1..6 (a BattleSceneBuilder with the battle scene prefab, a Field, the two armies and the
 // placeables, the world camera with its BattleFieldCameraConfiguration; missions 1-4 also hold their
-// battle tutorial, mission 5 a chest, a trap and a healing potion), the creatures of
+// battle tutorial, mission 5 a chest, a trap and a healing potion, mission 6 the region's boss), the creatures of
 // Resources/Creatures, the hero spells of Book 2/Spells, the spells popup and the coins indicator.
 using System;
 using Braveland.Book2;
@@ -73,13 +73,19 @@ namespace Host
 			});
 			Engine.RegisterScene("b2_mission5", () => {
 				var b = BuildBattle();
-				Enemy(b, "Goblin", 4, 7, 2);
-				Enemy(b, "Wolf", 2, 8, 4);
+				Enemy(b, "Goblin", 6, 7, 2);
+				Enemy(b, "Wolf", 4, 8, 4);
 				// A chest two steps from the player's first stack.
 				Chest(b, 1, 3, 50);
 				// A trap on the way up from the player's first stack, a healing potion beside it.
 				Trap(b, 0, 1, 4);
 				Potion(b, 0, 0, 10);
+			});
+			Engine.RegisterScene("b2_mission6", () => {
+				var b = BuildBattle();
+				Enemy(b, "Yeti", 1, 7, 2);
+				Enemy(b, "Wolf", 4, 8, 0);
+				Enemy(b, "Wolf", 4, 8, 4);
 			});
 		}
 
@@ -90,8 +96,10 @@ namespace Host
 		{
 			public string name;
 			public int hp, initiative, speed, pdef, mdef, min, max, leadership, cost, level;
-			public bool shooter;
+			public bool shooter, boss;
 			public int range;
+			/// <summary>Wolves strike and are gone before the enemy can strike back.</summary>
+			public bool noEnemyRetaliation;
 		}
 
 		static readonly CreatureData[] CreatureTable = {
@@ -100,8 +108,10 @@ namespace Host
 			new CreatureData { name = "ArcherIce", hp = 8, initiative = 6, speed = 2, pdef = 0, mdef = 10, min = 2, max = 3, leadership = 25, cost = 30, level = 1, shooter = true, range = 20 },
 			// The tutorials' enemies.
 			new CreatureData { name = "Goblin", hp = 6, initiative = 4, speed = 4, pdef = 0, mdef = 0, min = 1, max = 2, leadership = 10, cost = 10, level = 1 },
-			new CreatureData { name = "Wolf", hp = 10, initiative = 7, speed = 4, pdef = 0, mdef = 0, min = 2, max = 3, leadership = 15, cost = 15, level = 1 },
+			new CreatureData { name = "Wolf", hp = 10, initiative = 7, speed = 4, pdef = 0, mdef = 0, min = 2, max = 3, leadership = 15, cost = 15, level = 1, noEnemyRetaliation = true },
 			new CreatureData { name = "Bandit", hp = 10, initiative = 5, speed = 3, pdef = 5, mdef = 0, min = 2, max = 3, leadership = 15, cost = 15, level = 1 },
+			// The first region's boss (WorldMapScript.ChatH1Boss).
+			new CreatureData { name = "Yeti", hp = 80, initiative = 4, speed = 2, pdef = 10, mdef = 10, min = 8, max = 12, leadership = 100, cost = 100, level = 3, boss = true },
 		};
 
 		static void RegisterCreatures()
@@ -129,6 +139,7 @@ namespace Host
 			meta.leadership = d.leadership;
 			meta.cost = d.cost;
 			meta.level = d.level;
+			meta.isBoss = d.boss;
 			var creature = go.AddComponent<Creature>();
 			creature.isShooter = d.shooter;
 			creature.sprite = sprite;
@@ -175,6 +186,9 @@ namespace Host
 				creature.defaultAction = melee;
 				creature.specialActions = new CreatureAction[0];
 			}
+			if (d.noEnemyRetaliation) {
+				Scenes.Make("NoEnemyRetaliation", go.transform).AddComponent<NoEnemyRetaliationFeature>();
+			}
 			return go;
 		}
 
@@ -204,6 +218,21 @@ namespace Host
 				spell.maxDamageFactor = 0.1f;
 				spell.wisdomBonus = 0.1f;
 				Scenes.SetField(spell, "rageCost", 3);
+				return go;
+			});
+			// Fire falls on two enemies at random (no target to choose).
+			Scenes.Prefab("Book 2/Spells/Wizard.FireRain", () => {
+				var go = new GameObject("Wizard.FireRain");
+				var spell = go.AddComponent<Braveland.Book2.FireRainSpell>();
+				spell.className = "Wizard.FireRain";
+				spell.iconSprite = "fire_rain";
+				spell.targetType = ActionTargetType.Enemy;
+				spell.targetSide = ActionTargetSide.Enemy;
+				spell.maxTargets = 2;
+				spell.minDamageFactor = 0.05f;
+				spell.maxDamageFactor = 0.1f;
+				spell.wisdomBonus = 0.1f;
+				Scenes.SetField(spell, "rageCost", 6);
 				return go;
 			});
 		}

@@ -77,8 +77,10 @@ namespace Host
 		}
 
 		/// <summary>
-		/// The first chapter's road: the intro, the first followers, the four tutorial battles and a
-		/// plain one, then a fork whose two branches lie outside the demo.
+		/// The first chapter's road: the intro, the first followers, the four tutorial battles with
+		/// the ice arrows found before the third, a plain battle and a chest that asks first, then a
+		/// fork whose two branches lie outside the demo; the winter road leads on to the region's
+		/// boss and the story's end.
 		/// </summary>
 		static void BuildGraph(Transform parent, PPSpriteBundle objs)
 		{
@@ -88,16 +90,20 @@ namespace Host
 			var battle1 = MakeNode(parent, objs, "10_1", -170f, 80f, false);
 			var archer = MakeNode(parent, objs, "10_2", -40f, 10f, false);
 			var battle2 = MakeNode(parent, objs, "10_3", 90f, -90f, false);
+			var iceArrows = MakeNode(parent, objs, "10_3_1", 150f, -200f, false);
 			var battle3 = MakeNode(parent, objs, "10_4", 210f, 0f, false);
 			var battle4 = MakeNode(parent, objs, "10_5", 320f, 110f, false);
 			var battle5 = MakeNode(parent, objs, "10_6", 430f, 20f, false);
 			var fork = MakeNode(parent, objs, "10_7", 540f, -80f, false);
 			var winter = MakeNode(parent, objs, "10_8", 660f, -180f, false);
 			var summer = MakeNode(parent, objs, "11_0", 680f, 40f, false);
+			var boss = MakeNode(parent, objs, "10_9", 900f, -220f, false);
+			var chest = MakeNode(parent, objs, "10_2_1", -20f, 170f, false);
 			// The road south of the start leads out of the first chapter: outside the demo.
 			var south = MakeNode(parent, objs, "10_0_2", -280f, -250f, true);
 			winter.availableInDemo = false;
 			summer.availableInDemo = false;
+			boss.availableInDemo = false;
 			south.availableInDemo = false;
 
 			Connect(start, neophyte);
@@ -105,12 +111,15 @@ namespace Host
 			Connect(neophyte, battle1);
 			Connect(battle1, archer);
 			Connect(archer, battle2);
-			Connect(battle2, battle3);
+			Connect(archer, chest);
+			Connect(battle2, iceArrows);
+			Connect(iceArrows, battle3);
 			Connect(battle3, battle4);
 			Connect(battle4, battle5);
 			Connect(battle5, fork);
 			Connect(fork, winter);
 			Connect(fork, summer);
+			Connect(winter, boss);
 
 			var intro = MakeEvent<CustomEvent>(start, "Intro");
 			intro.onFire = "ChatIntro";
@@ -129,11 +138,18 @@ namespace Host
 
 			var joinArcher = MakeEvent<CustomEvent>(archer, "JoinArcherIce");
 			joinArcher.onFire = "ChatH1JoinArcherIce";
-			joinArcher.enableNodes = new[] { battle2 };
+			joinArcher.enableNodes = new[] { battle2, chest };
+
+			// A chest that asks first: No leaves it for later, Yes frees a Neophyte.
+			MakeEvent<CustomEvent>(chest, "ChestWithQuestion").onFire = "ChatH1ZZZChestWithQuestion";
 
 			var mission2 = MakeBattle(battle2, "Battle", "mission2", 20f, 16f);
 			mission2.onFire = "ChatH1FirstArcherBattle";
-			mission2.enableNodes = new[] { battle3 };
+			mission2.enableNodes = new[] { iceArrows };
+
+			var foundArrows = MakeEvent<CustomEvent>(iceArrows, "FoundIceArrows");
+			foundArrows.onFire = "ChatH1FoundIceArrows";
+			foundArrows.enableNodes = new[] { battle3 };
 
 			var mission3 = MakeBattle(battle3, "Battle", "mission3", 26f, 20f);
 			mission3.onFire = "ChatH1FirstGhosts";
@@ -161,6 +177,11 @@ namespace Host
 			iceArrow.cost = 40;
 			iceArrow.iconBundle = objs;
 			iceArrow.iconSprite = "ice_arrow";
+			var fireRain = MakeShopItem<SpellShopItem>(shop, "FireRain", 1);
+			fireRain.spell = Spell.Find("Wizard.FireRain");
+			fireRain.cost = 60;
+			fireRain.iconBundle = objs;
+			fireRain.iconSprite = "fire_rain";
 			MakeShopItem<PlayerItemShopItem>(shop, "Staff", 1).item = Item.Find("WeaponWStaffSimple");
 			MakeShopItem<CreatureShopItem>(shop, "ArcherIce", 3).creature = CreatureMetadata.Find("ArcherIce");
 			MakeShopItem<CreatureShopItem>(shop, "Neophyte", 5).creature = CreatureMetadata.Find("Neophyte");
@@ -168,16 +189,23 @@ namespace Host
 			var forkEvent = MakeEvent<ForkEvent>(fork, "Fork");
 			forkEvent.onFire = "ChatH1ChooseWinterRoad";
 			forkEvent.branches = new[] {
-				new ForkEvent.Branch { node = winter, onSelect = "ChatH1ChooseWinterRoadSelect", disableNodes = new[] { summer }, effect = MakeEffect(fork, "Avalanche") },
+				new ForkEvent.Branch { node = winter, onSelect = "ChatH1ChooseWinterRoadSelect", enableNodes = new[] { boss }, disableNodes = new[] { summer }, effect = MakeEffect(fork, "Avalanche") },
 				new ForkEvent.Branch { node = summer, disableNodes = new[] { winter } },
 			};
 
-			// The story's end, far outside the demo: the road to the Sand King and his fall.
+			// The story's end, far outside the demo: beyond the region's boss, the road to the Sand
+			// King and his fall.
 			var approach = MakeNode(parent, objs, "30_8", 1300f, -60f, false);
 			var sandKing = MakeNode(parent, objs, "30_9", 1420f, 60f, false);
 			approach.availableInDemo = false;
 			sandKing.availableInDemo = false;
+			Connect(boss, approach);
 			Connect(approach, sandKing);
+			var yeti = MakeBattle(boss, "Battle", "mission6", 60f, 50f);
+			yeti.onFire = "ChatH1Boss";
+			yeti.onComplete = "ChatH1BossOutro";
+			yeti.isBoss = true;
+			yeti.enableNodes = new[] { approach, sandKing };
 			MakeEvent<CustomEvent>(sandKing, "SandKingOutro").onFire = "ChatH3SandKingOutro";
 		}
 

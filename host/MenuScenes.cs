@@ -49,10 +49,17 @@ namespace Host
 
 		// The loader scene and the loading screens
 
+		/// <summary>Builds the preview build's loader scene (Russian only) in place of the book's.</summary>
+		public static bool preview;
+
 		static void BuildLoader()
 		{
 			var root = new GameObject("Loader");
 			root.AddComponent<LocalizationConfiguration>();
+			if (preview) {
+				root.AddComponent<Braveland.Book2.LoaderPreviewScreen>();
+				return;
+			}
 			var screen = root.AddComponent<Braveland.Book2.LoaderBookScreen>();
 			screen.allowedLanguages = new[] { SystemLanguage.English, SystemLanguage.Russian };
 		}

@@ -12,7 +12,7 @@ namespace Host
 		public static int Main(string[] args)
 		{
 			Engine.SceneLoaded += name => Console.WriteLine("== scene " + name);
-			Start();
+			Start(args.Contains("preview"));
 			string line;
 			while (!Engine.QuitRequested && (line = Console.ReadLine()) != null) {
 				line = line.Trim();
@@ -27,9 +27,13 @@ namespace Host
 			return 0;
 		}
 
-		/// <summary>Registers the scenes and prefabs, builds the first scene and runs its first frame.</summary>
-		public static void Start()
+		/// <summary>
+		/// Registers the scenes and prefabs, builds the first scene (the preview build's loader if
+		/// asked) and runs its first frame.
+		/// </summary>
+		public static void Start(bool preview = false)
 		{
+			MenuScenes.preview = preview;
 			Scenes.RegisterAll();
 			// The 2D framework's touch manager reads the finger from the first frame on.
 			PPTouchManager.current.enabled = true;

@@ -49,10 +49,11 @@ public class Loader : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Ends the boot: the main loading screen of the first scene becomes the loader that the next
-	/// scene hides.
+	/// Ends the boot: the saved volumes are applied and the main loading screen of the first scene
+	/// becomes the loader that the next scene hides.
 	/// </summary>
 	public static void FinishLoadingMain() {
+		SettingsVolumePopup.ApplySaved();
 		LoaderMain main = ShowMain();
 		if (_current != null && _current != main) {
 			Destroy(_current.gameObject);

@@ -23,7 +23,6 @@ public class LoaderBookScreen : MonoBehaviour {
 		// The services are made on first use; the save manager and the statistics start now.
 		GlobalSingletonBehaviour<SaveManager>.current.storeEnabled = true;
 		GlobalSingletonBehaviour<StatisticsManager>.current.enabled = true;
-		SettingsVolumePopup.ApplySaved();
 		Loader.FinishLoadingMain();
 		yield return null;
 		ProductsManager.LoadLevel("mainmenu");

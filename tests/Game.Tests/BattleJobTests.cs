@@ -201,6 +201,26 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void J18_AWolfsBiteDrawsNoStrikeBack()
+		{
+			// Mission 2: the wolf is the fastest and comes first; the neophytes hold their ground.
+			var scene = StartBattle("mission2", army: ("Neophyte", 10));
+			GameRun.Do("tap OK", "wait 1", "tap OK");
+			var neophytes = Stack(scene, "Neophyte");
+			var wolf = Stack(scene, "Wolf");
+			var ours = neophytes.totalHitPoints;
+			var wolfBefore = wolf.totalHitPoints;
+			for (var i = 0; i < 4 && neophytes.totalHitPoints == ours; ++i) {
+				Assert.True(WaitFor(() => scene.currentPlayer == scene.userPlayer));
+				GameRun.Do("tap DefenseButton", "wait 1");
+			}
+			Assert.True(WaitFor(() => scene.currentPlayer == scene.userPlayer));
+			Assert.True(neophytes.totalHitPoints < ours);
+			Assert.Equal(1, scene.GetDistance(neophytes.tile.index, wolf.tile.index, true));
+			Assert.Equal(wolfBefore, wolf.totalHitPoints);
+		}
+
+		[Fact]
 		public void J15_TheSpecialAbilityIsSelectedOnItsButtonAndSpentOnATarget()
 		{
 			var scene = StartBattle("mission3", () => Save.Current.Variables.Data["ArcherIceSpecialEnabled"] = true, army: ("ArcherIce", 3));
@@ -295,25 +315,41 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J17_AHeroSpellIsCastFromTheSpellsPopupAndCostsMana()
+		public void J17_TwoHeroSpellsAreCastFromTheSpellsPopupAndAnUnaffordableOneIsRefused()
 		{
-			var scene = StartBattle("mission5", () => Save.Current.Player.AddSpell(Spell.Find("Wizard.IceArrow")));
+			var scene = StartBattle("mission5", () => {
+				Save.Current.Player.AddSpell(Spell.Find("Wizard.IceArrow"));
+				Save.Current.Player.AddSpell(Spell.Find("Wizard.FireRain"));
+			});
 			GameRun.Do("tap OK", "wait 1", "tap OK");
 			Assert.True(WaitFor(() => scene.currentPlayer == scene.userPlayer));
 			var hero = (Braveland.Book2.BattlePlayer)scene.userPlayer;
-			var goblin = Stack(scene, "Goblin");
-			var before = goblin.totalHitPoints;
 			Assert.Equal(10, hero.mana);
 
+			// Fire Rain asks for no target: it falls on the two enemy stacks.
+			var enemies = scene.cpuPlayer.totalArmy.Sum(s => s.totalHitPoints);
 			GameRun.Do("tap RageButton", "wait 1");
-			Assert.Contains("Spells/Wizard.IceArrow/Spell(Clone)/Cost (-300, 30) text \"3\"", GameRun.Screen());
-			GameRun.Do("tap Wizard.IceArrow/Spell(Clone)/Cast", "wait 1", "tap " + TileName(goblin.tile), "wait 2");
-
-			Assert.Equal(7, hero.mana);
-			Assert.True(goblin.totalHitPoints < before);
+			Assert.Contains("Spells/Wizard.FireRain/Spell(Clone)/Cost (150, 30) text \"6\"", GameRun.Screen());
+			GameRun.Do("tap Wizard.FireRain/Spell(Clone)/Cast", "wait 3");
+			Assert.Equal(4, hero.mana);
+			Assert.True(scene.cpuPlayer.totalArmy.Sum(s => s.totalHitPoints) < enemies);
 			// A spell does not end the stack's turn; a second spell this turn is refused.
 			Assert.Same(scene.userPlayer, scene.currentPlayer);
 			Assert.False(hero.isSpecialButtonAvailable);
+
+			// The next turn brings one mana: Fire Rain's 6 is out of reach, the Ice Arrow's 3 is not.
+			GameRun.Do("tap DefenseButton");
+			Assert.True(WaitFor(() => scene.currentPlayer == scene.userPlayer && hero.isSpecialButtonAvailable));
+			Assert.Equal(5, hero.mana);
+			GameRun.Do("tap RageButton", "wait 1");
+			Assert.Contains("Wizard.FireRain/Spell(Clone)/Cast (150, 80) button (disabled)", GameRun.Screen());
+			GameRun.Do("tap Wizard.FireRain/Spell(Clone)/Cast", "wait 1");
+			Assert.Equal(5, hero.mana);
+			var goblin = Stack(scene, "Goblin");
+			var before = goblin.totalHitPoints;
+			GameRun.Do("tap Wizard.IceArrow/Spell(Clone)/Cast", "wait 1", "tap " + TileName(goblin.tile), "wait 2");
+			Assert.Equal(2, hero.mana);
+			Assert.True(goblin.totalHitPoints < before);
 		}
 
 		[Fact]

@@ -26,12 +26,12 @@ namespace Game.Tests
 		/// <summary>
 		/// What a new process would not remember and the engine does not hold: the game's own static
 		/// state (the current save, system data and achievements, the creature palette, the popup count, the loader,
-		/// the battle's way back).
+		/// the battle's way back, the language and its filters).
 		/// </summary>
 		static void ForgetLastRun()
 		{
 			const BindingFlags Static = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static;
-			foreach (var type in new[] { typeof(Save), typeof(SystemData), typeof(Achievements), typeof(CreatureMetadata), typeof(Popup), typeof(Loader), typeof(BattleScene) }) {
+			foreach (var type in new[] { typeof(Save), typeof(SystemData), typeof(Achievements), typeof(CreatureMetadata), typeof(Popup), typeof(Loader), typeof(BattleScene), typeof(RalteNex.Localization) }) {
 				foreach (var f in type.GetFields(Static)) {
 					if (f.IsLiteral || f.IsInitOnly) {
 						continue;

@@ -69,6 +69,28 @@ namespace Game.Tests
 			Assert.Equal("b2_worldmap", Application.loadedLevelName);
 		}
 
+		/// <summary>
+		/// Walks to the node and plays out what it holds: the dialogues are read, a battle is won,
+		/// a reward's OK is tapped; back on the map with nothing open.
+		/// </summary>
+		static void Visit(string node)
+		{
+			GameRun.Do("tap " + node, "wait 2");
+			for (int i = 0; i < 10; i++) {
+				if (Application.loadedLevelName.StartsWith("b2_mission", StringComparison.Ordinal)) {
+					EndBattle(new JObject { { "win", true } });
+				} else if (Host.ScreenPrinter.Find("Chat(Clone)") != null) {
+					Talk();
+				} else if (Host.ScreenPrinter.Find("RewardPopup(Clone)/OK") != null) {
+					GameRun.Do("tap RewardPopup(Clone)/OK");
+				} else {
+					break;
+				}
+				GameRun.Do("wait 1");
+			}
+			Assert.Equal(node, Save.Current.WorldMap.data.String("heroNode"));
+		}
+
 		/// <summary>What `screen` prints shows that part (the screen is the failure's message).</summary>
 		static void Shows(string part)
 		{
@@ -145,6 +167,30 @@ namespace Game.Tests
 			Assert.True(Node("10_1").Bool("enabled"));
 			Assert.True(Node("10_1").Object("scripts").Object("TutorialArrow").Bool("enabled"));
 			Shows("Nodes/10_1 (-170, 80) sprite spot_battle, button");
+		}
+
+		[Fact]
+		public void J8_AQuestionsNoLeavesTheChestForLaterAndYesFreesANeophyte()
+		{
+			NewGame();
+			Talk();
+			foreach (var node in new[] { "10_0_1", "10_1", "10_2" }) {
+				Visit(node);
+			}
+			GameRun.Do("tap 10_2_1", "wait 2");
+			Talk();
+			GameRun.Do("wait 1", "tap No", "wait 1");
+			Assert.True(Node("10_2_1").Object("events").Object("ChestWithQuestion").Bool("enabled", true));
+			Assert.Equal(3, Neophytes());
+
+			// Asked again on a tap, Yes frees one Neophyte and the chest is done.
+			GameRun.Do("tap 10_2_1", "wait 1");
+			Talk();
+			GameRun.Do("wait 1", "tap Yes", "wait 1");
+			Talk();
+			GameRun.Do("wait 1", "tap RewardPopup(Clone)/OK", "wait 1");
+			Assert.Equal(4, Neophytes());
+			Assert.False(Node("10_2_1").Object("events").Object("ChestWithQuestion").Bool("enabled", true));
 		}
 
 		[Fact]
@@ -340,17 +386,17 @@ namespace Game.Tests
 			GameRun.Do("tap 10_0_3", "wait 3");
 			Shows("ShopPopup(Clone)/Gold (28, -203) text \"50\"");
 			// The last card: Neophytes at 20 gold, 5 in stock.
-			Shows("Slot(Clone)/Amount/Text (360, 110) text \"5\"");
-			Shows("Slot(Clone)/BuyBox/Price (320, -110) text \"20\"");
+			Shows("Slot(Clone)/Amount/Text (460, 110) text \"5\"");
+			Shows("Slot(Clone)/BuyBox/Price (420, -110) text \"20\"");
 			GameRun.Do("tap Buy", "wait 1", "tap Buy", "wait 1");
 			Assert.Equal(10, Save.Current.Player.Gold);
 			Assert.Equal(2, Neophytes());
 			Assert.Equal(3, ShopItemData("Neophyte").Int("amount"));
-			Shows("Slot(Clone)/Amount/Text (360, 110) text \"3\"");
+			Shows("Slot(Clone)/Amount/Text (460, 110) text \"3\"");
 			Shows("ShopPopup(Clone)/Gold (28, -203) text \"10\"");
 
 			// 10 gold is not enough: the card's Buy is off and a tap buys nothing.
-			Shows("Slot(Clone)/BuyBox/Buy (300, -110) sprite button_buy, button (disabled)");
+			Shows("Slot(Clone)/BuyBox/Buy (400, -110) sprite button_buy, button (disabled)");
 			GameRun.Do("tap Buy", "wait 1");
 			Assert.Equal(10, Save.Current.Player.Gold);
 			Assert.Equal(2, Neophytes());
@@ -373,7 +419,7 @@ namespace Game.Tests
 			Shows("View/Hero (-480, 30) sprite hero_idle");
 			Assert.DoesNotContain("ShopPopup(Clone)", GameRun.Screen());
 			GameRun.Do("tap 10_0_3", "wait 2");
-			Shows("Slot(Clone)/Amount/Text (360, 110) text \"4\"");
+			Shows("Slot(Clone)/Amount/Text (460, 110) text \"4\"");
 			Shows("ShopPopup(Clone)/Gold (28, -203) text \"30\"");
 			Assert.Equal(1, Neophytes());
 		}
@@ -384,14 +430,14 @@ namespace Game.Tests
 			NewGameWithGold();
 			GameRun.Do("tap 10_0_3", "wait 3");
 			// The first card (the Ice Arrow spell, 40 gold), at the left of the row.
-			GameRun.Do("touch -300 -110", "wait 1");
+			GameRun.Do("touch -400 -110", "wait 1");
 			Assert.Equal(10, Save.Current.Player.Gold);
 			Assert.Contains(Save.Current.Player.Spells, s => s != null && s.Spell.className == "Wizard.IceArrow");
 			Assert.Equal(0, ShopItemData("IceArrow").Int("amount"));
 			// Sold out: the picture gives way to the sold mark and the card offers nothing.
-			Shows("Slot(Clone)/Sold/Sprite (-300, 30) sprite shop_sold");
-			Assert.DoesNotContain("(-300, -110) sprite button_buy", GameRun.Screen());
-			GameRun.Do("touch -300 -110", "wait 1");
+			Shows("Slot(Clone)/Sold/Sprite (-400, 30) sprite shop_sold");
+			Assert.DoesNotContain("(-400, -110) sprite button_buy", GameRun.Screen());
+			GameRun.Do("touch -400 -110", "wait 1");
 			Assert.Equal(10, Save.Current.Player.Gold);
 
 			// The Neophytes' hint: their unit card over the shop.
@@ -409,22 +455,30 @@ namespace Game.Tests
 		{
 			NewGame();
 			Talk();
-			// The save as it stands at the end of the story: the hero on the road to the Sand King.
-			Save.Current.WorldMap.SetEnabled("30_8", true);
-			Save.Current.WorldMap.SetEnabled("30_9", true);
-			Save.Current.WorldMap.data["heroNode"] = "30_8";
-			Save.Current.WorldMap.data["heroNodePrev"] = "30_8";
-			Save.Current.Store();
-			GameRun.Do("tap Settings", "wait 1", "tap MainMenu", "wait 2", "tap Start", "wait 1", "tap Slot1", "wait 3");
-			Shows("View/Hero (1300, -60) sprite hero_idle");
-			// The trial stops the hero: the Sand King's land is outside the demo.
-			GameRun.Do("tap 30_9", "wait 1");
+			// The demo's road, its battles won, to the fork.
+			foreach (var node in new[] { "10_0_1", "10_1", "10_2", "10_3", "10_3_1", "10_4", "10_5", "10_6" }) {
+				Visit(node);
+			}
+			Assert.True(Save.Current.Variables.Data.Bool("ArcherIceSpecialEnabled"));
+			GameRun.Do("tap 10_7", "wait 2");
+			Talk();
+			// The winter road is chosen (the avalanche closes the other), but the trial stops the
+			// hero at the fork: the road lies outside the demo.
+			GameRun.Do("tap 10_8", "wait 3");
+			Talk();
 			Shows("BuyGamePopup(Clone)/Buy");
 			GameRun.Do("tap Close", "wait 1");
-			Assert.Equal("30_8", Save.Current.WorldMap.data.String("heroNode"));
+			Assert.Equal("10_7", Save.Current.WorldMap.data.String("heroNode"));
 
 			// The test's own mark that the game is bought (the store never sells it here).
 			SystemData.Current.IsTemporaryUnlocked = true;
+			Visit("10_8");
+			// The region's boss: his fall gives the Ice Arrow, opens the ice branch and asks for a rating.
+			Visit("10_9");
+			Assert.Contains(Achievements.Current.data, a => a.id == "yeti_dead");
+			Assert.True(Save.Current.Variables.Data.Bool("enableIceBranch"));
+			Assert.Contains(Save.Current.Player.Spells, s => s != null && s.Spell.className == "Wizard.IceArrow");
+			Visit("30_8");
 			GameRun.Do("tap 30_9", "wait 3");
 			Shows("sprite face_jinn");
 			for (int i = 0; i < 30 && Host.ScreenPrinter.Find("Question(Clone)") == null; i++) {

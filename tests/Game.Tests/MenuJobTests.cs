@@ -24,15 +24,15 @@ namespace Game.Tests
 			Save.Reload();
 		}
 
-		/// <summary>Ends the program and starts it again on the same data folder.</summary>
-		static void RestartProgram()
+		/// <summary>Ends the program and starts it again on the same data folder (the preview build's start if asked).</summary>
+		static void RestartProgram(bool preview = false)
 		{
 			var dir = DataDir;
 			PlayerPrefs.Save();
 			Engine.Reset();
 			Save.Reload();
 			Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
-			Host.Program.Start();
+			Host.Program.Start(preview);
 		}
 
 		static void ToMenu()
@@ -83,6 +83,20 @@ namespace Game.Tests
 			// The boot screen is hidden and gone once the menu is ready.
 			Assert.Null(Find<LoaderMain>());
 			Assert.False(Shows("Loading"));
+		}
+
+		[Fact]
+		public void Boot_ThePreviewStartKeepsRussianOnly_AndAppliesTheSavedVolume()
+		{
+			StartProgram();
+			ToMenu();
+			GameRun.Do("tap Settings", "wait 1", "tap Volume", "wait 1", "tap Music", "wait 0.5", "tap Close", "wait 1");
+
+			RestartProgram(preview: true);
+			ToMenu();
+			Assert.Equal(SystemLanguage.Russian, Localization.currentLocale);
+			Assert.Contains("LanguageName (370, 275) text \"Русский\"", GameRun.Screen());
+			Assert.Equal(0f, PPSoundManager.current.musicVolume);
 		}
 
 		// J2
