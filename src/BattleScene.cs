@@ -356,7 +356,7 @@ public partial class BattleScene : SingletonBehaviour<BattleScene> {
 		// The path is appended from the target back toward the start, so it is in reverse order
 		// and excludes the start tile. For example, a distance of 3 adds the target and then the
 		// tiles at distances 2 and 1.
-		if (value > 0 && value != int.MaxValue && path != null) {
+		if (value > 0 && path != null) {
 			if (path.Capacity < path.Count + value) {
 				path.Capacity = path.Count + value;
 			}
