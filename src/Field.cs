@@ -50,11 +50,6 @@ public class Field : MonoBehaviour
 	/// Distance between two rows. The hexes are squashed to fit: their height is 4/3 of this.
 	/// </summary>
 	public float rowHeight = 75.0f;
-	/// <summary>
-	/// Tiles that are part of the grid but not of the play area (hidden under scenery): they are
-	/// not drawn, never free and never passable.
-	/// </summary>
-	public IntVector2[] hiddenTiles;
 
 	private FieldTile[,] _tiles;
 
@@ -350,7 +345,7 @@ public class Field : MonoBehaviour
 					_tiles[x, y] = tile;
 				}
 				tile.transform.localPosition = GetLocalPosition(x, y);
-				tile.Setup(this, x, y, IsListedHidden(x, y));
+				tile.Setup(this, x, y, false);
 				if (!tile.gameObject.activeSelf)
 				{
 					tile.gameObject.SetActive(true);
@@ -391,22 +386,6 @@ public class Field : MonoBehaviour
 		}
 		var c = x - (y + 1) / 2;
 		return c >= 0 && c < columns;
-	}
-
-	private bool IsListedHidden(int x, int y)
-	{
-		if (hiddenTiles == null)
-		{
-			return false;
-		}
-		for (var i = 0; i < hiddenTiles.Length; ++i)
-		{
-			if (hiddenTiles[i].x == x && hiddenTiles[i].y == y)
-			{
-				return true;
-			}
-		}
-		return false;
 	}
 
 	/// <summary>

@@ -15,7 +15,7 @@ public interface IShopItemsContainer {
 	/// <summary>Redraws the cards after a purchase.</summary>
 	void Refresh();
 
-	Popup MakeInfo(string title, string text, string icon, PPSpriteBundle bundle, string sprite);
+	Popup MakeInfo(string title, string text, string comment, PPSpriteBundle bundle, string sprite);
 
 	UnitInfoShortPopup MakeUnitInfoPopup(CreatureMetadata creature);
 }

@@ -13,7 +13,6 @@ public class ParticleReference : MonoBehaviour
 	/// </summary>
 	public PPOpacityController opacityController;
 
-	private GameObject _instance;
 	private ParticleSystem[] _systems;
 
 	public void Play()
@@ -71,13 +70,13 @@ public class ParticleReference : MonoBehaviour
 		if (reference)
 		{
 			var t = transform;
-			_instance = (GameObject)Instantiate(reference, t.position, t.rotation);
-			_instance.transform.parent = t;
-			if (!_instance.activeSelf)
+			var instance = (GameObject)Instantiate(reference, t.position, t.rotation);
+			instance.transform.parent = t;
+			if (!instance.activeSelf)
 			{
-				_instance.SetActive(true);
+				instance.SetActive(true);
 			}
-			_systems = _instance.GetComponentsInChildren<ParticleSystem>(true);
+			_systems = instance.GetComponentsInChildren<ParticleSystem>(true);
 		}
 		else
 		{

@@ -59,8 +59,10 @@ public class ShopEvent : NodeEvent, IShopItemsContainer {
         }
     }
 
-    public Popup MakeInfo(string title, string text, string icon, PPSpriteBundle bundle, string sprite) {
-        return node.map.MakeInfo(title, text, bundle, sprite);
+    public Popup MakeInfo(string title, string text, string comment, PPSpriteBundle bundle, string sprite) {
+        InfoPopup popup = node.map.MakeInfo(title, text, bundle, sprite);
+        popup.comment = comment;
+        return popup;
     }
 
     public UnitInfoShortPopup MakeUnitInfoPopup(CreatureMetadata creature) {

@@ -33,7 +33,6 @@ namespace Braveland
 		static readonly string[] Schools = new string[] { "Ice", "Nature", "Fire" };
 
 		const string EndingsKey = "endings";
-		const string BattlesWonKey = "battlesWon";
 
 		/// <summary>Re-reads the ability variables after one of them was set.</summary>
 		public static void CheckVariables()
@@ -103,13 +102,10 @@ namespace Braveland
 		}
 
 		/// <summary>
-		/// A battle was won: counts it and checks what its rewards may have unlocked.
+		/// A battle was won: checks what its rewards may have unlocked.
 		/// </summary>
 		public static void WinBattle()
 		{
-			var achievements = Achievements.Current;
-			achievements.extra[BattlesWonKey] = achievements.extra.Int(BattlesWonKey) + 1;
-			achievements.Save();
 			CheckVariables();
 			CheckSpells();
 		}

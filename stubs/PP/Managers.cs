@@ -1,5 +1,5 @@
-// Stand-in for the 2D framework's managers: sound (plays nothing, keeps the music, sounds and
-// volumes asked for), textures (there are none; nothing is ever loading) and the graphics core (the
+// Stand-in for the 2D framework's managers: sound (plays nothing, keeps the music and volumes
+// asked for), textures (there are none; nothing is ever loading) and the graphics core (the
 // main camera, its original size, and the OnPPGraphicsCoreConfigured message to each camera once its scene is built).
 using System;
 using System.Collections.Generic;
@@ -19,15 +19,10 @@ public class PPSound : UnityEngine.Object
 
 public class PPSoundManager : GlobalSingletonBehaviour<PPSoundManager>
 {
-	/// <summary>How many sounds the log below keeps.</summary>
-	const int LogSize = 100;
-
 	public float musicVolume = 1f;
 	public float soundVolume = 1f;
 
 	[NonSerialized] string _music;
-	[NonSerialized] readonly List<string> _played = new List<string>();
-	[NonSerialized] readonly Dictionary<string, int> _requested = new Dictionary<string, int>();
 
 	/// <summary>The music playing (null: none).</summary>
 	public string music {
@@ -53,9 +48,6 @@ public class PPSoundManager : GlobalSingletonBehaviour<PPSoundManager>
 		if (string.IsNullOrEmpty(alias)) {
 			return null;
 		}
-		int count;
-		_requested.TryGetValue(alias, out count);
-		_requested[alias] = count + 1;
 		return new PPSound(alias);
 	}
 
@@ -65,26 +57,10 @@ public class PPSoundManager : GlobalSingletonBehaviour<PPSoundManager>
 
 	public void PlaySound(PPSound sound)
 	{
-		if (ReferenceEquals(sound, null)) {
-			return;
-		}
-		_played.Add(sound.alias);
-		if (_played.Count > LogSize) {
-			_played.RemoveAt(0);
-		}
 	}
 
 	public void ReleaseSound(PPSound sound)
 	{
-		int count;
-		if (ReferenceEquals(sound, null) || !_requested.TryGetValue(sound.alias, out count)) {
-			return;
-		}
-		if (count > 1) {
-			_requested[sound.alias] = count - 1;
-		} else {
-			_requested.Remove(sound.alias);
-		}
 	}
 }
 
