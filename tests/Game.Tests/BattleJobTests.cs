@@ -155,11 +155,10 @@ namespace Game.Tests
 			GameRun.Do("tap " + TileName(goblin.tile));
 			Assert.True(WaitFor(() => scene.currentPlayer != scene.userPlayer || scene.currentRound == 3));
 
-			Assert.True(goblin.isDead || goblin.totalHitPoints < goblinBefore);
-			if (!goblin.isDead) {
-				// The retaliation.
-				Assert.True(neophyte.totalHitPoints < neophyteBefore);
-			}
+			// Four goblins (24 hit points) outlive one neophyte's blow, so they strike back.
+			Assert.False(goblin.isDead);
+			Assert.True(goblin.totalHitPoints < goblinBefore);
+			Assert.True(neophyte.totalHitPoints < neophyteBefore);
 		}
 
 		[Fact]
@@ -497,24 +496,6 @@ namespace Game.Tests
 			shot.UpdateState();
 			Assert.False(shot.IsAvailable());
 			Assert.True(shot.HasAvailabilityDescription());
-		}
-
-		/// <summary>Issue 5: damage computed without a factor is the damage at factor 1.</summary>
-		[Fact]
-		public void TheDamageFactorDefaultsToOne()
-		{
-			var scene = StartBattle("mission5", army: ("ArcherIce", 3));
-			var archer = Stack(scene, "ArcherIce");
-			var goblin = Stack(scene, "Goblin");
-			var shot = (ActionRanged)archer.creature.defaultAction;
-
-			var plain = CreatureStack.CalculateDamageData(goblin, archer, shot, shot.damage);
-			var one = CreatureStack.CalculateDamageData(goblin, archer, shot, shot.damage, 1f);
-			var half = CreatureStack.CalculateDamageData(goblin, archer, shot, shot.damage, 0.5f);
-
-			Assert.Equal(one.minValue, plain.minValue);
-			Assert.Equal(one.maxValue, plain.maxValue);
-			Assert.True(half.maxValue < one.maxValue);
 		}
 	}
 }

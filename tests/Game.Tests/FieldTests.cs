@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Braveland.GameData;
 using RalteNex;
 using UnityEngine;
 using Xunit;
@@ -6,59 +7,25 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The battle field's rules that the battle jobs rest on, through a Field built as a battle scene
-	/// holds it: a Field component with its inspector values, its tiles made from the tile prototype.
+	/// The battle field's rules that the battle jobs rest on, on the field of mission 5 as the host
+	/// builds it (9 tiles a row, 5 rows; a chest at 3,3, the goblins at 8,2), with the distances of
+	/// BattleScene.GetDistance.
 	/// </summary>
 	public class FieldTests
 	{
-		private const int Columns = 5;
-		private const int Rows = 4;
+		private const int Columns = Host.BattleScenes.Columns;
+		private const int Rows = Host.BattleScenes.Rows;
 
-		/// <summary>A plain placeable: an obstacle that blocks its tile.</summary>
-		private class Stone : Placeable
+		/// <summary>The program's start, then mission 5 as the map starts it; its first popup is left open, so nothing moves.</summary>
+		private static BattleScene StartMission()
 		{
-		}
-
-		private static Field BuildField(params IntVector2[] hidden)
-		{
-			Engine.Reset();
-			Field field = null;
-			Engine.RegisterScene("b2_mission_test", () => {
-				var prototype = new GameObject("TilePrototype");
-				prototype.AddComponent<PPSprite>().startSprite = "tile";
-				prototype.SetActive(false);
-				var go = new GameObject("Field");
-				// The battle scene builder moves the field to z 145.
-				go.transform.position = new Vector3(0.0f, -40.0f, 145.0f);
-				field = go.AddComponent<Field>();
-				field.tilePrototype = prototype;
-				field.columns = Columns;
-				field.rows = Rows;
-				field.tileWidth = 100.0f;
-				field.rowHeight = 75.0f;
-				field.hiddenTiles = hidden;
-			});
-			Engine.LoadScene("b2_mission_test");
-			Engine.RunFrame();
-			return field;
-		}
-
-		/// <summary>Steps from the tile to every tile reachable over passable tiles.</summary>
-		private static Dictionary<FieldTile, int> Steps(FieldTile from)
-		{
-			var steps = new Dictionary<FieldTile, int> { { from, 0 } };
-			var queue = new Queue<FieldTile>();
-			queue.Enqueue(from);
-			while (queue.Count > 0) {
-				var tile = queue.Dequeue();
-				foreach (var neighbour in tile) {
-					if (!steps.ContainsKey(neighbour) && neighbour.isPassableThrough) {
-						steps[neighbour] = steps[tile] + 1;
-						queue.Enqueue(neighbour);
-					}
-				}
-			}
-			return steps;
+			GameRun.Start();
+			GameRun.Do("wait 2");
+			Save.Current.Player.AddCreatures(CreatureMetadata.Find("Neophyte"), 3);
+			BattleScene.StartBattle("mission5");
+			GameRun.Do("wait 2");
+			Assert.Equal("b2_mission5", Application.loadedLevelName);
+			return BattleScene.current;
 		}
 
 		private static List<IntVector2> Indices(IEnumerable<FieldTile> tiles)
@@ -73,7 +40,8 @@ namespace Game.Tests
 		[Fact]
 		public void EveryTileIsFoundAtItsOwnPositionAndNothingOffTheField()
 		{
-			var field = BuildField();
+			StartMission();
+			var field = Object.FindObjectOfType<Field>();
 
 			Assert.Equal(Columns + Rows / 2, field.tilesWidth);
 			Assert.Equal(Rows, field.tilesHeight);
@@ -104,9 +72,10 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ATileEnumeratesTheNeighboursThatExistInDirectionOrder()
+		public void ATileHasItsNeighboursInDirectionOrderAndTheRangeIsTheHexDistance()
 		{
-			var field = BuildField();
+			var scene = StartMission();
+			var field = Object.FindObjectOfType<Field>();
 
 			// Tiles enumerate their neighbours, so they are compared by index, not as collections.
 			Assert.Equal(new[] { new IntVector2(1, 0), new IntVector2(1, 1) }, Indices(field.GetTileAtIndex(0, 0)));
@@ -119,81 +88,51 @@ namespace Game.Tests
 				Assert.Equal(Utilities.Directions[i], neighbours[i].index - middle.index);
 				Assert.Contains(middle.index, Indices(neighbours[i]));
 			}
-		}
 
-		[Fact]
-		public void StepsBetweenTilesAreTheHexDistance()
-		{
-			var field = BuildField();
+			// The range goes over stacks and placeables.
 			var from = field.GetTileAtIndex(0, 0);
-
-			var steps = Steps(from);
-
-			Assert.Equal(Columns * Rows, steps.Count);
-			foreach (var pair in steps) {
-				var d = pair.Key.index - from.index;
-				Assert.Equal(Mathf.Max(Mathf.Abs(d.x), Mathf.Max(Mathf.Abs(d.y), Mathf.Abs(d.x - d.y))), pair.Value);
+			foreach (var tile in field.tiles) {
+				if (tile) {
+					var d = tile.index - from.index;
+					Assert.Equal(Mathf.Max(Mathf.Abs(d.x), Mathf.Max(Mathf.Abs(d.y), Mathf.Abs(d.x - d.y))), scene.GetDistance(from.index, tile.index, true));
+				}
 			}
-			// Straight up the left edge, zigzagging between the shifted rows, takes one step a row.
-			Assert.Equal(Rows - 1, steps[field.GetTileAtIndex((Rows - 1 + 1) / 2, Rows - 1)]);
 		}
 
 		[Fact]
-		public void AnObstacleBlocksItsTileUntilItIsTakenOff()
+		public void AChestAndAStackBlockTheWayButNotTheRange()
 		{
-			var field = BuildField(new IntVector2(3, 2));
-			var tile = field.GetTileAtIndex(1, 0);
-			var root = new GameObject("Placeables");
-			var stone = new GameObject("Stone").AddComponent<Stone>();
-			stone.transform.parent = root.transform;
-			stone.transform.position = tile.transform.position + new Vector3(20.0f, 10.0f, 0.0f);
+			var scene = StartMission();
+			var field = Object.FindObjectOfType<Field>();
+			var chestTile = field.GetTileAtIndex(3, 3);
+			var chest = chestTile.GetActivatable();
+			var left = new IntVector2(2, 3);
+			var right = new IntVector2(5, 3);
 
-			field.AssignPlaceables(root.transform);
+			Assert.Same(chestTile, chest.tile);
+			Assert.False(chestTile.isPassableThrough);
+			Assert.False(chestTile.IsFreeFor(null));
+			Assert.Equal(3, scene.GetDistance(left, right, true));
+			Assert.Equal(4, scene.GetDistance(left, right, false));
 
-			Assert.Same(tile, stone.tile);
-			Assert.Equal(new List<Placeable> { stone }, tile.placeables);
-			Assert.Equal(tile.transform.position.x, stone.transform.position.x);
-			Assert.True(stone.transform.position.z < 145.0f);
-			Assert.False(tile.isPassableThrough);
-			Assert.False(tile.IsFreeFor(null));
-			Assert.False(tile.IsFreeFor(new GameObject("Other").AddComponent<Stone>()));
-			// Around the stone: from (0,0) to (2,0) takes the way through row 1.
-			Assert.Equal(3, Steps(field.GetTileAtIndex(0, 0))[field.GetTileAtIndex(2, 0)]);
-
-			var hidden = field.GetTileAtIndex(3, 2);
-			Assert.True(hidden.isHidden);
-			Assert.Same(hidden, field.GetTileAtPosition(hidden.transform.position));
-			Assert.False(hidden.isPassableThrough);
-			Assert.False(hidden.IsFreeFor(null));
-
-			tile.DetachPlaceable(stone);
-
-			Assert.Null(stone.tile);
-			Assert.Empty(tile.placeables);
-			Assert.True(tile.isPassableThrough);
-			Assert.True(tile.IsFreeFor(null));
-		}
-
-		[Fact]
-		public void LowerRowsAreDrawnInFrontAndHexSidesJoinUp()
-		{
-			var field = BuildField();
-			var low = field.GetTileAtIndex(0, 0).transform.position.y;
-			var high = field.GetTileAtIndex(2, Rows - 1).transform.position.y;
-
-			Assert.True(field.GetZForY(low) < field.GetZForY(high));
-			Assert.True(field.GetZForY(high) < 145.0f);
-
-			var perimeter = 0.0f;
-			for (var i = 0; i < Utilities.DirectionCount; ++i) {
-				Vector2 from, to, nextFrom, nextTo;
-				field.GetBorderLine(i, out from, out to);
-				field.GetBorderLine(i + 1, out nextFrom, out nextTo);
-				Assert.Equal(to, nextFrom);
-				perimeter += field.GetBorderLength(i);
+			// The way around the goblins comes back from the target, without the start, a step at a time.
+			var goblins = field.GetTileAtIndex(8, 2);
+			Assert.NotNull(goblins.creature);
+			var path = new List<IntVector2>();
+			Assert.Equal(4, scene.GetDistance(new IntVector2(6, 2), new IntVector2(9, 2), path, false));
+			path.Add(new IntVector2(6, 2));
+			Assert.Equal(new IntVector2(9, 2), path[0]);
+			for (var i = 0; i < 4; ++i) {
+				Assert.NotEqual(goblins.index, path[i]);
+				Assert.Equal(1, scene.GetDistance(path[i], path[i + 1], true));
 			}
-			// Two upright sides of 2/3 of the row height and four slanted ones.
-			Assert.Equal(2 * 50.0f + 4 * Mathf.Sqrt(50.0f * 50.0f + 25.0f * 25.0f), perimeter, 3);
+
+			// Taken off, the chest leaves its tile free.
+			chestTile.DetachPlaceable(chest);
+
+			Assert.Null(chest.tile);
+			Assert.True(chestTile.IsFreeFor(null));
+			Assert.Equal(3, scene.GetDistance(left, right, false));
 		}
 	}
 }

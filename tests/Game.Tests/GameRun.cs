@@ -13,13 +13,21 @@ namespace Game.Tests
 	/// </summary>
 	public static class GameRun
 	{
+		/// <summary>The last run's data folder, removed when the next run starts or the tests end.</summary>
+		static string _dataDir;
+
 		public static void Start()
 		{
 			Engine.Reset();
 			ForgetLastRun();
-			var dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
+			if (_dataDir == null) {
+				AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(_dataDir, true);
+			} else {
+				Directory.Delete(_dataDir, true);
+			}
+			_dataDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(_dataDir);
+			Environment.SetEnvironmentVariable("GAME_DATA_DIR", _dataDir);
 			Host.Program.Start();
 		}
 

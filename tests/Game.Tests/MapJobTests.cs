@@ -445,5 +445,5 @@ namespace Game.Tests
 			Assert.Equal(1, PlayerPrefs.GetInt("HasCompletedGame2"));
 			Assert.Contains(Achievements.Current.data, a => a.id == "sand_king_dead");
 		}
-}
+	}
 }

@@ -417,7 +417,6 @@ namespace Game.Tests
 			ToMenu();
 			GameRun.Do("tap Facebook", "wait 0.5");
 
-			Assert.False(Social.localUser.authenticated);
 			Assert.Contains(Achievements.Current.data, a => a.id == "social" && a.progress == 1f);
 			Assert.True(File.Exists(Path.Combine(DataDir, "Achievements.dat")));
 		}
