@@ -12,7 +12,7 @@ namespace Host
 	public static class BattleScenes
 	{
 		/// <summary>The layer of the battle's buttons and popups, seen by the UI camera only.</summary>
-		public const int UILayer = 8;
+		public const int UILayer = Scenes.UILayer;
 
 		/// <summary>The field: 9 tiles a row, 5 rows, centred a little below the screen's centre.</summary>
 		public const int Columns = 9;
@@ -412,46 +412,42 @@ namespace Host
 			scene.unitInfoPopupPrototype = BuildUnitInfoPopup<UnitInfoShortPopup>("UnitInfoPopup", ui.transform);
 			scene.unitInfoFullPopupPrototype = BuildUnitInfoPopup<UnitInfoFullPopup>("UnitInfoFullPopup", ui.transform);
 			scene.infoPopupPrototype = BuildInfoPopup(ui.transform);
-			scene.tutorialMessagePrototype = BuildTutorialMessage<BattleTutorialMessage>("TutorialMessage", ui.transform);
-			scene.tutorialMessageArrowPrototype = BuildTutorialMessage<BattleTutorialMessageArrow>("TutorialMessageArrow", ui.transform);
-			scene.tutorialMessageWaitPrototype = BuildTutorialMessage<BattleTutorialMessageCorner>("TutorialMessageWait", ui.transform);
-			scene.tutorialMessageCenterPrototype = BuildTutorialMessage<BattleTutorialMessageCorner>("TutorialMessageCenter", ui.transform);
+			scene.tutorialMessagePrototype = Scenes.BuildTutorialMessage<BattleTutorialMessage>("TutorialMessage", ui.transform);
+			scene.tutorialMessageArrowPrototype = Scenes.BuildTutorialMessage<BattleTutorialMessageArrow>("TutorialMessageArrow", ui.transform);
+			scene.tutorialMessageWaitPrototype = Scenes.BuildTutorialMessage<BattleTutorialMessageCorner>("TutorialMessageWait", ui.transform);
+			scene.tutorialMessageCenterPrototype = Scenes.BuildTutorialMessage<BattleTutorialMessageCorner>("TutorialMessageCenter", ui.transform);
+			foreach (var message in new BattleTutorialMessage[] { scene.tutorialMessagePrototype, scene.tutorialMessageArrowPrototype, scene.tutorialMessageWaitPrototype, scene.tutorialMessageCenterPrototype }) {
+				message.gameObject.SetActive(false);
+			}
 
 			// The bottom bar.
 			const float y = -340f;
 			scene.specialButton = BuildSpecialButton(ui.transform, -60f, y);
-			scene.waitButton = SpriteButton<PPSpriteButton>("WaitButton", ui.transform, 60f, y, "button_wait");
-			scene.defenseButton = SpriteButton<PPSpriteButton>("DefenseButton", ui.transform, 180f, y, "button_defense");
+			scene.waitButton = Scenes.SpriteButton<PPSpriteButton>("WaitButton", ui.transform, 60f, y, "button_wait");
+			scene.defenseButton = Scenes.SpriteButton<PPSpriteButton>("DefenseButton", ui.transform, 180f, y, "button_defense");
 			scene.rageButton = BuildRageButton(ui.transform, -180f, y);
-			scene.helpButton = SpriteButton<HelpButton>("HelpButton", ui.transform, 300f, y, "button_help");
-			scene.eyeButton = SpriteButton<HelpButton>("EyeButton", ui.transform, 420f, y, "button_eye");
+			scene.helpButton = Scenes.SpriteButton<HelpButton>("HelpButton", ui.transform, 300f, y, "button_help");
+			scene.eyeButton = Scenes.SpriteButton<HelpButton>("EyeButton", ui.transform, 420f, y, "button_eye");
 			scene.eyeButton.selectedSprite = "button_eye_on";
-			scene.speedButton = SpriteButton<HelpButton>("SpeedButton", ui.transform, -420f, y, "button_speed");
+			scene.speedButton = Scenes.SpriteButton<HelpButton>("SpeedButton", ui.transform, -420f, y, "button_speed");
 			scene.speedButton.selectedSprite = "button_speed_on";
-			scene.exitButton = SpriteButton<PPSpriteButton>("ExitButton", ui.transform, 440f, 330f, "button_exit");
+			scene.exitButton = Scenes.SpriteButton<PPSpriteButton>("ExitButton", ui.transform, 440f, 330f, "button_exit");
 			// The help mode's hint icons, in BattleScene.Help* order, above what they explain.
 			string[] hints = { "HintSpecial", "HintWait", "HintDefense", "HintRage", "HintMana", "HintCourage" };
 			float[] hintX = { -60f, 60f, 180f, -180f, -180f, 0f };
 			float[] hintY = { y + 60f, y + 60f, y + 60f, y + 60f, y + 100f, 330f };
 			scene.helpIconButtons = new PPButtonBase[hints.Length];
 			for (int i = 0; i < hints.Length; ++i) {
-				scene.helpIconButtons[i] = SpriteButton<PPSpriteButton>(hints[i], ui.transform, hintX[i], hintY[i], "hint_icon", 40f, 40f);
+				scene.helpIconButtons[i] = Scenes.SpriteButton<PPSpriteButton>(hints[i], ui.transform, hintX[i], hintY[i], "hint_icon", 40f, 40f);
 			}
 			scene.preloadSpriteBundles = new PPSpriteBundle[0];
 			scene.preloadSounds = new string[0];
 			return root;
 		}
 
-		static T SpriteButton<T>(string name, Transform parent, float x, float y, string sprite, float w = 100f, float h = 80f) where T : PPSpriteButton
-		{
-			var b = Scenes.Button<T>(name, parent, x, y, w, h);
-			b.visual = Scenes.Sprite("Visual", b.transform, sprite);
-			return b;
-		}
-
 		static ActionButton BuildSpecialButton(Transform parent, float x, float y)
 		{
-			var b = SpriteButton<ActionButton>("SpecialButton", parent, x, y, "button_special");
+			var b = Scenes.SpriteButton<ActionButton>("SpecialButton", parent, x, y, "button_special");
 			b.DisabledState = "button_special_disabled";
 			var t = b.transform;
 			b.frame = Scenes.Sprite("Frame", t, "frame");
@@ -473,7 +469,7 @@ namespace Host
 
 		static RageButton BuildRageButton(Transform parent, float x, float y)
 		{
-			var b = SpriteButton<RageButton>("RageButton", parent, x, y, "button_spells");
+			var b = Scenes.SpriteButton<RageButton>("RageButton", parent, x, y, "button_spells");
 			b.valueText = Scenes.Text("Mana", b.transform);
 			b.frame = Scenes.Sprite("Frame", b.transform, "frame");
 			b.frameSelectedSprite = "frame_selected";
@@ -578,7 +574,7 @@ namespace Host
 			Scenes.SetField(p, "opacityController", go.AddComponent<PPOpacityController>());
 			p.bundleFor5 = new PPSpriteBundle { name = "battle_end_5" };
 			p.bundleFor7 = new PPSpriteBundle { name = "battle_end_7" };
-			p.okButton = SpriteButton<PPSpriteButton>("OK", t, 0f, -200f, "button_ok");
+			p.okButton = Scenes.SpriteButton<PPSpriteButton>("OK", t, 0f, -200f, "button_ok");
 			p.titleText = Mesh("Title", t, 0f, 200f);
 			p.levelText = Scenes.Text("Level", t, "", -150f, -120f);
 			p.newLevelText = Scenes.Text("NewLevel", t, "", -150f, -150f);
@@ -623,7 +619,7 @@ namespace Host
 			go.AddComponent<PPSprite>().startSprite = "unit_info";
 			var p = go.AddComponent<T>();
 			Scenes.SetField(p, "opacityController", go.AddComponent<PPOpacityController>());
-			p.okButton = SpriteButton<PPSpriteButton>("OK", t, 0f, -200f, "button_ok");
+			p.okButton = Scenes.SpriteButton<PPSpriteButton>("OK", t, 0f, -200f, "button_ok");
 			p.titleText = Mesh("Title", t, 0f, 200f);
 			p.descriptionText = Scenes.Text("Description", t, "", 0f, 60f);
 			p.specialText = Scenes.Text("Special", t, "", 0f, -60f);
@@ -649,39 +645,12 @@ namespace Host
 			go.AddComponent<PPSprite>().startSprite = "info";
 			var p = go.AddComponent<InfoPopup>();
 			Scenes.SetField(p, "opacityController", go.AddComponent<PPOpacityController>());
-			Scenes.SetField(p, "_okButton", SpriteButton<PPSpriteButton>("OK", t, 0f, -200f, "button_ok"));
+			Scenes.SetField(p, "_okButton", Scenes.SpriteButton<PPSpriteButton>("OK", t, 0f, -200f, "button_ok"));
 			Scenes.SetField(p, "_title", Mesh("Title", t, 0f, 200f));
 			Scenes.SetField(p, "_description", Scenes.Text("Description", t));
 			Scenes.SetField(p, "_image", Scenes.Sprite("Image", t, null, -200f, 100f));
 			go.SetActive(false);
 			return p;
-		}
-
-		static T BuildTutorialMessage<T>(string name, Transform parent) where T : BattleTutorialMessage
-		{
-			var go = Scenes.Make(name, parent);
-			var sprite = go.AddComponent<PPSprite>();
-			sprite.startSprite = "tutorial_message";
-			sprite.offset = new Vector2(-150f, 80f);
-			var m = go.AddComponent<T>();
-			m.opacityController = go.AddComponent<PPOpacityController>();
-			var text = Scenes.Text("Text", go.transform, "", -150f, 80f);
-			Scenes.SetField(m, "textMesh", text);
-			if (m is BattleTutorialMessageCorner) {
-				Scenes.SetField(m, "transforms", new[] { text.transform });
-			}
-			if (m is BattleTutorialMessageArrow) {
-				var arrow = Scenes.Sprite("Arrow", go.transform, "tutorial_arrow");
-				arrow.scale = new Vector2(1f, 1f);
-				Scenes.SetField(m, "arrow", arrow);
-				var pulse = arrow.gameObject.AddComponent<PositionPulse>();
-				pulse.target = arrow.transform;
-				pulse.offset = new Vector3(0f, 10f, 0f);
-				pulse.period = 0.5f;
-				Scenes.SetField(m, "arrowPulse", pulse);
-			}
-			go.SetActive(false);
-			return m;
 		}
 
 		/// <summary>Book 2/Prefabs/WizardSpellsPopup: a slot for each spell the hero can have.</summary>
@@ -693,7 +662,7 @@ namespace Host
 			go.AddComponent<PPSprite>().startSprite = "spells_popup";
 			var p = go.AddComponent<WizardSpellsPopup>();
 			Scenes.SetField(p, "opacityController", go.AddComponent<PPOpacityController>());
-			Scenes.SetField(p, "_closeButton", SpriteButton<PPSpriteButton>("Close", t, 300f, 200f, "button_close"));
+			Scenes.SetField(p, "_closeButton", Scenes.SpriteButton<PPSpriteButton>("Close", t, 300f, 200f, "button_close"));
 			Scenes.SetField(p, "_rageValue", Mesh("Mana", t, 0f, 200f));
 			// The slots, by the class name each one shows (Ice, Fire, Nature spells).
 			var container = Scenes.Make("Spells", t);
@@ -716,9 +685,9 @@ namespace Host
 				s.opacityController = spell.AddComponent<PPOpacityController>();
 				s.cost = Mesh("Cost", spell.transform, 0f, -50f);
 				s.icon = Scenes.Sprite("Icon", spell.transform, null);
-				s.button = SpriteButton<PPSpriteButton>("Cast", spell.transform, 0f, 0f, "spell");
+				s.button = Scenes.SpriteButton<PPSpriteButton>("Cast", spell.transform, 0f, 0f, "spell");
 				s.button.ComponentReference = s;
-				s.helpButton = SpriteButton<PPSpriteButton>("Help", spell.transform, 50f, 50f, "help_icon", 30f, 30f);
+				s.helpButton = Scenes.SpriteButton<PPSpriteButton>("Help", spell.transform, 50f, 50f, "help_icon", 30f, 30f);
 				s.helpButton.ComponentReference = s;
 				return spell;
 			}).GetComponent<WizardSpellsPopupSpell>());

@@ -10,8 +10,7 @@ namespace Host
 {
 	public static class MapScenes
 	{
-		/// <summary>The layer of the HUD and the popups: the UI camera sees it, the map's camera does not.</summary>
-		const int UILayer = 8;
+		const int UILayer = Scenes.UILayer;
 
 		public static void Register()
 		{
@@ -299,8 +298,8 @@ namespace Host
 			blessing.AddComponent<WorldMapBlessingIcon>().opacityController = blessingFade;
 			Scenes.Sprite("Icon", blessing.transform, "icon_blessing").opacityController = blessingFade;
 
-			map.heroMenuButton = SpriteButton("HeroMenu", hud.transform, 440f, -320f, "button_hero", 100f, 100f);
-			map.settingsMenuButton = SpriteButton("Settings", hud.transform, 460f, 340f, "button_settings", 70f, 70f);
+			map.heroMenuButton = Scenes.SpriteButton("HeroMenu", hud.transform, 440f, -320f, "button_hero", 100f, 100f);
+			map.settingsMenuButton = Scenes.SpriteButton("Settings", hud.transform, 460f, 340f, "button_settings", 70f, 70f);
 		}
 
 		// The prefabs that the map's fields point to
@@ -313,11 +312,11 @@ namespace Host
 			map.chatPrototype = BuildChat(holder);
 			map.rewardPopupPrototype = BuildRewardPopup(holder);
 			map.infoPopupPrototype = BuildInfoPopup<InfoPopup>("InfoPopup", holder);
-			FinishPopup(map.infoPopupPrototype.gameObject);
+			Scenes.FinishPopup(map.infoPopupPrototype.gameObject);
 			map.itemInfoPopupPrototype = BuildItemInfoPopup(holder);
 			map.unitInfoShortPopupPrototype = BuildUnitInfoPopup(holder);
-			map.tutorialMessagePrototype = BuildTutorialMessage<BattleTutorialMessage>("TutorialMessage", holder);
-			map.tutorialMessageArrowPrototype = BuildTutorialMessage<BattleTutorialMessageArrow>("TutorialArrowMessage", holder);
+			map.tutorialMessagePrototype = Scenes.BuildTutorialMessage<BattleTutorialMessage>("TutorialMessage", holder);
+			map.tutorialMessageArrowPrototype = Scenes.BuildTutorialMessage<BattleTutorialMessageArrow>("TutorialArrowMessage", holder);
 
 			// The hero's screen, the army and the skills open one another through their tabs.
 			var hero = BuildHeroPopup(holder);
@@ -338,19 +337,19 @@ namespace Host
 		/// <summary>The shop: a row of cards, the hero's gold and Close (the cards are made from Slot).</summary>
 		static ShopPopup BuildShopPopup(Transform holder, BattleTutorialMessageArrow tutorialMessage)
 		{
-			var go = PopupObject("ShopPopup", holder);
+			var go = Scenes.PopupObject("ShopPopup", holder);
 			// The narrow background; the popup widens it itself for more than three cards.
 			go.GetComponent<PPSprite>().startSprite = "back";
 			var popup = go.AddComponent<ShopPopup>();
 			Scenes.Text("Title", go.transform, "Shop", 0f, 182f);
-			popup.closeButton = SpriteButton("Close", go.transform, 280f, 177f, "button_close", 60f, 60f);
+			popup.closeButton = Scenes.SpriteButton("Close", go.transform, 280f, 177f, "button_close", 60f, 60f);
 			Scenes.Sprite("Coin", go.transform, "icon_gold", -40f, -198f);
 			popup.goldText = Scenes.Text("Gold", go.transform, "", 28f, -203f).textMesh;
 			popup.slots = Scenes.Make("Slots", go.transform, 0f, 0f, -1f).transform;
 			popup.slotsSpacing = 200f;
 			popup.slotPrototype = BuildShopSlot(holder);
 			popup.tutorialMessagePrototype = tutorialMessage;
-			FinishPopup(go);
+			Scenes.FinishPopup(go);
 			return popup;
 		}
 
@@ -373,14 +372,14 @@ namespace Host
 			slot.amountLabels = amount.AddComponent<PPOpacityController>();
 			slot.amountText = Scenes.Text("Text", amount.transform);
 			slot.hintSprite = Scenes.Sprite("HintIcon", go.transform, "icon_hint", -60f, 110f);
-			slot.hintButton = SpriteButton("Hint", go.transform, -60f, 110f, null, 50f, 50f);
+			slot.hintButton = Scenes.SpriteButton("Hint", go.transform, -60f, 110f, null, 50f, 50f);
 			var buy = Scenes.Make("BuyBox", go.transform, 0f, -110f);
 			slot.buyOpacity = buy.AddComponent<PPOpacityController>();
-			slot.buyButton = SpriteButton("Buy", buy.transform, 0f, 0f, "button_buy", 160f, 50f);
+			slot.buyButton = Scenes.SpriteButton("Buy", buy.transform, 0f, 0f, "button_buy", 160f, 50f);
 			slot.coinSprite = Scenes.Sprite("Coin", buy.transform, "icon_gold", -30f, 0f);
 			slot.priceText = Scenes.Text("Price", buy.transform, "", 20f, 0f).textMesh;
 			slot.amountAnimation = BuildShopAmountAnimation(holder);
-			FinishPopup(go);
+			Scenes.FinishPopup(go);
 			return slot;
 		}
 
@@ -395,39 +394,13 @@ namespace Host
 			animation.label = Scenes.Text("Label", go.transform);
 			animation.speed = 1f;
 			animation.transformFactor = 1f;
-			FinishPopup(go);
+			Scenes.FinishPopup(go);
 			return animation;
-		}
-
-		/// <summary>A hint box of the tutorials (with an arrow for BattleTutorialMessageArrow).</summary>
-		static T BuildTutorialMessage<T>(string name, Transform holder) where T : BattleTutorialMessage
-		{
-			var go = Scenes.Make(name, holder);
-			go.layer = UILayer;
-			var fade = go.AddComponent<PPOpacityController>();
-			go.AddComponent<PPSprite>().startSprite = "tutorial_box";
-			var message = go.AddComponent<T>();
-			message.opacityController = fade;
-			Scenes.SetField(message, "textMesh", Scenes.Text("Text", go.transform));
-			if (message is BattleTutorialMessageCorner) {
-				Scenes.SetField(message, "transforms", new Transform[0]);
-			}
-			if (message is BattleTutorialMessageArrow) {
-				var arrow = Scenes.Sprite("Arrow", go.transform, "tutorial_arrow", 0f, -60f);
-				var pulse = arrow.gameObject.AddComponent<PositionPulse>();
-				pulse.target = arrow.transform;
-				pulse.offset = new Vector3(0f, -10f, 0f);
-				pulse.period = 1f;
-				Scenes.SetField(message, "arrow", arrow);
-				Scenes.SetField(message, "arrowPulse", pulse);
-			}
-			FinishPopup(go);
-			return message;
 		}
 
 		static Braveland.Book2.UI.HeroPopup BuildHeroPopup(Transform holder)
 		{
-			var go = PopupObject("HeroPopup", holder);
+			var go = Scenes.PopupObject("HeroPopup", holder);
 			var popup = go.AddComponent<Braveland.Book2.UI.HeroPopup>();
 			popup.level = Scenes.Text("Level", go.transform, "", -300f, 200f).textMesh;
 			popup.xp = Scenes.Text("XP", go.transform, "", -150f, 200f).textMesh;
@@ -452,11 +425,11 @@ namespace Host
 			popup.slotPrototype = BuildHeroSlot(holder);
 			popup.itemsPopupPrototype = BuildHeroItemsPopup(holder);
 			popup.tooltipPrototype = BuildTooltip<Tooltip>("Tooltip", holder);
-			FinishPopup(popup.tooltipPrototype.gameObject);
-			popup.okButton = SpriteButton("OK", go.transform, 0f, -250f, "button_ok", 140f, 60f);
-			popup.armyButton = SpriteButton("ArmyTab", go.transform, -100f, 280f, "tab_army", 160f, 50f);
-			popup.skillsButton = SpriteButton("SkillsTab", go.transform, 100f, 280f, "tab_skills", 160f, 50f);
-			FinishPopup(go);
+			Scenes.FinishPopup(popup.tooltipPrototype.gameObject);
+			popup.okButton = Scenes.SpriteButton("OK", go.transform, 0f, -250f, "button_ok", 140f, 60f);
+			popup.armyButton = Scenes.SpriteButton("ArmyTab", go.transform, -100f, 280f, "tab_army", 160f, 50f);
+			popup.skillsButton = Scenes.SpriteButton("SkillsTab", go.transform, 100f, 280f, "tab_skills", 160f, 50f);
+			Scenes.FinishPopup(go);
 			return popup;
 		}
 
@@ -473,20 +446,20 @@ namespace Host
 			slot.button.TouchArea = new Rect(-45f, -45f, 90f, 90f);
 			slot.itemImage = Scenes.Sprite("Item", go.transform, null);
 			slot.isNewImage = Scenes.Make("New", go.transform, 30f, 30f).AddComponent<ParticleReference>();
-			FinishPopup(go);
+			Scenes.FinishPopup(go);
 			return slot;
 		}
 
 		static Braveland.Book2.UI.HeroItemsPopup BuildHeroItemsPopup(Transform holder)
 		{
-			var go = PopupObject("HeroItemsPopup", holder);
+			var go = Scenes.PopupObject("HeroItemsPopup", holder);
 			var popup = go.AddComponent<Braveland.Book2.UI.HeroItemsPopup>();
 			popup.itemsContainer = Scenes.Make("Items", go.transform, -150f, 150f).transform;
 			popup.columns = 2;
 			popup.itemSpacing = new Vector2(300f, -150f);
-			popup.okButton = SpriteButton("OK", go.transform, 0f, -250f, "button_ok", 140f, 60f);
+			popup.okButton = Scenes.SpriteButton("OK", go.transform, 0f, -250f, "button_ok", 140f, 60f);
 			popup.itemPrototype = BuildItemCard(holder);
-			FinishPopup(go);
+			Scenes.FinishPopup(go);
 			return popup;
 		}
 
@@ -513,9 +486,9 @@ namespace Host
 			card.attributeContainer = Scenes.Make("Attributes", go.transform, 100f, -40f).transform;
 			card.attributeSpacing = 60f;
 			card.attributePrototype = BuildAttribute(holder);
-			card.sellButton = SpriteButton("Sell", go.transform, 110f, 40f, "button_sell", 70f, 40f);
+			card.sellButton = Scenes.SpriteButton("Sell", go.transform, 110f, 40f, "button_sell", 70f, 40f);
 			card.sellCostText = Scenes.Text("Price", card.sellButton.transform).textMesh;
-			FinishPopup(go);
+			Scenes.FinishPopup(go);
 			return card;
 		}
 
@@ -533,7 +506,7 @@ namespace Host
 
 		static Braveland.Book2.UI.ArmyPopup BuildArmyPopup(Transform holder, BattleTutorialMessageArrow tutorialMessage)
 		{
-			var go = PopupObject("ArmyPopup", holder);
+			var go = Scenes.PopupObject("ArmyPopup", holder);
 			var popup = go.AddComponent<Braveland.Book2.UI.ArmyPopup>();
 			popup.tutorialMessagePrototype = tutorialMessage;
 			popup.starCount = Scenes.Text("Stars", go.transform, "", 300f, 200f).textMesh;
@@ -551,10 +524,10 @@ namespace Host
 			popup.bigSlotPrototype = BuildArmyBigSlot(holder);
 			popup.bigSlotLockedPrototype = Scenes.Sprite("Locked", holder, "unit_locked");
 			popup.bigSlotLockedPrototype.gameObject.layer = UILayer;
-			popup.okButton = SpriteButton("OK", go.transform, 0f, -300f, "button_ok", 140f, 60f);
-			popup.heroButton = SpriteButton("HeroTab", go.transform, -100f, 280f, "tab_hero", 160f, 50f);
-			popup.skillsButton = SpriteButton("SkillsTab", go.transform, 100f, 280f, "tab_skills", 160f, 50f);
-			FinishPopup(go);
+			popup.okButton = Scenes.SpriteButton("OK", go.transform, 0f, -300f, "button_ok", 140f, 60f);
+			popup.heroButton = Scenes.SpriteButton("HeroTab", go.transform, -100f, 280f, "tab_hero", 160f, 50f);
+			popup.skillsButton = Scenes.SpriteButton("SkillsTab", go.transform, 100f, 280f, "tab_skills", 160f, 50f);
+			Scenes.FinishPopup(go);
 			return popup;
 		}
 
@@ -569,7 +542,7 @@ namespace Host
 			slot.button.TouchArea = new Rect(-50f, -50f, 100f, 100f);
 			slot.icon = Scenes.Sprite("Icon", go.transform, null);
 			slot.removeIcon = Scenes.Sprite("Remove", go.transform, "icon_remove", 35f, 35f);
-			FinishPopup(go);
+			Scenes.FinishPopup(go);
 			return slot;
 		}
 
@@ -585,15 +558,15 @@ namespace Host
 			slot.icon = Scenes.Sprite("Icon", go.transform, null);
 			slot.star = Scenes.Sprite("Stars", go.transform, null, 0f, 55f);
 			slot.count = Scenes.Text("Count", go.transform, "", 0f, -55f).textMesh;
-			slot.helpButton = SpriteButton("Help", go.transform, 70f, 50f, "button_help", 40f, 40f);
-			FinishPopup(go);
+			slot.helpButton = Scenes.SpriteButton("Help", go.transform, 70f, 50f, "button_help", 40f, 40f);
+			Scenes.FinishPopup(go);
 			return slot;
 		}
 
 		/// <summary>The skill tree: a place for each skill of the tables, named by its id.</summary>
 		static Braveland.Book2.UI.SkillsPopup BuildSkillsPopup(Transform holder)
 		{
-			var go = PopupObject("SkillsPopup", holder);
+			var go = Scenes.PopupObject("SkillsPopup", holder);
 			var popup = go.AddComponent<Braveland.Book2.UI.SkillsPopup>();
 			popup.slotsContainer = Scenes.Make("Skills", go.transform).transform;
 			var skills = Braveland.Book2.GameData.Tables.Skills;
@@ -624,10 +597,10 @@ namespace Host
 			popup.learnEffectPrototype = Scenes.Sprite("LearnEffect", holder, "learn_effect").gameObject;
 			popup.learnEffectPrototype.layer = UILayer;
 			popup.tutorialArrows = new PPOpacityController[0];
-			popup.okButton = SpriteButton("OK", go.transform, 0f, -300f, "button_ok", 140f, 60f);
-			popup.heroButton = SpriteButton("HeroTab", go.transform, -100f, 280f, "tab_hero", 160f, 50f);
-			popup.armyButton = SpriteButton("ArmyTab", go.transform, 100f, 280f, "tab_army", 160f, 50f);
-			FinishPopup(go);
+			popup.okButton = Scenes.SpriteButton("OK", go.transform, 0f, -300f, "button_ok", 140f, 60f);
+			popup.heroButton = Scenes.SpriteButton("HeroTab", go.transform, -100f, 280f, "tab_hero", 160f, 50f);
+			popup.armyButton = Scenes.SpriteButton("ArmyTab", go.transform, 100f, 280f, "tab_army", 160f, 50f);
+			Scenes.FinishPopup(go);
 			return popup;
 		}
 
@@ -655,7 +628,7 @@ namespace Host
 			var cost = Scenes.Make("Cost", go.transform, 0f, -40f);
 			slot.cost = cost.AddComponent<PPOpacityController>();
 			slot.costText = Scenes.Text("Text", cost.transform);
-			FinishPopup(go);
+			Scenes.FinishPopup(go);
 			// A tap on the slot opens its tooltip; the popup finds the slot through the button.
 			slot.button.ComponentReference = slot;
 			return slot;
@@ -674,22 +647,22 @@ namespace Host
 			Scenes.SetField(tooltip, "titleText", Scenes.Text("Title", content, "", 0f, 60f));
 			Scenes.SetField(tooltip, "costText", Scenes.Text("Cost", content, "", 120f, 60f));
 			Scenes.SetField(tooltip, "messageText", Scenes.Text("Message", content, "", 0f, -40f));
-			tooltip.button = SpriteButton("Learn", content, 0f, -60f, "button_learn", 120f, 50f);
+			tooltip.button = Scenes.SpriteButton("Learn", content, 0f, -60f, "button_learn", 120f, 50f);
 			tooltip.button.gameObject.AddComponent<PPOpacityController>();
-			FinishPopup(go);
+			Scenes.FinishPopup(go);
 			return tooltip;
 		}
 
 		static Braveland.Book2.UI.LevelUpPopup BuildLevelUpPopup(Transform holder, Popup skills)
 		{
-			var go = PopupObject("LevelUpPopup", holder);
+			var go = Scenes.PopupObject("LevelUpPopup", holder);
 			var popup = go.AddComponent<Braveland.Book2.UI.LevelUpPopup>();
 			popup.level = Scenes.Text("Level", go.transform, "", 0f, 120f).textMesh;
 			popup.leadership = Scenes.Text("Leadership", go.transform, "", 0f, 40f).textMesh;
 			popup.rewardText = Scenes.Text("Reward", go.transform, "", 0f, -30f).textMesh;
-			popup.button = SpriteButton("OK", go.transform, 0f, -130f, "button_ok", 140f, 60f);
+			popup.button = Scenes.SpriteButton("OK", go.transform, 0f, -130f, "button_ok", 140f, 60f);
 			popup.skillPopupPrototype = skills;
-			FinishPopup(go);
+			Scenes.FinishPopup(go);
 			return popup;
 		}
 
@@ -712,7 +685,7 @@ namespace Host
 			chat.chatMessagePrototype = BuildChatMessage(holder);
 			chat.chatMessageEmptyPrototype = BuildChatMessageEmpty(holder);
 			chat.chatMessageQuestionPrototype = BuildChatMessageQuestion(holder);
-			FinishPopup(go);
+			Scenes.FinishPopup(go);
 			return chat;
 		}
 
@@ -730,7 +703,7 @@ namespace Host
 			message.text = Scenes.Text("Text", go.transform, "", 60f, 0f).textMesh;
 			message.fastForward = Scenes.Sprite("Next", go.transform, "chat_next", 380f, -60f);
 			message.wrapLength = 50;
-			FinishPopup(go);
+			Scenes.FinishPopup(go);
 			return message;
 		}
 
@@ -743,7 +716,7 @@ namespace Host
 			message.text = Scenes.Text("Text", go.transform).textMesh;
 			message.fastForward = Scenes.Sprite("Next", go.transform, "chat_next", 380f, -60f);
 			message.wrapLength = 60;
-			FinishPopup(go);
+			Scenes.FinishPopup(go);
 			return message;
 		}
 
@@ -760,19 +733,19 @@ namespace Host
 			message.buttonsSpacing = 240f;
 			message.buttonTextWrap = 20;
 			message.wrapLength = 60;
-			FinishPopup(go);
-			var answer = SpriteButton("Answer", holder, 0f, 0f, "chat_answer", 220f, 50f);
+			Scenes.FinishPopup(go);
+			var answer = Scenes.SpriteButton("Answer", holder, 0f, 0f, "chat_answer", 220f, 50f);
 			answer.gameObject.layer = UILayer;
 			answer.gameObject.AddComponent<PPOpacityController>();
 			Scenes.Text("Text", answer.transform);
-			FinishPopup(answer.gameObject);
+			Scenes.FinishPopup(answer.gameObject);
 			message.buttonPrototype = answer;
 			return message;
 		}
 
 		static RewardPopup BuildRewardPopup(Transform holder)
 		{
-			var go = PopupObject("RewardPopup", holder);
+			var go = Scenes.PopupObject("RewardPopup", holder);
 			var popup = go.AddComponent<RewardPopup>();
 			popup.text = Scenes.Text("Text", go.transform, "", 0f, 110f).textMesh;
 			popup.image = Scenes.Sprite("Image", go.transform, null, 0f, 0f);
@@ -781,21 +754,21 @@ namespace Host
 			popup.imageTextOpacityController = imageText.AddComponent<PPOpacityController>();
 			popup.imageText = Scenes.Text("Text", imageText.transform).textMesh;
 			popup.hintSprite = Scenes.Sprite("HintIcon", go.transform, "icon_hint", 140f, 40f);
-			popup.hintButton = SpriteButton("Hint", go.transform, 140f, 40f, null, 60f, 60f);
-			popup.okButton = SpriteButton("OK", go.transform, 0f, -130f, "button_ok", 140f, 60f);
-			FinishPopup(go);
+			popup.hintButton = Scenes.SpriteButton("Hint", go.transform, 140f, 40f, null, 60f, 60f);
+			popup.okButton = Scenes.SpriteButton("OK", go.transform, 0f, -130f, "button_ok", 140f, 60f);
+			Scenes.FinishPopup(go);
 			return popup;
 		}
 
 		static T BuildInfoPopup<T>(string name, Transform holder) where T : InfoPopup
 		{
-			var go = PopupObject(name, holder);
+			var go = Scenes.PopupObject(name, holder);
 			var popup = go.AddComponent<T>();
 			Scenes.SetField(popup, "_title", Scenes.Text("Title", go.transform, "", 0f, 130f).textMesh);
 			Scenes.SetField(popup, "_image", Scenes.Sprite("Image", go.transform, null, -130f, 20f));
 			Scenes.SetField(popup, "_description", Scenes.Text("Description", go.transform, "", 60f, 20f));
 			Scenes.SetField(popup, "_comment", Scenes.Text("Comment", go.transform, "", 0f, -70f));
-			Scenes.SetField(popup, "_okButton", SpriteButton("OK", go.transform, 0f, -130f, "button_ok", 140f, 60f));
+			Scenes.SetField(popup, "_okButton", Scenes.SpriteButton("OK", go.transform, 0f, -130f, "button_ok", 140f, 60f));
 			return popup;
 		}
 
@@ -806,7 +779,7 @@ namespace Host
 			Scenes.SetField(popup, "_attributes", Scenes.Make("Attributes", go.transform, 0f, -80f).transform);
 			Scenes.SetField(popup, "_attributeSpacing", 90f);
 			Scenes.SetField(popup, "_attributePrototype", BuildAttribute(holder));
-			FinishPopup(go);
+			Scenes.FinishPopup(go);
 			return popup;
 		}
 
@@ -820,32 +793,32 @@ namespace Host
 			attribute.opacityController = go.AddComponent<PPOpacityController>();
 			attribute.icon = Scenes.Sprite("Icon", go.transform, null, -20f, 0f);
 			attribute.valueText = Scenes.Text("Value", go.transform, "", 20f, 0f).textMesh;
-			FinishPopup(go);
+			Scenes.FinishPopup(go);
 			return attribute;
 		}
 
 		static UnitInfoShortPopup BuildUnitInfoPopup(Transform holder)
 		{
-			var go = PopupObject("UnitInfoShortPopup", holder);
+			var go = Scenes.PopupObject("UnitInfoShortPopup", holder);
 			var popup = go.AddComponent<UnitInfoShortPopup>();
 			popup.titleText = Scenes.Text("Title", go.transform, "", 0f, 130f).textMesh;
 			popup.image = Scenes.Sprite("Image", go.transform, null, -130f, 20f);
 			popup.descriptionText = Scenes.Text("Description", go.transform, "", 60f, 40f);
 			popup.specialText = Scenes.Text("Special", go.transform, "", 60f, -40f);
-			popup.okButton = SpriteButton("OK", go.transform, 0f, -130f, "button_ok", 140f, 60f);
-			FinishPopup(go);
+			popup.okButton = Scenes.SpriteButton("OK", go.transform, 0f, -130f, "button_ok", 140f, 60f);
+			Scenes.FinishPopup(go);
 			return popup;
 		}
 
 		static BuyGamePopup BuildBuyGamePopup(Transform holder)
 		{
-			var go = PopupObject("BuyGamePopup", holder);
+			var go = Scenes.PopupObject("BuyGamePopup", holder);
 			var popup = go.AddComponent<BuyGamePopup>();
 			Scenes.Text("Title", go.transform, "Full version", 0f, 120f);
 			Scenes.Text("Text", go.transform, "This land lies outside the demo.\nBuy the full game to travel on.", 0f, 40f);
-			popup.purchaseButton = SpriteButton("Buy", go.transform, -90f, -110f, "button_buy", 140f, 60f);
-			popup.closeButton = SpriteButton("Close", go.transform, 90f, -110f, "button_close", 140f, 60f);
-			FinishPopup(go);
+			popup.purchaseButton = Scenes.SpriteButton("Buy", go.transform, -90f, -110f, "button_buy", 140f, 60f);
+			popup.closeButton = Scenes.SpriteButton("Close", go.transform, 90f, -110f, "button_close", 140f, 60f);
+			Scenes.FinishPopup(go);
 			return popup;
 		}
 
@@ -854,15 +827,15 @@ namespace Host
 		/// <summary>The in-game settings (the map's and the battle's): sound, difficulty, the main menu.</summary>
 		static GameObject BuildSettingsPopup()
 		{
-			var go = PopupObject("SettingsPopup", null);
+			var go = Scenes.PopupObject("SettingsPopup", null);
 			var popup = go.AddComponent<SettingsPopup>();
 			Scenes.Text("Title", go.transform, "Settings", 0f, 200f);
-			popup.volumeButton = SpriteButton("Volume", go.transform, 0f, 120f, "button_sound", 240f, 60f);
+			popup.volumeButton = Scenes.SpriteButton("Volume", go.transform, 0f, 120f, "button_sound", 240f, 60f);
 			popup.difficultyButtons = new PPButtonBase[3];
 			popup.difficultyMarks = new PPOpacityController[3];
 			string[] names = { "Easy", "Normal", "Hard" };
 			for (int i = 0; i < 3; i++) {
-				var button = SpriteButton(names[i], go.transform, -200f + 200f * i, 20f, "button_difficulty_" + i, 180f, 60f);
+				var button = Scenes.SpriteButton(names[i], go.transform, -200f + 200f * i, 20f, "button_difficulty_" + i, 180f, 60f);
 				button.Index = i;
 				Scenes.Text("Label", button.transform, names[i]);
 				var mark = Scenes.Make("Mark", button.transform, 0f, -40f);
@@ -870,78 +843,12 @@ namespace Host
 				Scenes.Sprite("Sprite", mark.transform, "mark_selected");
 				popup.difficultyButtons[i] = button;
 			}
-			popup.menuButton = SpriteButton("MainMenu", go.transform, 0f, -90f, "button_menu", 240f, 60f);
-			popup.closeButton = SpriteButton("Close", go.transform, 0f, -190f, "button_ok", 140f, 60f);
-			FinishPopup(go);
+			popup.menuButton = Scenes.SpriteButton("MainMenu", go.transform, 0f, -90f, "button_menu", 240f, 60f);
+			popup.closeButton = Scenes.SpriteButton("Close", go.transform, 0f, -190f, "button_ok", 140f, 60f);
+			Scenes.FinishPopup(go);
 			// The music and sound switches: the main menu's prefab.
 			popup.volumePopup = ((GameObject)Resources.Load(MenuScenes.VolumePopupPath)).GetComponent<SettingsVolumePopup>();
 			return go;
-		}
-
-		// Helpers
-
-		/// <summary>A popup's root on the UI layer, with its background sprite and its opacity controller.</summary>
-		static GameObject PopupObject(string name, Transform holder)
-		{
-			var go = Scenes.Make(name, holder);
-			// Before the children are made, so that they take the layer.
-			go.layer = UILayer;
-			go.AddComponent<PPOpacityController>();
-			go.AddComponent<PPSprite>().startSprite = "popup_back";
-			return go;
-		}
-
-		/// <summary>
-		/// Hangs every sprite and text of the popup under its opacity controller (a nested controller
-		/// takes the parts below it) and hands the controller to the popup's field.
-		/// </summary>
-		static void FinishPopup(GameObject go)
-		{
-			var controller = go.GetComponent<PPOpacityController>();
-			Link(go.transform, controller);
-			var popup = go.GetComponent<Popup>();
-			if (popup != null) {
-				Scenes.SetField(popup, "opacityController", controller);
-			}
-		}
-
-		static void Link(Transform t, PPOpacityController controller)
-		{
-			var own = t.GetComponent<PPOpacityController>();
-			if (own != null && own != controller) {
-				if (own.opacityController == null) {
-					own.opacityController = controller;
-				}
-				controller = own;
-			}
-			var sprite = t.GetComponent<PPSprite>();
-			if (sprite != null && sprite.opacityController == null) {
-				sprite.opacityController = controller;
-			}
-			// A button with no sprite of its own follows the popup through a controller of its own.
-			if (sprite == null && own == null && t.GetComponent<PPButtonBase>() != null) {
-				t.gameObject.AddComponent<PPOpacityController>().opacityController = controller;
-			}
-			var text = t.GetComponent<PPTextMesh>();
-			if (text != null) {
-				var list = new List<Component>(controller.controllables ?? new Component[0]) { text };
-				controller.controllables = list.ToArray();
-			}
-			foreach (Transform child in t) {
-				Link(child, controller);
-			}
-		}
-
-		/// <summary>A button that shows a sprite, with the area a finger hits.</summary>
-		static PPSpriteButton SpriteButton(string name, Transform parent, float x, float y, string sprite, float width, float height)
-		{
-			var button = Scenes.Button<PPSpriteButton>(name, parent, x, y, width, height);
-			if (sprite != null) {
-				var visual = button.gameObject.AddComponent<PPSprite>();
-				visual.startSprite = sprite;
-				button.visual = visual;
-			}
-			return button;
 		}
 	}
 }

@@ -13,7 +13,7 @@ namespace Host
 	public static class MenuScenes
 	{
 		/// <summary>The layer of the popups: the UI cameras of the map and the battle see it, and so does the menu's camera.</summary>
-		const int UILayer = 8;
+		const int UILayer = Scenes.UILayer;
 		/// <summary>The loading screens' layer: only their own camera sees it, above every scene's.</summary>
 		const int LoaderLayer = 30;
 		const float LoaderCameraDepth = 10f;
@@ -75,7 +75,7 @@ namespace Host
 			Scenes.Text("Loading", go.transform, "Loading...", 0f, -300f, 5f);
 			var controller = go.AddComponent<PPOpacityController>();
 			main.opacityController = controller;
-			Link(go.transform, controller);
+			Scenes.Link(go.transform, controller);
 			return go;
 		}
 
@@ -88,7 +88,7 @@ namespace Host
 			loader.opacityController = controller;
 			Scenes.Sprite("LoadingScreen", go.transform, "loading_back", 0f, 0f, 10f);
 			Scenes.Text("Loading", go.transform, "Loading...", 0f, -300f, 5f);
-			Link(go.transform, controller);
+			Scenes.Link(go.transform, controller);
 			return go;
 		}
 
@@ -122,20 +122,20 @@ namespace Host
 			menu.startSmall = BuildPanel("StartSmall", go.transform, art, credits: true, purchase: false);
 			menu.startSmallTrial = BuildPanel("StartSmallTrial", go.transform, art, credits: true, purchase: true);
 
-			menu.settingsButton = SpriteButton("Settings", go.transform, 460f, 330f, "button_settings", art, 80f, 80f, MenuZ);
+			menu.settingsButton = Scenes.SpriteButton("Settings", go.transform, 460f, 330f, "button_settings", 80f, 80f, art, MenuZ);
 			var social = Scenes.Make("SocialNetworks", go.transform, -370f, -330f, MenuZ);
 			menu.socialNetworksOpacity = social.AddComponent<PPOpacityController>();
-			menu.facebookButton = SpriteButton("Facebook", social.transform, -90f, 0f, "button_facebook", art, 80f, 80f);
-			menu.twitterButton = SpriteButton("Twitter", social.transform, 0f, 0f, "button_twitter", art, 80f, 80f);
-			menu.vkButton = SpriteButton("VK", social.transform, 90f, 0f, "button_vk", art, 80f, 80f);
+			menu.facebookButton = Scenes.SpriteButton("Facebook", social.transform, -90f, 0f, "button_facebook", 80f, 80f, art);
+			menu.twitterButton = Scenes.SpriteButton("Twitter", social.transform, 0f, 0f, "button_twitter", 80f, 80f, art);
+			menu.vkButton = Scenes.SpriteButton("VK", social.transform, 90f, 0f, "button_vk", 80f, 80f, art);
 			menu.vkButtonOpacity = menu.vkButton.gameObject.AddComponent<PPOpacityController>();
-			menu.socialButton = SpriteButton("SignIn", go.transform, 460f, -330f, "button_games", art, 80f, 80f, MenuZ);
+			menu.socialButton = Scenes.SpriteButton("SignIn", go.transform, 460f, -330f, "button_games", 80f, 80f, art, MenuZ);
 
-			menu.languageButton = SpriteButton("Language", go.transform, 370f, 330f, "button_language", art, 80f, 80f, MenuZ);
+			menu.languageButton = Scenes.SpriteButton("Language", go.transform, 370f, 330f, "button_language", 80f, 80f, art, MenuZ);
 			menu.languageIcon = Scenes.Sprite("LanguageIcon", menu.languageButton.transform, null, 0f, 0f, -1f);
 			menu.languageText = Scenes.Make("LanguageName", menu.languageButton.transform, 0f, -55f).AddComponent<TextMesh>();
 
-			var promo = SpriteButton("CrossPromo", go.transform, 460f, 230f, "button_promo", art, 80f, 80f, MenuZ);
+			var promo = Scenes.SpriteButton("CrossPromo", go.transform, 460f, 230f, "button_promo", 80f, 80f, art, MenuZ);
 			menu.crossPromoButton = promo;
 			menu.crossPromoTransform = promo.transform;
 			menu.crossPromoNewsNormal = Pulse("NewsNormal", promo.transform, true);
@@ -148,7 +148,7 @@ namespace Host
 
 			menu.settingsPopup = ((GameObject)Resources.Load(SettingsPopupPath)).GetComponent<MainMenuSettingsPopup>();
 
-			Link(go.transform, null);
+			Scenes.Link(go.transform, null);
 		}
 
 		/// <summary>A start panel (inactive until the menu picks it): logo, then the buttons on their plate.</summary>
@@ -204,7 +204,7 @@ namespace Host
 				slot.level = Scenes.Text("Level", shown.transform, "", -40f, 20f);
 				Scenes.Text("GoldLabel", shown.transform, L("MainMenu.Gold"), -120f, -20f);
 				slot.gold = Scenes.Text("Gold", shown.transform, "", -40f, -20f);
-				slot.deleteButton = SpriteButton("Delete", slotObject.transform, 270f, 0f, "button_delete", art, 90f, 90f);
+				slot.deleteButton = Scenes.SpriteButton("Delete", slotObject.transform, 270f, 0f, "button_delete", 90f, 90f, art);
 				slot.deleteButton.ComponentReference = slot;
 				slot.deleteButton.DisabledState = "button_delete_disabled";
 				slot.deleteButton.IsEnabled = false;
@@ -250,7 +250,7 @@ namespace Host
 			float y = 80f;
 			foreach (var language in new[] { SystemLanguage.English, SystemLanguage.Russian }) {
 				string code = Localization.GetLocaleCode(language);
-				var button = SpriteButton(language.ToString(), go.transform, 0f, y, code, art, 260f, 70f);
+				var button = Scenes.SpriteButton(language.ToString(), go.transform, 0f, y, code, 260f, 70f, art);
 				button.Tag = code;
 				Scenes.Text("Label", button.transform, Localization.GetLocaleName(language), 40f, 0f, -1f);
 				list.Add(button);
@@ -259,7 +259,7 @@ namespace Host
 			languages.buttons = list.ToArray();
 			languages.select = Scenes.Sprite("Select", go.transform, "language_select", 0f, 0f, 0f);
 			languages.select.opacity = 0f;
-			languages.close = SpriteButton("Close", go.transform, 260f, 170f, "button_close", art, 70f, 70f);
+			languages.close = Scenes.SpriteButton("Close", go.transform, 260f, 170f, "button_close", 70f, 70f, art);
 			go.SetActive(false);
 			return languages;
 		}
@@ -269,9 +269,9 @@ namespace Host
 		{
 			var go = Scenes.Make("BookAd", parent, -380f, 200f, MenuZ);
 			var ad = go.AddComponent<MainMenuBookAd>();
-			ad.bubble = SpriteButton("BookAdBubble", go.transform, 0f, 0f, "book_ad_bubble", art, 160f, 120f).gameObject;
+			ad.bubble = Scenes.SpriteButton("BookAdBubble", go.transform, 0f, 0f, "book_ad_bubble", 160f, 120f, art).gameObject;
 			ad.bubble.AddComponent<Animator>();
-			ad.cloud = SpriteButton("BookAdCloud", go.transform, 0f, 0f, "book_ad_cloud", art, 160f, 120f).gameObject;
+			ad.cloud = Scenes.SpriteButton("BookAdCloud", go.transform, 0f, 0f, "book_ad_cloud", 160f, 120f, art).gameObject;
 		}
 
 		static OpacityPulse Pulse(string name, Transform parent, bool enabled)
@@ -315,7 +315,7 @@ namespace Host
 			chat.typeSpeed = 40f;
 			chat.background = Scenes.Sprite("Background", go.transform, "comics_caption", 0f, 0f, 2f);
 			chat.chatMessagePrototype = ((GameObject)Resources.Load(ChatMessagePath)).GetComponent<ChatMessageEmpty>();
-			Link(go.transform, controller);
+			Scenes.Link(go.transform, controller);
 			return go;
 		}
 
@@ -330,7 +330,7 @@ namespace Host
 			var text = Scenes.Text("Text", go.transform, "", 0f, 0f, -1f);
 			message.text = text.textMesh;
 			message.fastForward = Scenes.Sprite("FastForward", go.transform, "fast_forward", 440f, -50f, -1f);
-			Link(go.transform, controller);
+			Scenes.Link(go.transform, controller);
 			return go;
 		}
 
@@ -338,29 +338,29 @@ namespace Host
 
 		static GameObject BuildPromptPopup()
 		{
-			var go = PopupObject("PromptPopup");
+			var go = Scenes.PopupObject("PromptPopup");
 			var popup = go.AddComponent<PromptPopup>();
 			var message = Scenes.Text("Message", go.transform, "", 0f, 60f, -1f);
 			Scenes.SetField(popup, "_messageLabel", message.textMesh);
 			Scenes.SetField(popup, "_yesButton", LabelButton("Yes", go.transform, -120f, -110f, "Popups.Yes", null));
 			Scenes.SetField(popup, "_noButton", LabelButton("No", go.transform, 120f, -110f, "Popups.No", null));
-			return FinishPopup(go);
+			return Scenes.FinishPopup(go);
 		}
 
 		static GameObject BuildAlertPopup()
 		{
-			var go = PopupObject("AlertPopup");
+			var go = Scenes.PopupObject("AlertPopup");
 			var popup = go.AddComponent<AlertPopup>();
 			var message = Scenes.Text("Message", go.transform, "", 0f, 60f, -1f);
 			Scenes.SetField(popup, "_messageLabel", message.textMesh);
 			Scenes.SetField(popup, "_okButton", LabelButton("OK", go.transform, 0f, -110f, "Popups.OK", null));
-			return FinishPopup(go);
+			return Scenes.FinishPopup(go);
 		}
 
 		/// <summary>Book 2/Prefabs/CreditsPopup: the team, and the testers' names taking turns.</summary>
 		static GameObject BuildCreditsPopup()
 		{
-			var go = PopupObject("CreditsPopup");
+			var go = Scenes.PopupObject("CreditsPopup");
 			var popup = go.AddComponent<Braveland.Book2.CreditsPopup>();
 			Scenes.Text("Title", go.transform, L("Credits.Title"), 0f, 160f, -1f);
 			Scenes.Text("Team", go.transform, L("Credits.Team"), 0f, 60f, -1f);
@@ -370,15 +370,15 @@ namespace Host
 			Scenes.Text("Tester2", qa.transform, "Tester Two");
 			Scenes.Text("Tester3", qa.transform, "Tester Three");
 			Scenes.SetField(popup, "_qaContainer", qa.transform);
-			Scenes.SetField(popup, "_closeButton", SpriteButton("Close", go.transform, 260f, 170f, "button_close", null, 70f, 70f));
+			Scenes.SetField(popup, "_closeButton", Scenes.SpriteButton("Close", go.transform, 260f, 170f, "button_close", 70f, 70f));
 			// The testers' names get their own controllers from the popup (one shows at a time).
-			return FinishPopup(go, qa.transform);
+			return Scenes.FinishPopup(go, qa.transform);
 		}
 
 		/// <summary>The main menu's settings: volume, the Google Play Games settings and the credits.</summary>
 		static GameObject BuildSettingsPopup()
 		{
-			var go = PopupObject("MainMenuSettingsPopup");
+			var go = Scenes.PopupObject("MainMenuSettingsPopup");
 			var popup = go.AddComponent<MainMenuSettingsPopup>();
 			Scenes.Text("Title", go.transform, L("Settings.Title"), 0f, 160f, -1f);
 			Scenes.SetField(popup, "_volumeButton", LabelButton("Volume", go.transform, 0f, 70f, "Settings.Volume", null));
@@ -386,23 +386,23 @@ namespace Host
 			games.IsEnabled = false;
 			Scenes.SetField(popup, "_difficultyButton", games);
 			Scenes.SetField(popup, "_creditsButton", LabelButton("Credits", go.transform, 0f, -110f, "Settings.Credits", null));
-			Scenes.SetField(popup, "_closeButton", SpriteButton("Close", go.transform, 260f, 170f, "button_close", null, 70f, 70f));
+			Scenes.SetField(popup, "_closeButton", Scenes.SpriteButton("Close", go.transform, 260f, 170f, "button_close", 70f, 70f));
 			Scenes.SetField(popup, "_volumePopup", ((GameObject)Resources.Load(VolumePopupPath)).GetComponent<SettingsVolumePopup>());
-			return FinishPopup(go);
+			return Scenes.FinishPopup(go);
 		}
 
 		/// <summary>Music and sound switches, each with the mark shown while it is on.</summary>
 		static GameObject BuildVolumePopup()
 		{
-			var go = PopupObject("SettingsVolumePopup");
+			var go = Scenes.PopupObject("SettingsVolumePopup");
 			var popup = go.AddComponent<SettingsVolumePopup>();
 			Scenes.Text("Title", go.transform, L("Settings.Volume"), 0f, 160f, -1f);
 			popup.musicButton = LabelButton("Music", go.transform, 0f, 50f, "Settings.Music", null);
 			popup.musicOnMark = Mark("MusicOn", popup.musicButton.transform);
 			popup.soundButton = LabelButton("Sound", go.transform, 0f, -50f, "Settings.Sound", null);
 			popup.soundOnMark = Mark("SoundOn", popup.soundButton.transform);
-			popup.closeButton = SpriteButton("Close", go.transform, 260f, 170f, "button_close", null, 70f, 70f);
-			return FinishPopup(go);
+			popup.closeButton = Scenes.SpriteButton("Close", go.transform, 260f, 170f, "button_close", 70f, 70f);
+			return Scenes.FinishPopup(go);
 		}
 
 		static PPOpacityController Mark(string name, Transform button)
@@ -429,76 +429,12 @@ namespace Host
 			return bundle;
 		}
 
-		/// <summary>A button that shows a sprite, with the area a finger hits.</summary>
-		static PPSpriteButton SpriteButton(string name, Transform parent, float x, float y, string sprite, PPSpriteBundle art, float width, float height, float z = 0f)
-		{
-			var button = Scenes.Button<PPSpriteButton>(name, parent, x, y, width, height);
-			button.transform.localPosition = new Vector3(x, y, z);
-			var visual = button.gameObject.AddComponent<PPSprite>();
-			visual.spriteBundle = art;
-			visual.startSprite = sprite;
-			button.visual = visual;
-			return button;
-		}
-
 		/// <summary>A wide button with a localized label.</summary>
 		static PPSpriteButton LabelButton(string name, Transform parent, float x, float y, string key, PPSpriteBundle art)
 		{
-			var button = SpriteButton(name, parent, x, y, "button", art, 260f, 70f);
+			var button = Scenes.SpriteButton(name, parent, x, y, "button", 260f, 70f, art);
 			Scenes.Text("Label", button.transform, L(key), 0f, 0f, -1f);
 			return button;
-		}
-
-		/// <summary>A popup's root on the UI layer, with its window sprite and its opacity controller.</summary>
-		static GameObject PopupObject(string name)
-		{
-			var go = new GameObject(name);
-			go.layer = UILayer;
-			go.AddComponent<PPOpacityController>();
-			go.AddComponent<PPSprite>().startSprite = "popup_back";
-			return go;
-		}
-
-		/// <summary>Puts the popup's parts under its controller, and hands the controller to the popup.</summary>
-		static GameObject FinishPopup(GameObject go, params Transform[] skip)
-		{
-			var controller = go.GetComponent<PPOpacityController>();
-			Link(go.transform, controller, skip);
-			Scenes.SetField(go.GetComponent<Popup>(), "opacityController", controller);
-			return go;
-		}
-
-		/// <summary>
-		/// Hangs every sprite and text under the nearest opacity controller above it (a nested
-		/// controller under the one above it), as the scene's inspector links them, so that a faded
-		/// panel hides its parts and its buttons take no taps.
-		/// </summary>
-		static void Link(Transform t, PPOpacityController controller, params Transform[] skip)
-		{
-			if (Array.IndexOf(skip, t) >= 0) {
-				return;
-			}
-			var own = t.GetComponent<PPOpacityController>();
-			if (own != null && own != controller) {
-				if (own.opacityController == null && controller != null) {
-					own.opacityController = controller;
-				}
-				controller = own;
-			}
-			if (controller != null) {
-				var sprite = t.GetComponent<PPSprite>();
-				if (sprite != null && sprite.opacityController == null) {
-					sprite.opacityController = controller;
-				}
-				var text = t.GetComponent<PPTextMesh>();
-				if (text != null) {
-					var list = new List<Component>(controller.controllables ?? new Component[0]) { text };
-					controller.controllables = list.ToArray();
-				}
-			}
-			foreach (Transform child in t) {
-				Link(child, controller, skip);
-			}
 		}
 	}
 }

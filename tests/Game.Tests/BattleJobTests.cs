@@ -116,7 +116,7 @@ namespace Game.Tests
 			// The neophyte walks its full speed: its turn is over, the enemies act, round 2 comes.
 			GameRun.Do("tap Field/Tile 4,2");
 			Assert.True(WaitFor(() => scene.currentRound == 2 && scene.currentPlayer == scene.userPlayer));
-			Assert.Contains("WaitButton (60, -340) button", GameRun.Screen());
+			Assert.Contains("WaitButton (60, -340) sprite button_wait, button", GameRun.Screen());
 		}
 
 		[Fact]
@@ -192,7 +192,7 @@ namespace Game.Tests
 			// The goblin acts, then the neophyte's turn comes back in the same round.
 			Assert.True(WaitFor(() => scene.currentPlayer == scene.userPlayer));
 			Assert.Equal(1, scene.currentRound);
-			Assert.Contains("WaitButton (60, -340) button (disabled)", GameRun.Screen());
+			Assert.Contains("WaitButton (60, -340) sprite button_wait, button (disabled)", GameRun.Screen());
 
 			GameRun.Do("tap DefenseButton");
 			Assert.True(WaitFor(() => neophyte.effects != null && neophyte.effects.Exists(e => e.id == StandardDefenseEffect.Id), 1f));
@@ -341,7 +341,7 @@ namespace Game.Tests
 			Assert.True(WaitFor(() => scene.currentPlayer == scene.userPlayer && hero.isSpecialButtonAvailable));
 			Assert.Equal(5, hero.mana);
 			GameRun.Do("tap RageButton", "wait 1");
-			Assert.Contains("Wizard.FireRain/Spell(Clone)/Cast (150, 80) button (disabled)", GameRun.Screen());
+			Assert.Contains("Wizard.FireRain/Spell(Clone)/Cast (150, 80) sprite spell, button (disabled)", GameRun.Screen());
 			GameRun.Do("tap Wizard.FireRain/Spell(Clone)/Cast", "wait 1");
 			Assert.Equal(5, hero.mana);
 			var goblin = Stack(scene, "Goblin");
@@ -392,7 +392,7 @@ namespace Game.Tests
 			GameRun.Do("tap SpeedButton", "wait 0.2");
 			Assert.True(scene.speedButton.isSelected);
 			Assert.Equal(1, PlayerPrefs.GetInt(BattleScene.SpeedModeActiveKey, 0));
-			Assert.Contains("SpeedButton/Visual (-420, -340) sprite button_speed_on", GameRun.Screen());
+			Assert.Contains("SpeedButton (-420, -340) sprite button_speed_on", GameRun.Screen());
 
 			// The walk plays at x1.7; the game's time goes back to normal once it is over.
 			GameRun.Do("tap Field/Tile 3,2");
