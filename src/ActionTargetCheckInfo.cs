@@ -11,8 +11,8 @@ public enum ActionTargetCheckInfo
 	Action,
 	/// <summary>The action can be used on the tile at reduced effect (e.g. half damage).</summary>
 	ActionHalf,
-	/// <summary>A target only for melee actions, which move before they act.</summary>
-	MoveAndAction,
 	/// <summary>Not a target, but shown as a hint (e.g. a free tile below the minimum range).</summary>
 	Hint,
+	/// <summary>The name the player's state reads for Move: a target only for melee actions, which move before they act.</summary>
+	MoveAndAction = Move,
 }

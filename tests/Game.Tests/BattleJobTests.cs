@@ -140,21 +140,23 @@ namespace Game.Tests
 		[Fact]
 		public void J13_AMeleeAttackHurtsTheTargetAndTheTargetStrikesBack()
 		{
-			// Mission 1 with the tutorial off: the goblin comes to meet the neophyte.
+			// Mission 1 with the tutorial off: the neophyte waits and the goblin comes two tiles near.
 			var scene = StartBattle("mission1", army: ("Neophyte", 1));
 			GameRun.Do("tap OK", "wait 1");
 			var neophyte = Stack(scene, "Neophyte");
 			var goblin = Stack(scene, "Goblin");
 			Assert.True(WaitFor(() => scene.currentPlayer == scene.userPlayer));
-			GameRun.Do("tap Field/Tile 4,2");
-			Assert.True(WaitFor(() => scene.currentRound == 2 && scene.currentPlayer == scene.userPlayer));
+			GameRun.Do("tap WaitButton", "wait 0.5");
+			Assert.True(WaitFor(() => scene.currentPlayer == scene.userPlayer));
 			var goblinBefore = goblin.totalHitPoints;
 			var neophyteBefore = neophyte.totalHitPoints;
-			Assert.Equal(1, scene.GetDistance(neophyte.tile.index, goblin.tile.index, true));
+			Assert.Equal(2, scene.GetDistance(neophyte.tile.index, goblin.tile.index, true));
 
+			// The stack walks next to the goblin, then strikes.
 			GameRun.Do("tap " + TileName(goblin.tile));
-			Assert.True(WaitFor(() => scene.currentPlayer != scene.userPlayer || scene.currentRound == 3));
+			Assert.True(WaitFor(() => scene.currentPlayer != scene.userPlayer || scene.currentRound == 2));
 
+			Assert.Equal(1, scene.GetDistance(neophyte.tile.index, goblin.tile.index, true));
 			Assert.True(goblin.isDead || goblin.totalHitPoints < goblinBefore);
 			if (!goblin.isDead) {
 				// The retaliation.
