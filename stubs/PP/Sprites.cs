@@ -252,10 +252,11 @@ public class PPSprite : MonoBehaviour, IPPOpaque
 		}
 	}
 
-	/// <summary>Shows a sprite or starts an animation from its first frame; false for no name.</summary>
+	/// <summary>Shows a sprite or starts an animation from its first frame; no name shows nothing (false).</summary>
 	public bool Play(string sprite)
 	{
 		if (string.IsNullOrEmpty(sprite)) {
+			ShowNothing();
 			return false;
 		}
 		if (_cookie != null) {
@@ -286,15 +287,21 @@ public class PPSprite : MonoBehaviour, IPPOpaque
 	{
 		spriteBundle = bundle;
 		if (bundle == null) {
-			if (_cookie != null) {
-				_cookie.Finish();
-			}
-			_spriteName = null;
-			_animation = null;
-			_cookie = null;
+			ShowNothing();
 		} else if (_spriteName != null) {
 			Play(_spriteName);
 		}
+	}
+
+	/// <summary>Ends the animation and keeps no sprite name.</summary>
+	void ShowNothing()
+	{
+		if (_cookie != null) {
+			_cookie.Finish();
+		}
+		_spriteName = null;
+		_animation = null;
+		_cookie = null;
 	}
 
 	public void Preload()

@@ -230,6 +230,9 @@ namespace Game.Tests
 			GameRun.Do("tap Sell", "wait 1", "tap Yes", "wait 1");
 			Assert.DoesNotContain(Save.Current.Player.Items, i => i.Item == staff);
 			Assert.Equal(gold + Mathf.RoundToInt(staff.cost * Save.Current.Player.ItemsSellFactor), Save.Current.Player.Gold);
+			// The hero's weapon slot shows no staff any more.
+			GameRun.Do("tap HeroItemsPopup(Clone)/OK", "wait 1");
+			Assert.DoesNotContain("Weapon/Slot(Clone)/Item", GameRun.Screen());
 		}
 
 		[Fact]
