@@ -49,12 +49,13 @@ namespace Host
 		{
 			var parts = new List<string>();
 			var ppText = go.GetComponent<PPTextMesh>();
-			var text = ppText != null ? ppText.text : go.GetComponent<TextMesh>()?.text;
-			if (!string.IsNullOrEmpty(text) && (ppText == null || ppText.effectiveOpacity > 0f)) {
+			var text = ppText != null ? ppText.text : go.GetComponent<TextMesh>()?.text ?? go.GetComponent<PPTextLabel>()?.text;
+			var hidden = HiddenByController(go);
+			if (!string.IsNullOrEmpty(text) && !hidden && (ppText == null || ppText.effectiveOpacity > 0f)) {
 				parts.Add("text \"" + text.Replace("\n", "\\n") + "\"");
 			}
 			var sprite = go.GetComponent<PPSprite>();
-			if (sprite != null && !string.IsNullOrEmpty(sprite.spriteName) && sprite.effectiveOpacity > 0f) {
+			if (sprite != null && !string.IsNullOrEmpty(sprite.spriteName) && !hidden && sprite.effectiveOpacity > 0f) {
 				parts.Add("sprite " + sprite.spriteName);
 			}
 			var button = go.GetComponent<PPButtonBase>();
@@ -63,6 +64,18 @@ namespace Host
 				parts.Add(button.IsEnabled ? "button" : "button (disabled)");
 			}
 			return parts.Count == 0 ? null : " " + string.Join(", ", parts);
+		}
+
+		/// <summary>Whether an opacity controller on the object or above it shows nothing (a faded panel hides what lies on it).</summary>
+		static bool HiddenByController(GameObject go)
+		{
+			for (var t = go.transform; t != null; t = t.parent) {
+				var controller = t.GetComponent<PPOpacityController>();
+				if (controller != null && controller.effectiveOpacity <= 0f) {
+					return true;
+				}
+			}
+			return false;
 		}
 	}
 }

@@ -287,8 +287,10 @@ namespace Game.Tests
 			GameRun.Do("tap Field/Tile 1,0", "wait 2");
 			Assert.Equal(full - 4, neophyte.totalHitPoints);
 
-			// The potion beside the trap: the stack steps on it and drinks.
-			GameRun.Do("tap Placeables/Potion", "wait 2");
+			// The potion beside the trap: the stack steps on it and drinks, and its healing flies up.
+			GameRun.Do("tap Placeables/Potion");
+			Assert.True(WaitFor(() => GameRun.Screen().Contains("Field/Tile 0,0/HealingIndicator(Clone)/Value (-425, -80) text \"4\""), 2f));
+			GameRun.Do("wait 2");
 
 			Assert.Same(FieldOf(scene).GetTileAtIndex(0, 0), neophyte.tile);
 			Assert.Equal(full, neophyte.totalHitPoints);
@@ -448,6 +450,7 @@ namespace Game.Tests
 				GameRun.Do("tap " + TileName(bandit.tile), "wait 1");
 			}
 			Assert.True(bandit.isDead);
+			Assert.DoesNotContain("Bandit/StackIndication(Clone)/Panel/CountPanel/Count", GameRun.Screen());
 			Assert.True(WaitFor(() => GameRun.Screen().Contains("BattleEndPopup/Title (0, 200) text \"Victory!\"")));
 			Assert.True(BattleResult.win);
 			Assert.True(BattleResult.goldPlus > 0);
