@@ -51,9 +51,16 @@ namespace Host
 			case "screen":
 				Console.Write(ScreenPrinter.Print());
 				break;
-			case "tap":
-				Touch(arg, Engine.FrameTime);
-				break;
+			case "tap": {
+					// `tap NAME N` takes the Nth object of that name, unless NAME N is itself a name.
+					int space = arg.LastIndexOf(' ');
+					if (space > 0 && ScreenPrinter.Find(arg) == null && int.TryParse(arg.Substring(space + 1), out int number)) {
+						Touch(arg.Substring(0, space), Engine.FrameTime, number);
+					} else {
+						Touch(arg, Engine.FrameTime);
+					}
+					break;
+				}
 			case "hold": {
 					int space = arg.LastIndexOf(' ');
 					Touch(space < 0 ? arg : arg.Substring(0, space), space < 0 ? 1f : ParseFloat(arg.Substring(space + 1), 1f));
@@ -69,7 +76,7 @@ namespace Host
 					break;
 				}
 			default:
-				Console.WriteLine("commands: tap NAME, touch X Y, hold NAME SECONDS, wait SECONDS, screen, quit");
+				Console.WriteLine("commands: tap NAME [N], touch X Y, hold NAME SECONDS, wait SECONDS, screen, quit");
 				break;
 			}
 			return true;
@@ -80,10 +87,10 @@ namespace Host
 			return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : fallback;
 		}
 
-		/// <summary>A finger rests on the centre of the active object of that name (or path).</summary>
-		static void Touch(string name, float seconds)
+		/// <summary>A finger rests on the centre of the active object of that name (or path), the numberth one when a number is given.</summary>
+		static void Touch(string name, float seconds, int number = 0)
 		{
-			var target = ScreenPrinter.Find(name);
+			var target = ScreenPrinter.Find(name, number);
 			if (target == null) {
 				Console.WriteLine("no active object named '" + name + "'");
 				return;

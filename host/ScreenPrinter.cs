@@ -19,11 +19,15 @@ namespace Host
 			return string.Join("/", names);
 		}
 
-		/// <summary>The active object with that name or path; the last built wins (popups lie on top).</summary>
-		public static GameObject Find(string name)
+		/// <summary>
+		/// The active object with that name or path: the numberth (from 1, in the order `screen` prints)
+		/// or, with no number, the last built (popups lie on top).
+		/// </summary>
+		public static GameObject Find(string name, int number = 0)
 		{
-			return Engine.SceneObjects.Where(o => o.activeInHierarchy)
-				.LastOrDefault(o => o.name == name || Path(o) == name || Path(o).EndsWith("/" + name, StringComparison.Ordinal));
+			var found = Engine.SceneObjects.Where(o => o.activeInHierarchy)
+				.Where(o => o.name == name || Path(o) == name || Path(o).EndsWith("/" + name, StringComparison.Ordinal));
+			return number > 0 ? found.ElementAtOrDefault(number - 1) : found.LastOrDefault();
 		}
 
 		public static string Print()

@@ -435,11 +435,11 @@ namespace Game.Tests
 			}
 			GameRun.Do("wait 1");
 			Shows("Question(Clone)/Text (0, -220) text \"B2ChatH3.SandKingOutro.7\"");
-			// The answers come shuffled: the one tapped (the last on the screen) picks the ending,
-			// the second answer the second ending.
-			var answer = Host.ScreenPrinter.Find("Answer(Clone)/Text").GetComponent<PPTextMesh>().text;
-			string ending = answer == "B2ChatH3.SandKingOutro.9" ? "b2_comics_end_2" : "b2_comics_end_1";
-			GameRun.Do("tap Answer(Clone)", "wait 1");
+			// The answers come shuffled: the first on the screen, tapped, picks the ending (.9 the
+			// second ending).
+			string first = GameRun.Screen().Split("Answer(Clone)/Text")[1];
+			string ending = first.Contains("B2ChatH3.SandKingOutro.9") ? "b2_comics_end_2" : "b2_comics_end_1";
+			GameRun.Do("tap Answer(Clone) 1", "wait 1");
 			for (int i = 0; i < 10 && Host.ScreenPrinter.Find("Chat(Clone)") != null; i++) {
 				GameRun.Do("tap Chat(Clone)", "wait 0.5");
 			}
