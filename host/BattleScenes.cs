@@ -184,6 +184,7 @@ namespace Host
 			Scenes.Prefab("Book 2/Items/WeaponWStaffSimple", () => {
 				var go = new GameObject("WeaponWStaffSimple");
 				var item = go.AddComponent<Item>();
+				item.iconBundle = new PPSpriteBundle { name = "items" };
 				item.iconSprite = "weapon_staff_simple";
 				item.slot = Braveland.GameData.PlayerItemSlot.Weapon;
 				item.cost = 100;
@@ -263,6 +264,7 @@ namespace Host
 			var go = Scenes.Make("Field", null, 0f, FieldY);
 			var prototype = Scenes.Sprite("TilePrototype", go.transform, "tile").gameObject;
 			prototype.SetActive(false);
+			prototype.AddComponent<FieldTile>().borderSprite = Scenes.Sprite("Border", prototype.transform, "tile_border");
 			var field = go.AddComponent<Field>();
 			field.tilePrototype = prototype;
 			field.columns = Columns;

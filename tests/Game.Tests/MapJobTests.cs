@@ -342,6 +342,7 @@ namespace Game.Tests
 			NewGameWithGold();
 			GameRun.Do("tap 10_0_3", "wait 3");
 			Shows("ShopPopup(Clone)/Gold (28, -203) text \"50\"");
+			Shows("Slot(Clone)/Image (-100, 30) sprite weapon_staff_simple");
 			// The last card: Neophytes at 20 gold, 5 in stock.
 			Shows("Slot(Clone)/Amount/Text (360, 110) text \"5\"");
 			Shows("Slot(Clone)/BuyBox/Price (320, -110) text \"20\"");
