@@ -19,11 +19,15 @@ namespace Host
 			return string.Join("/", names);
 		}
 
-		/// <summary>The active object with that name or path; the last built wins (popups lie on top).</summary>
-		public static GameObject Find(string name)
+		/// <summary>
+		/// The active object with that name or path: the numberth (from 1, in the order `screen` prints)
+		/// or, with no number, the last built (popups lie on top).
+		/// </summary>
+		public static GameObject Find(string name, int number = 0)
 		{
-			return Engine.SceneObjects.Where(o => o.activeInHierarchy)
-				.LastOrDefault(o => o.name == name || Path(o) == name || Path(o).EndsWith("/" + name, StringComparison.Ordinal));
+			var found = Engine.SceneObjects.Where(o => o.activeInHierarchy)
+				.Where(o => o.name == name || Path(o) == name || Path(o).EndsWith("/" + name, StringComparison.Ordinal));
+			return number > 0 ? found.ElementAtOrDefault(number - 1) : found.LastOrDefault();
 		}
 
 		public static string Print()
@@ -49,12 +53,13 @@ namespace Host
 		{
 			var parts = new List<string>();
 			var ppText = go.GetComponent<PPTextMesh>();
-			var text = ppText != null ? ppText.text : go.GetComponent<TextMesh>()?.text;
-			if (!string.IsNullOrEmpty(text) && (ppText == null || ppText.effectiveOpacity > 0f)) {
+			var text = ppText != null ? ppText.text : go.GetComponent<TextMesh>()?.text ?? go.GetComponent<PPTextLabel>()?.text;
+			var hidden = HiddenByController(go);
+			if (!string.IsNullOrEmpty(text) && !hidden && (ppText == null || ppText.effectiveOpacity > 0f)) {
 				parts.Add("text \"" + text.Replace("\n", "\\n") + "\"");
 			}
 			var sprite = go.GetComponent<PPSprite>();
-			if (sprite != null && !string.IsNullOrEmpty(sprite.spriteName) && sprite.effectiveOpacity > 0f) {
+			if (sprite != null && !string.IsNullOrEmpty(sprite.spriteName) && !hidden && sprite.effectiveOpacity > 0f) {
 				parts.Add("sprite " + sprite.spriteName);
 			}
 			var button = go.GetComponent<PPButtonBase>();
@@ -63,6 +68,18 @@ namespace Host
 				parts.Add(button.IsEnabled ? "button" : "button (disabled)");
 			}
 			return parts.Count == 0 ? null : " " + string.Join(", ", parts);
+		}
+
+		/// <summary>Whether an opacity controller on the object or above it shows nothing (a faded panel hides what lies on it).</summary>
+		static bool HiddenByController(GameObject go)
+		{
+			for (var t = go.transform; t != null; t = t.parent) {
+				var controller = t.GetComponent<PPOpacityController>();
+				if (controller != null && controller.effectiveOpacity <= 0f) {
+					return true;
+				}
+			}
+			return false;
 		}
 	}
 }

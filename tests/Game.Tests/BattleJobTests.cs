@@ -140,22 +140,24 @@ namespace Game.Tests
 		[Fact]
 		public void J13_AMeleeAttackHurtsTheTargetAndTheTargetStrikesBack()
 		{
-			// Mission 1 with the tutorial off: the goblin comes to meet the neophyte.
+			// Mission 1 with the tutorial off: the neophyte waits and the goblin comes two tiles near.
 			var scene = StartBattle("mission1", army: ("Neophyte", 1));
 			GameRun.Do("tap OK", "wait 1");
 			var neophyte = Stack(scene, "Neophyte");
 			var goblin = Stack(scene, "Goblin");
 			Assert.True(WaitFor(() => scene.currentPlayer == scene.userPlayer));
-			GameRun.Do("tap Field/Tile 4,2");
-			Assert.True(WaitFor(() => scene.currentRound == 2 && scene.currentPlayer == scene.userPlayer));
+			GameRun.Do("tap WaitButton", "wait 0.5");
+			Assert.True(WaitFor(() => scene.currentPlayer == scene.userPlayer));
 			var goblinBefore = goblin.totalHitPoints;
 			var neophyteBefore = neophyte.totalHitPoints;
-			Assert.Equal(1, scene.GetDistance(neophyte.tile.index, goblin.tile.index, true));
+			Assert.Equal(2, scene.GetDistance(neophyte.tile.index, goblin.tile.index, true));
 
+			// The stack walks next to the goblin, then strikes.
 			GameRun.Do("tap " + TileName(goblin.tile));
-			Assert.True(WaitFor(() => scene.currentPlayer != scene.userPlayer || scene.currentRound == 3));
+			Assert.True(WaitFor(() => scene.currentPlayer != scene.userPlayer || scene.currentRound == 2));
 
-			// Four goblins (24 hit points) outlive one neophyte's blow, so they strike back.
+			Assert.Equal(1, scene.GetDistance(neophyte.tile.index, goblin.tile.index, true));
+			// The goblins outlive one neophyte's blow (3 at most), so they strike back.
 			Assert.False(goblin.isDead);
 			Assert.True(goblin.totalHitPoints < goblinBefore);
 			Assert.True(neophyte.totalHitPoints < neophyteBefore);
@@ -304,8 +306,10 @@ namespace Game.Tests
 			GameRun.Do("tap Field/Tile 1,0", "wait 2");
 			Assert.Equal(full - 4, neophyte.totalHitPoints);
 
-			// The potion beside the trap: the stack steps on it and drinks.
-			GameRun.Do("tap Placeables/Potion", "wait 2");
+			// The potion beside the trap: the stack steps on it and drinks, and its healing flies up.
+			GameRun.Do("tap Placeables/Potion");
+			Assert.True(WaitFor(() => GameRun.Screen().Contains("Field/Tile 0,0/HealingIndicator(Clone)/Value (-425, -80) text \"4\""), 2f));
+			GameRun.Do("wait 2");
 
 			Assert.Same(FieldOf(scene).GetTileAtIndex(0, 0), neophyte.tile);
 			Assert.Equal(full, neophyte.totalHitPoints);
@@ -481,6 +485,7 @@ namespace Game.Tests
 				GameRun.Do("tap " + TileName(bandit.tile), "wait 1");
 			}
 			Assert.True(bandit.isDead);
+			Assert.DoesNotContain("Bandit/StackIndication(Clone)/Panel/CountPanel/Count", GameRun.Screen());
 			Assert.True(WaitFor(() => GameRun.Screen().Contains("BattleEndPopup/Title (0, 200) text \"Victory!\"")));
 			Assert.True(BattleResult.win);
 			Assert.True(BattleResult.goldPlus > 0);

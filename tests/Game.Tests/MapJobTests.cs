@@ -276,6 +276,9 @@ namespace Game.Tests
 			GameRun.Do("tap Sell", "wait 1", "tap Yes", "wait 1");
 			Assert.DoesNotContain(Save.Current.Player.Items, i => i.Item == staff);
 			Assert.Equal(gold + Mathf.RoundToInt(staff.cost * Save.Current.Player.ItemsSellFactor), Save.Current.Player.Gold);
+			// The hero's weapon slot shows no staff any more.
+			GameRun.Do("tap HeroItemsPopup(Clone)/OK", "wait 1");
+			Assert.DoesNotContain("Weapon/Slot(Clone)/Item", GameRun.Screen());
 		}
 
 		[Fact]
@@ -385,6 +388,7 @@ namespace Game.Tests
 			NewGameWithGold();
 			GameRun.Do("tap 10_0_3", "wait 3");
 			Shows("ShopPopup(Clone)/Gold (28, -203) text \"50\"");
+			Shows("Slot(Clone)/Image (0, 30) sprite weapon_staff_simple");
 			// The last card: Neophytes at 20 gold, 5 in stock.
 			Shows("Slot(Clone)/Amount/Text (460, 110) text \"5\"");
 			Shows("Slot(Clone)/BuyBox/Price (420, -110) text \"20\"");
@@ -486,11 +490,11 @@ namespace Game.Tests
 			}
 			GameRun.Do("wait 1");
 			Shows("Question(Clone)/Text (0, -220) text \"B2ChatH3.SandKingOutro.7\"");
-			// The answers come shuffled: the one tapped (the last on the screen) picks the ending,
-			// the second answer the second ending.
-			var answer = Host.ScreenPrinter.Find("Answer(Clone)/Text").GetComponent<PPTextMesh>().text;
-			string ending = answer == "B2ChatH3.SandKingOutro.9" ? "b2_comics_end_2" : "b2_comics_end_1";
-			GameRun.Do("tap Answer(Clone)", "wait 1");
+			// The answers come shuffled: the first on the screen, tapped, picks the ending (.9 the
+			// second ending).
+			string first = GameRun.Screen().Split("Answer(Clone)/Text")[1];
+			string ending = first.Contains("B2ChatH3.SandKingOutro.9") ? "b2_comics_end_2" : "b2_comics_end_1";
+			GameRun.Do("tap Answer(Clone) 1", "wait 1");
 			for (int i = 0; i < 10 && Host.ScreenPrinter.Find("Chat(Clone)") != null; i++) {
 				GameRun.Do("tap Chat(Clone)", "wait 0.5");
 			}
