@@ -329,7 +329,7 @@ public class AILogicState : BattleStateBase
 
 	/// <summary>
 	/// Fraction of living stacks that pass enemyCheck, weighted by count × leadership, whose
-	/// default action can reach a stack allied to the current player. Only shooters add to the
+	/// default action can reach a stack that passes allyCheck. Only shooters add to the
 	/// numerator. Example: enemies worth 100 and 300, where only the 100 one is a shooter that can
 	/// reach an ally, give 0.25. Returns 1 when no stack qualifies.
 	/// </summary>
@@ -353,8 +353,11 @@ public class AILogicState : BattleStateBase
 			{
 				foreach (var target in unitlDefaultActions.EnumerateCreatureTargets())
 				{
-					if (IsAlly(target.stack))
+					if (allyCheck(target.stack))
+					{
 						sumAllies += forStack.count * forStack.creature.metadata.leadership;
+						break;
+					}
 				}
 			}
 
