@@ -28,7 +28,7 @@ public class ActionBuffAndDamage : ActionBuff
 
 		// Single-apply actions get both at once; with multiple applies, the first call gives
 		// damage and later calls the buff, unless effectFirst is set.
-		if (!allowMultipleApply || _order == 0 || (effectFirst && _order > 0))
+		if (!allowMultipleApply || (!effectFirst && _order == 0) || (effectFirst && _order > 0))
 		{
 			if (damage.maxValue > 0)
 			{
@@ -36,7 +36,7 @@ public class ActionBuffAndDamage : ActionBuff
 			}
 		}
 
-		if (!allowMultipleApply || _order > 0 || (effectFirst && _order == 0))
+		if (!allowMultipleApply || (!effectFirst && _order > 0) || (effectFirst && _order == 0))
 		{
 			SingletonBehaviour<BattleScene>.current.AddEffect(effect, player, targetCreature, owner.count);
 			effect2.Apply(player, targetCreature, owner.count, animationSequence);
