@@ -55,13 +55,15 @@ public class ActionChest : LegacyCreatureAction, IAnimation
                 {
                     if (utility.map[neighbour.tileX, neighbour.tileY].marked)
                         continue;
+                    utility.map[neighbour.tileX, neighbour.tileY].marked = true;
                     if (neighbour.IsFreeFor(chestPrototype))
                     {
                         chestTile = neighbour;
-                        // The break leaves only the inner loop; the outer loop keeps draining the
-                        // queue, so a later free neighbour can overwrite this pick.
+                        // Emptying the queue ends the outer loop too, so this nearest pick stands.
+                        utility.queue.Clear();
                         break;
                     }
+                    utility.queue.Enqueue(neighbour.index);
                 }
             }
             battle.ReleaseUtilityMap(utility);
