@@ -60,14 +60,20 @@ public class ActionTargetedSpawn : TargetedCreatureAction, IAnimation
 			while (map.queue.Count > 0)
 			{
 				IntVector2 pos = map.queue.Dequeue();
+				if (tile.IsFreeForCreature(creature))
+					continue;
 				FieldTile currentTile = tiles[pos.x, pos.y];
 				foreach (FieldTile neighbor in currentTile)
 				{
 					if (map.map[neighbor.tileX, neighbor.tileY].marked)
 						continue;
+					map.map[neighbor.tileX, neighbor.tileY].marked = true;
 					
 					if (!neighbor.IsFreeForCreature(creature))
+					{
+						map.queue.Enqueue(neighbor.index);
 						continue;
+					}
 					
 					tile = neighbor;
 					break;
@@ -81,7 +87,8 @@ public class ActionTargetedSpawn : TargetedCreatureAction, IAnimation
 		
 		_stack = SingletonBehaviour<BattleScene>.current.InstantiateCreature(creature, player, tile, summonCount);
 		_stack.isSummoned = markSummoned;
-		_stack.creature.Look(owner.creature.isLookingLeft);
+		if (owner != null)
+			_stack.creature.Look(owner.creature.isLookingLeft);
 		
 		_opaque = _stack.creature.sprite;
 		_opaque.opacity = 0.0f;
