@@ -50,9 +50,9 @@ public class ArmyPopup : Popup {
         }
         RefreshSmallSlots();
 
-        // Sized by the available armies, not by the big slot anchors; anchors past that count get
+        // Sized by the available armies, capped at the big slot anchors; anchors past that count get
         // a locked placeholder and no entry here.
-        _bigSlots = new ArmyPopupUnitBig[player.AvailableArmy.Count];
+        _bigSlots = new ArmyPopupUnitBig[Mathf.Min(player.AvailableArmy.Count, bigSlots.Length)];
         for (var i = 0; i < bigSlots.Length; i++) {
             if (i >= player.AvailableArmy.Count) {
                 var slot = (PPSprite)Instantiate(bigSlotLockedPrototype,
