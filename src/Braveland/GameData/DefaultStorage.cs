@@ -55,8 +55,8 @@ namespace Braveland.GameData
 		}
 
 		/// <summary>
-		/// A null payload deletes the save file. Write errors are swallowed, so a failed write
-		/// leaves a missing or truncated file without any signal.
+		/// A null payload deletes the save file. A failed write leaves the previous file in place
+		/// and the error is rethrown to the caller.
 		/// </summary>
 		public override void Write(string name, JValue data)
 		{
@@ -67,11 +67,12 @@ namespace Braveland.GameData
 					File.Delete(path);
 				return;
 			}
+			var tempPath = path + ".tmp";
 			try
 			{
 				// The CryptoStream must be disposed before the file stream so the final padded
 				// block gets flushed; the nested usings close in that order.
-				using (FileStream fileStream = File.Create(path))
+				using (FileStream fileStream = File.Create(tempPath))
 				using (ICryptoTransform encryptor = des.CreateEncryptor())
 				using (CryptoStream encryptStream = new CryptoStream(fileStream, encryptor, CryptoStreamMode.Write))
 				using (StreamWriter writer = new StreamWriter(encryptStream, Encoding.UTF8))
@@ -82,9 +83,22 @@ namespace Braveland.GameData
 					jsonWriter.Validate = false;
 					JValue.WriteJson(data, jsonWriter);
 				}
+				if (File.Exists(path))
+					File.Replace(tempPath, path, null);
+				else
+					File.Move(tempPath, path);
 			}
 			catch
 			{
+				try
+				{
+					if (File.Exists(tempPath))
+						File.Delete(tempPath);
+				}
+				catch
+				{
+				}
+				throw;
 			}
 		}
 
