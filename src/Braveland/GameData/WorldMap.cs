@@ -42,14 +42,14 @@ namespace Braveland.GameData
 			if (string.IsNullOrEmpty(node)) return;
 			// Nodes and their objects are created as needed, so setting a flag on an unknown node
 			// adds it.
-			var attr = _data.EnsureObject("nodes").EnsureObject(node);
+			var attr = data.EnsureObject("nodes").EnsureObject(node);
 			attr["enabled"] = value;
 		}
 
 		public void SetScriptEnabled(string node, string script, bool value)
 		{
 			if (string.IsNullOrEmpty(node)) return;
-			var attr = _data.EnsureObject("nodes").EnsureObject(node).EnsureObject("scripts").EnsureObject(script);
+			var attr = data.EnsureObject("nodes").EnsureObject(node).EnsureObject("scripts").EnsureObject(script);
 			attr["enabled"] = value;
 		}
 
