@@ -39,7 +39,7 @@ public abstract class ConditionalAnimation : AnimationBase {
 
 	public override void SetOwner(CreatureStack stack) {
 		base.SetOwner(stack);
-		if ((_flags & 1) == 0) {
+		if (_flags != 4 && (_flags & 1) == 0) {
 			_flags |= 1;
 		}
 		if (_flags == 4 && condition) {
@@ -58,7 +58,7 @@ public abstract class ConditionalAnimation : AnimationBase {
 
 	public override void SetTarget(FieldTile tile) {
 		base.SetTarget(tile);
-		if ((_flags & 2) == 0) {
+		if (_flags != 4 && (_flags & 2) == 0) {
 			_flags |= 2;
 		}
 		if (_flags == 4 && condition) {
