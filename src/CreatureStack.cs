@@ -922,12 +922,12 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 
 		var dieAnimation = creature.SetDead();
 
-		if (dieAnimation != null)
+		if (dieAnimation != null && animationSequence != null)
 		{
 			animationSequence.Monitor(dieAnimation);
 		}
 
-		if (dieAnimation != null)
+		if (dieAnimation != null && animationSequence != null)
 		{
 			// Death scripts wait for the death animation so they run after it finishes. Without an
 			// animation they run at once.
