@@ -105,7 +105,7 @@ public abstract class CreatureStackEffect<T> : CreatureStackEffect where T : Cre
 
     public override bool isActive
     {
-        get { return cookies.Count > 1; }
+        get { return cookies.Count > 0; }
     }
 
     public override void AddCookie(CreatureStackEffectCookie cookie)
