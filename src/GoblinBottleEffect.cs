@@ -26,9 +26,9 @@ public class GoblinBottleEffect : CreatureStackEffectBuilder {
         public Effect(GoblinBottleEffect builder) : base(builder) {}
 
         public override string id {
-            // The effect id falls back to "AttackBonus" while the cookie id falls back to
-            // "GoblinBottle". The two differ when className is empty.
-            get { return builder.className.IfEmpty("AttackBonus"); }
+            // The effect id and the cookie id both fall back to
+            // "GoblinBottle". The two match when className is empty.
+            get { return builder.className.IfEmpty(GoblinBottleEffect.Id); }
         }
 
         public override CreatureStackEffectType type {
