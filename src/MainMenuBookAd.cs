@@ -73,7 +73,7 @@ public class MainMenuBookAd : MonoBehaviour
             {
                 // Each bubble pushes the next one DaysBeforeAd days out. For example, a bubble
                 // shown at 2020-01-01 12:00 UTC stores 2020-01-04 12:00.
-                PlayerPrefs.SetString(AnotherBookAdDateKey, date.AddDays(DaysBeforeAd).ToString("yyyy-MM-dd HH:mm"));
+                PlayerPrefs.SetString(AnotherBookAdDateKey, date.AddDays(DaysBeforeAd).ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture));
                 PlayerPrefs.Save();
             }
         }
