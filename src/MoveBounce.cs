@@ -4,14 +4,18 @@ public class MoveBounce: Mover
 {
 	public float BounceBound;
 	
-	readonly float left;
-	readonly float right;
-	readonly float top;
-	readonly float bottom;
+	float left;
+	float right;
+	float top;
+	float bottom;
 	
 	void Start()
 	{
 		totalElapsed = 0;
+		left = -BounceBound;
+		right = BounceBound;
+		top = -BounceBound;
+		bottom = BounceBound;
 	}
 	
 	void Update()
@@ -20,8 +24,8 @@ public class MoveBounce: Mover
 		totalElapsed += time.dt;
 		
 		Vector2 direction;
-		direction.x = Mathf.Cos(transform.eulerAngles.z);
-		direction.y = Mathf.Sin(transform.eulerAngles.z);
+		direction.x = Mathf.Cos(transform.eulerAngles.z * Mathf.Deg2Rad);
+		direction.y = Mathf.Sin(transform.eulerAngles.z * Mathf.Deg2Rad);
 		
 		var currentPosition = new Vector2(transform.position.x, transform.position.y);
 		
@@ -33,6 +37,7 @@ public class MoveBounce: Mover
 			direction.y = -direction.y;
 		if (currentPosition.y > bottom && direction.y > 0)
 			direction.y = -direction.y;
+		transform.rotation = Quaternion.Euler(transform.eulerAngles.x, transform.eulerAngles.y, Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg);
 
 		// Moves along the local right axis at speed units per gameplay second, so rotation sets
 		// the heading.
