@@ -69,6 +69,18 @@ public class PositionPulse : MonoBehaviour, IPPOpacityControllable {
     }
   }
 
+  private void OnEnable() {
+    if (_visible && !_animating) {
+      _animating = true;
+      StartCoroutine("Animate");
+    }
+  }
+
+  private void OnDisable() {
+    _animating = false;
+    StopCoroutine("Animate");
+  }
+
   private IEnumerator Animate() {
     while (true) {
       yield return null;
