@@ -12,6 +12,10 @@ public class ProjectileAnimation : AnimationBase
     private bool _isFinished;
     private string _currentEvent;
     private IEnumerator _animate;
+    private ProjectileBase _flyingBullet;
+    private Vector3 _flyingOrigPos;
+    private Quaternion _flyingOrigRot;
+    private Vector3 _flyingOrigScale;
 
     public ProjectileBase projectile;
     public bool cloneProjectile;
@@ -37,6 +41,7 @@ public class ProjectileAnimation : AnimationBase
             StopCoroutine(_animate);
             _animate = null;
         }
+        CleanupBullet();
         // When the target is the owner's own tile or within skipRange, no projectile flies and
         // only the events are raised.
         if (skipRange >= 0 &&
@@ -60,6 +65,23 @@ public class ProjectileAnimation : AnimationBase
             StopCoroutine(_animate);
             _animate = null;
         }
+        CleanupBullet();
+    }
+
+    private void CleanupBullet()
+    {
+        if (_flyingBullet == null) {
+            return;
+        }
+        if (cloneProjectile) {
+            Destroy(_flyingBullet.gameObject);
+        } else {
+            var bt = _flyingBullet.transform;
+            bt.position = _flyingOrigPos;
+            bt.rotation = _flyingOrigRot;
+            bt.localScale = _flyingOrigScale;
+        }
+        _flyingBullet = null;
     }
 
     /// <summary>
@@ -119,6 +141,10 @@ public class ProjectileAnimation : AnimationBase
         var origPos = t.position;
         var origRot = t.rotation;
         var origScale = t.localScale;
+        _flyingBullet = _bullet;
+        _flyingOrigPos = origPos;
+        _flyingOrigRot = origRot;
+        _flyingOrigScale = origScale;
         // Flipping mirrors the sprite when flying left, so rotation uses the mirrored direction to
         // avoid an upside-down sprite.
         if (_dir.x < 0 && flipOnRotation) {
@@ -158,6 +184,7 @@ public class ProjectileAnimation : AnimationBase
         while (waitForProjectileToHide && _bullet.isHiding) {
             yield return null;
         }
+        _flyingBullet = null;
         // A clone is destroyed; a shared projectile gets its transform back for the next use.
         if (cloneProjectile) {
             Destroy(_bullet.gameObject);
