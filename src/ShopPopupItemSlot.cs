@@ -111,7 +111,7 @@ public class ShopPopupItemSlot : MonoBehaviour {
 
 		// Buying is offered only when stock remains, the item allows it and the player has at
 		// least the cost cached by RefreshNormal.
-		if (item.amount == 0 || !item.CanBeBought())
+		if (item.amount <= 0 || !item.CanBeBought())
 		{
 			buyButton.IsEnabled = false;
 			buyButton.Tap = null;
