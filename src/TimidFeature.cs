@@ -39,9 +39,9 @@ public class TimidFeature : CreatureFeature {
 
             if (!found) return;
 
-            // Fear is skipped when the roll falls below fearProbability, so it happens with chance
-            // 1 - fearProbability. At the default of 0.5 both outcomes are equally likely.
-            if (UnityEngine.Random.value < data.fearProbability) return;
+            // Fear is skipped when the roll reaches fearProbability, so it happens with chance
+            // fearProbability. At the default of 0.5 both outcomes are equally likely.
+            if (UnityEngine.Random.value >= data.fearProbability) return;
             if (!ActionMeleeFear.ApplyFear(target, source)) return;
 
             // The indicator is shown only when ApplyFear succeeded.
