@@ -37,6 +37,7 @@ public class WorldMapGoldBar : MonoBehaviour
         {
             Save.Current.Player.GoldChanged += HandleGoldChanged;
             _attached = true;
+            HandleGoldChanged(null, null);
         }
     }
 
