@@ -49,6 +49,12 @@ public class WorldMapOpacityController : PPOpacityController
         _opacity = base.opacity;
     }
 
+    private void OnDisable()
+    {
+        // Unity stops coroutines on deactivation, so the fade is no longer running.
+        _animating = false;
+    }
+
     private IEnumerator Animate()
     {
         _animating = true;
