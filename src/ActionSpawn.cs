@@ -63,16 +63,20 @@ public class ActionSpawn : LegacyCreatureAction, IAnimation
 			while (map.queue.Count > 0)
 			{
 				IntVector2 pos = map.queue.Dequeue();
+				if (tile.IsFreeForCreature(creature))
+					continue;
 				FieldTile currentTile = tiles[pos.x, pos.y];
 				foreach (FieldTile neighbor in currentTile)
 				{
-					// Neighbours are never marked or enqueued, so the search only ever looks at
-					// tiles next to the target; the last free one found wins.
 					if (map.map[neighbor.tileX, neighbor.tileY].marked)
 						continue;
+					map.map[neighbor.tileX, neighbor.tileY].marked = true;
 					
 					if (!neighbor.IsFreeForCreature(creature))
+					{
+						map.queue.Enqueue(neighbor.index);
 						continue;
+					}
 					
 					tile = neighbor;
 					break;
@@ -87,7 +91,8 @@ public class ActionSpawn : LegacyCreatureAction, IAnimation
 		
 		_stack = SingletonBehaviour<BattleScene>.current.InstantiateCreature(creature, player, tile, summonCount);
 		_stack.isSummoned = markSummoned;
-		_stack.creature.Look(owner.creature.isLookingLeft);
+		if (owner != null)
+			_stack.creature.Look(owner.creature.isLookingLeft);
 		
 		_opaque = _stack.creature.sprite;
 		// The stack starts fully transparent and fades in through AnimateOpacity.
