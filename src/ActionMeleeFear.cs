@@ -66,9 +66,8 @@ public class ActionMeleeFear : ActionMelee
         if (!creature || creature.isDead || creature.creature.metadata.level > 2) // not much sense to scare off big guys
             return;
 
-        // Fear triggers when the roll is at or above fearProbability, so the chance is 1 -
-        // fearProbability.
-        if (Random.value < fearProbability)
+        // Fear triggers when the roll is below fearProbability, so the chance is fearProbability.
+        if (Random.value >= fearProbability)
             return;
 
         if (!ApplyFear(target.creature, owner))
