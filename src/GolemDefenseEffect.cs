@@ -38,7 +38,7 @@ public class GolemDefenseEffect : CreatureStackEffectBuilder {
         }
 
         public override string id {
-            get { return builder.className.IfEmpty("Defense"); }
+            get { return builder.className.IfEmpty(GolemDefenseEffect.Id); }
         }
 
         public override CreatureStackEffectType type {
