@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Braveland.GameData;
 using RalteNex;
@@ -171,8 +172,15 @@ namespace Game.Tests
 		{
 			StartProgram();
 			ToMenu();
-			NewGame("Normal");
-			GameRun.Do("wait 1");
+			// Saved under a culture whose time separator is a dot, the slot must still read back.
+			var culture = CultureInfo.CurrentCulture;
+			try {
+				CultureInfo.CurrentCulture = new CultureInfo("fi-FI");
+				NewGame("Normal");
+				GameRun.Do("wait 1");
+			} finally {
+				CultureInfo.CurrentCulture = culture;
+			}
 			Assert.True(File.Exists(SlotFile(0)));
 
 			RestartProgram();

@@ -516,7 +516,7 @@ namespace Braveland.GameData
 							x == null || !x.Spell ? null : JString.String(x.Spell.className))
 				},
 				{ "attributeBonuses", AttributeBonuses.ToElementary() },
-				{ "dateSaved", DateSaved.ToUniversalTime().ToString("yyyy-MM-dd HH:mm") }
+				{ "dateSaved", DateSaved.ToUniversalTime().ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture) }
 			};
 			if (GhostMode)
 				result["ghostMode"] = true;
