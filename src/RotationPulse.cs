@@ -71,6 +71,18 @@ public class RotationPulse : MonoBehaviour, IPPOpacityControllable {
     }
   }
 
+  private void OnEnable() {
+    if (_visible && !_animating) {
+      _animating = true;
+      StartCoroutine("Animate");
+    }
+  }
+
+  private void OnDisable() {
+    _animating = false;
+    StopCoroutine("Animate");
+  }
+
   private System.Collections.IEnumerator Animate() {
     while (true) {
       yield return null;
