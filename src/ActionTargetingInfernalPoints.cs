@@ -50,7 +50,7 @@ public class ActionTargetingInfernalPoints : ActionTargetingBase
     public override int GetDistanceToAct(FieldTile tile, out FieldTile from)
     {
         // The action needs no movement and is performed from the owner's tile.
-        from = !((UnityEngine.Object)owner != (UnityEngine.Object)null) ? null : owner.tile;
+        from = owner != null ? owner.tile : null;
         return 0;
     }
 

@@ -59,7 +59,7 @@ public class ActionTargetingProximity : ActionTargetingBase
 
     public override int GetDistanceToAct(FieldTile tile, out FieldTile from)
     {
-        from = !((UnityEngine.Object)owner != (UnityEngine.Object)null) ? null : owner.tile;
+        from = owner != null ? owner.tile : null;
         return 0;
     }
 }

@@ -45,7 +45,7 @@ public class InspirationSpell : AllTargetSpell
             ++unitsAffected;
             // The effect count is the owner's stack count, or 1 when there is no owner, for
             // example when the spell comes from an item.
-            SingletonBehaviour<BattleScene>.current.AddEffect(effect.effect, player, target.creature, (Object)owner != (Object)null ? owner.count : 1);
+            SingletonBehaviour<BattleScene>.current.AddEffect(effect.effect, player, target.creature, owner != null ? owner.count : 1);
         }
     }
 }

@@ -171,7 +171,7 @@ public abstract class MultiTargetSpell : LegacySpell
         if (effects == null || effects.Length <= 0)
             return;
         foreach (ActionEffect effect in effects)
-            effect.Apply(player, target.creature, (UnityEngine.Object)owner != (UnityEngine.Object)null ? owner.count : 1, animationSequence);
+            effect.Apply(player, target.creature, owner != null ? owner.count : 1, animationSequence);
     }
 
     /// <summary>
@@ -192,7 +192,7 @@ public abstract class MultiTargetSpell : LegacySpell
     public override int GetDistanceToAct(FieldTile tile, out FieldTile from)
     {
         // The spell hits remotely, so the owner acts from its current tile without moving.
-        from = !((UnityEngine.Object)owner != (UnityEngine.Object)null) ? null : owner.tile;
+        from = owner != null ? owner.tile : null;
         return 0;
     }
 
