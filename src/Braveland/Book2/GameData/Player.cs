@@ -118,8 +118,7 @@ namespace Braveland.Book2.GameData
 				equippedItemsDirty = false;
 				for (int j = 0; j < Attributes.Length; j++)
 				{
-					var v = (int)AttributeBonuses[Attributes[j]];
-					attrValues[j] = v;
+					attrValues[j] = AttributeBonuses[Attributes[j]];
 				}
 				for (int j = 0; j < ItemSlots.Length; j++)
 				{

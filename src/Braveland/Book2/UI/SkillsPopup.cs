@@ -148,7 +148,7 @@ namespace Braveland.Book2.UI
 			for(var i = 0; i < _animate.Count; i++)
 				sprites.Add(branches[_animate[i]].lockSprite);
 			
-			var flash = (AnimatedFader)AnimatedFader.Create(transform.position.z - 10, flashMaterial);
+			var flash = AnimatedFader.Create(transform.position.z - 10, flashMaterial);
 			flash.gameObject.layer = gameObject.layer;
 			flash.opacity = 0;
 			flash.UpdateCamera();
