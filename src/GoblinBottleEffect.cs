@@ -26,8 +26,8 @@ public class GoblinBottleEffect : CreatureStackEffectBuilder {
         public Effect(GoblinBottleEffect builder) : base(builder) {}
 
         public override string id {
-            // The effect id and the cookie id both fall back to
-            // "GoblinBottle". The two match when className is empty.
+            // The effect id and the cookie id both fall back to "GoblinBottle", so they match when
+            // className is empty.
             get { return builder.className.IfEmpty(GoblinBottleEffect.Id); }
         }
 
