@@ -9,7 +9,7 @@ using Xunit.Abstractions;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The battle jobs (J10-J22) through the battle scenes of the host, entered as the map enters
+	/// The battle jobs through the battle scenes of the host, entered as the map enters
 	/// them: BattleScene.StartBattle with the mission's level name.
 	/// </summary>
 	public class BattleJobTests
@@ -81,7 +81,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J10_TheBattleIsSetUpWithBothArmiesOnTheField()
+		public void TheBattleIsSetUpWithBothArmiesOnTheField()
 		{
 			var scene = StartBattle("mission5");
 
@@ -103,7 +103,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J11_J20_RoundsGoOnAndTheEnemyActsOnItsTurn()
+		public void RoundsGoOnAndTheEnemyActsOnItsTurn()
 		{
 			var scene = StartBattle("mission5");
 			var wolf = Stack(scene, "Wolf");
@@ -120,7 +120,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J12_TheStackMovesToATappedTileAndKeepsItsTurnWhilePointsAreLeft()
+		public void TheStackMovesToATappedTileAndKeepsItsTurnWhilePointsAreLeft()
 		{
 			var scene = StartBattle("mission5");
 			GameRun.Do("tap OK", "wait 1", "tap OK", "wait 2");
@@ -138,7 +138,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J13_AMeleeAttackHurtsTheTargetAndTheTargetStrikesBack()
+		public void AMeleeAttackHurtsTheTargetAndTheTargetStrikesBack()
 		{
 			// Mission 1 with the tutorial off: the neophyte waits and the goblin comes two tiles near.
 			var scene = StartBattle("mission1", army: ("Neophyte", 1));
@@ -164,7 +164,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J13_ARangedShotHitsFromAfarWithNoRetaliation()
+		public void ARangedShotHitsFromAfarWithNoRetaliation()
 		{
 			var scene = StartBattle("mission5", army: ("ArcherIce", 3));
 			GameRun.Do("tap OK", "wait 1", "tap OK");
@@ -181,7 +181,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J14_J18_WaitingGivesASecondTurnLaterAndDefendingRaisesTheDefense()
+		public void WaitingGivesASecondTurnLaterAndDefendingRaisesTheDefense()
 		{
 			var scene = StartBattle("mission5");
 			GameRun.Do("tap OK", "wait 1", "tap OK");
@@ -202,7 +202,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J18_AWolfsBiteDrawsNoStrikeBack()
+		public void AWolfsBiteDrawsNoStrikeBack()
 		{
 			// Mission 2: the wolf is the fastest and comes first; the neophytes hold their ground.
 			var scene = StartBattle("mission2", army: ("Neophyte", 10));
@@ -222,7 +222,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J15_TheSpecialAbilityIsSelectedOnItsButtonAndSpentOnATarget()
+		public void TheSpecialAbilityIsSelectedOnItsButtonAndSpentOnATarget()
 		{
 			var scene = StartBattle("mission3", () => Save.Current.Variables.Data["ArcherIceSpecialEnabled"] = true, army: ("ArcherIce", 3));
 			GameRun.Do("tap OK");
@@ -241,7 +241,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J15_ALockedSpecialAbilityCannotBeSelected()
+		public void ALockedSpecialAbilityCannotBeSelected()
 		{
 			var scene = StartBattle("mission3", army: ("ArcherIce", 3));
 			GameRun.Do("tap OK");
@@ -257,7 +257,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J16_J22_AChestIsOpenedForItsGoldAndTheWinPaysIt()
+		public void AChestIsOpenedForItsGoldAndTheWinPaysIt()
 		{
 			var scene = StartBattle("mission5");
 			GameRun.Do("tap OK", "wait 1", "tap OK");
@@ -273,7 +273,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J16_AStackThatStepsOnATrapIsHurtAndStopsThere()
+		public void AStackThatStepsOnATrapIsHurtAndStopsThere()
 		{
 			var scene = StartBattle("mission5");
 			GameRun.Do("tap OK", "wait 1", "tap OK");
@@ -296,7 +296,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J16_AHealingPotionHealsTheStackThatTakesIt()
+		public void AHealingPotionHealsTheStackThatTakesIt()
 		{
 			var scene = StartBattle("mission5");
 			GameRun.Do("tap OK", "wait 1", "tap OK");
@@ -318,7 +318,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J17_TwoHeroSpellsAreCastFromTheSpellsPopupAndAnUnaffordableOneIsRefused()
+		public void TwoHeroSpellsAreCastFromTheSpellsPopupAndAnUnaffordableOneIsRefused()
 		{
 			var scene = StartBattle("mission5", () => {
 				Save.Current.Player.AddSpell(Spell.Find("Wizard.IceArrow"));
@@ -356,7 +356,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J19_UnitInfoHelpModeEyeAndEscapeInTheFirstRound()
+		public void UnitInfoHelpModeEyeAndEscapeInTheFirstRound()
 		{
 			var scene = StartBattle("mission5");
 			GameRun.Do("tap OK", "wait 1", "tap OK");
@@ -385,7 +385,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J19_TheSpeedButtonSpeedsUpActionsAndIsKeptForTheNextBattle()
+		public void TheSpeedButtonSpeedsUpActionsAndIsKeptForTheNextBattle()
 		{
 			var scene = StartBattle("mission5");
 			GameRun.Do("tap OK", "wait 1", "tap OK");
@@ -416,7 +416,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J21_Tutorial1TeachesMovingAndAttackingAndIsRecordedDone()
+		public void Tutorial1TeachesMovingAndAttackingAndIsRecordedDone()
 		{
 			var scene = StartBattle("mission1", tutorial: true);
 			GameRun.Do("tap OK");
@@ -437,7 +437,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J21_Tutorials2To4TeachShootingTheSpecialShotAndTheSpell()
+		public void Tutorials2To4TeachShootingTheSpecialShotAndTheSpell()
 		{
 			var scene = StartBattle("mission2", tutorial: true, army: ("ArcherIce", 3));
 			GameRun.Do("tap OK", "wait 1", "tap OK", "wait 2");
@@ -464,7 +464,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J21_ACompletedTutorialDoesNotRunAgain()
+		public void ACompletedTutorialDoesNotRunAgain()
 		{
 			var scene = StartBattle("mission1", () => Save.Current.Progress.completedTutorials.Add("Tutorial2.Mission1"), tutorial: true);
 			GameRun.Do("tap OK");
@@ -475,7 +475,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J22_AWonBattlePaysGoldAndXPAndGoesBack()
+		public void AWonBattlePaysGoldAndXPAndGoesBack()
 		{
 			var scene = StartBattle("mission3", army: ("ArcherIce", 8));
 			GameRun.Do("tap OK");
@@ -497,7 +497,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J19_J22_EscapingAfterTheFirstRoundIsALostBattle()
+		public void EscapingAfterTheFirstRoundIsALostBattle()
 		{
 			var scene = StartBattle("mission5");
 			GameRun.Do("tap OK", "wait 1", "tap OK");
@@ -513,7 +513,7 @@ namespace Game.Tests
 			Assert.True(BattleResult.xp >= 1);
 		}
 
-		/// <summary>Issue 5: an archer next to an enemy may still shoot anyone in range unless its proximity rule forbids it.</summary>
+		/// <summary>An archer next to an enemy may still shoot anyone in range unless its proximity rule forbids it.</summary>
 		[Fact]
 		public void ARangedActionNextToAnEnemyFollowsItsProximityRule()
 		{

@@ -9,9 +9,9 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The world map's jobs (J6-J9, the map's side of J22, J23-J26, J28, J32), each from the program's
-	/// start: the main menu's Start, a difficulty, the intro comics, then the map, driven by typed
-	/// commands. Then the map rules these jobs rest on.
+	/// The world map's jobs, each from the program's start: the main menu's Start, a difficulty,
+	/// the intro comics, then the map, driven by typed commands. Then the map rules these jobs rest
+	/// on.
 	/// </summary>
 	public class MapJobTests
 	{
@@ -106,7 +106,7 @@ namespace Game.Tests
 		// Jobs
 
 		[Fact]
-		public void J6_TheMapOpensFromTheSaveWithNodesHeroHudAndTheIntro()
+		public void TheMapOpensFromTheSaveWithNodesHeroHudAndTheIntro()
 		{
 			NewGame();
 			string screen = GameRun.Screen();
@@ -122,7 +122,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J7_TheHeroWalksToATappedNodeAndLandsOutsideTheDemoStayBehindTheTrialGate()
+		public void TheHeroWalksToATappedNodeAndLandsOutsideTheDemoStayBehindTheTrialGate()
 		{
 			NewGame();
 			Talk();
@@ -149,7 +149,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J8_AStoryEventRunsItsScriptTheNeophytesJoinAndTheNextNodeOpens()
+		public void AStoryEventRunsItsScriptTheNeophytesJoinAndTheNextNodeOpens()
 		{
 			NewGame();
 			Talk();
@@ -170,7 +170,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J8_AQuestionsNoLeavesTheChestForLaterAndYesFreesANeophyte()
+		public void AQuestionsNoLeavesTheChestForLaterAndYesFreesANeophyte()
 		{
 			NewGame();
 			Talk();
@@ -194,7 +194,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J9_ABattleNodeTalksThenEntersTheFirstTutorialBattle()
+		public void ABattleNodeTalksThenEntersTheFirstTutorialBattle()
 		{
 			EnterFirstBattle();
 			Assert.Equal("10_1", BattleScene.missionNode);
@@ -203,7 +203,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J22_AWinRunsTheOutroAndOpensTheRoadALossStepsBack()
+		public void AWinRunsTheOutroAndOpensTheRoadALossStepsBack()
 		{
 			EnterFirstBattle();
 			EndBattle(new JObject { { "win", false }, { "gold", 0 }, { "round", 1 } });
@@ -227,7 +227,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J23_EnoughXPLevelsUpAndASkillIsLearned()
+		public void EnoughXPLevelsUpAndASkillIsLearned()
 		{
 			EnterFirstBattle();
 			EndBattle(new JObject { { "win", true } }, 250);
@@ -245,7 +245,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J24_TheArmyPopupShowsTheUnitsAndKeepsTheLastOneInTheArmy()
+		public void TheArmyPopupShowsTheUnitsAndKeepsTheLastOneInTheArmy()
 		{
 			NewGameWithNeophytes();
 			GameRun.Do("tap HeroMenu", "wait 1", "tap ArmyTab", "wait 1");
@@ -261,7 +261,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J25_TheHeroScreenShowsTheSlotsAndTheStaffIsTakenOffAndSold()
+		public void TheHeroScreenShowsTheSlotsAndTheStaffIsTakenOffAndSold()
 		{
 			NewGame();
 			Talk();
@@ -282,7 +282,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J28_TheMapsSettingsChangeTheDifficultyAndTheMusic()
+		public void TheMapsSettingsChangeTheDifficultyAndTheMusic()
 		{
 			NewGame();
 			Talk();
@@ -356,7 +356,7 @@ namespace Game.Tests
 			Shows("View/Hero (-420, -120)");
 		}
 
-		// The shop (J26)
+		// The shop
 
 		/// <summary>
 		/// New game, the intro, then gold the way the game gives it at the start: the hero's
@@ -383,7 +383,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J26_TheShopSellsNeophytesForGoldAndRefusesWhenTheGoldRunsOut()
+		public void TheShopSellsNeophytesForGoldAndRefusesWhenTheGoldRunsOut()
 		{
 			NewGameWithGold();
 			GameRun.Do("tap 10_0_3", "wait 3");
@@ -452,10 +452,10 @@ namespace Game.Tests
 			Shows("ShopPopup(Clone)/Close");
 		}
 	
-		// The story's end (J32)
+		// The story's end
 
 		[Fact]
-		public void J32_TheSandKingFallsAndTheChosenEndingFinishesTheStory()
+		public void TheSandKingFallsAndTheChosenEndingFinishesTheStory()
 		{
 			NewGame();
 			Talk();

@@ -9,8 +9,8 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The boot, the main menu and the comics (J1-J5, J27, J28, and J31's round trip of a new
-	/// game's save), driven from the program's start with typed commands.
+	/// The boot, the main menu and the comics, and the round trip of a new game's save, driven from
+	/// the program's start with typed commands.
 	/// </summary>
 	public class MenuJobTests
 	{
@@ -67,8 +67,6 @@ namespace Game.Tests
 			GameRun.Do("tap " + difficulty, "wait 0.5");
 		}
 
-		// J1
-
 		[Fact]
 		public void Boot_PicksBook2_OffersTheAllowedLanguages_AndLoadsTheMainMenu()
 		{
@@ -100,8 +98,6 @@ namespace Game.Tests
 			Assert.Equal(0f, PPSoundManager.current.musicVolume);
 		}
 
-		// J2
-
 		[Fact]
 		public void MainMenu_ShowsTheTrialPanel_MusicAndLanguage()
 		{
@@ -122,8 +118,6 @@ namespace Game.Tests
 			Assert.DoesNotContain("BookAdBubble", screen);
 		}
 
-		// J3
-
 		[Fact]
 		public void NewGame_FirstSlotWithADifficulty_SavesIt_AndPlaysTheIntroComics()
 		{
@@ -141,7 +135,7 @@ namespace Game.Tests
 			Assert.Equal(2, Save.PeekSaveAtSlot(0).Progress.difficulty);
 		}
 
-		// J3: with a save in another slot, the new game asks about the tutorial
+		// With a save in another slot, the new game asks about the tutorial
 
 		[Fact]
 		public void NewGame_InAnotherSlot_AsksAboutTheTutorial_AndNoTurnsItOff()
@@ -164,8 +158,6 @@ namespace Game.Tests
 			Assert.Equal(1, save.Progress.difficulty);
 			Assert.False(Save.PeekSaveAtSlot(0).Progress.disableTutorial);
 		}
-
-		// J4 and J31
 
 		[Fact]
 		public void Continue_AfterARestart_TheSlotShowsTheSave_AndLoadsTheWorldMap()
@@ -197,8 +189,6 @@ namespace Game.Tests
 			Assert.Equal(1, Save.Current.Progress.difficulty);
 		}
 
-		// J4
-
 		[Fact]
 		public void DeleteSlot_YesRemovesTheSaveFile_AndEmptiesTheSlot()
 		{
@@ -221,7 +211,7 @@ namespace Game.Tests
 			Assert.DoesNotContain("PromptPopup", screen);
 		}
 
-		// J5: the intro
+		// The intro
 
 		[Fact]
 		public void IntroComics_TapsThroughThreeFrames_ThenTheWorldMap()
@@ -240,7 +230,7 @@ namespace Game.Tests
 			Assert.Equal("b2_worldmap", Application.loadedLevelName);
 		}
 
-		// J5: an ending
+		// An ending
 
 		[Fact]
 		public void EndingComics_ReturnsToTheMenu_WithTheOtherBooksBubble()
@@ -265,8 +255,6 @@ namespace Game.Tests
 			Assert.Equal("Start", Find<MainMenuBookAd>().bubble.GetComponent<Animator>().currentState);
 		}
 
-		// J27
-
 		[Fact]
 		public void Language_Russian_ReloadsTheMenuInRussian_AndIsKeptForTheNextRun()
 		{
@@ -286,8 +274,6 @@ namespace Game.Tests
 				Localization.currentLocale = SystemLanguage.English;
 			}
 		}
-
-		// J28
 
 		[Fact]
 		public void Settings_VolumeSwitchesTheMusicOff_AndTheChoiceIsKept()
@@ -429,8 +415,6 @@ namespace Game.Tests
 			GameRun.Do("tap Exit");
 			Assert.True(Engine.QuitRequested);
 		}
-
-		// J30
 
 		[Fact]
 		public void Achievements_ASocialButtonStoresTheSocialAchievement_WithNoSignIn()
