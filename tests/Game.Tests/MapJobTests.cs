@@ -224,6 +224,11 @@ namespace Game.Tests
 			Assert.False(Node("10_1").Object("events").Object("Battle").Bool("enabled", true));
 			Assert.Equal(0, Save.Current.Progress.consecutiveLosses);
 			Shows("Nodes/10_2 (-40, 10) sprite spot_active, button");
+
+			// A map state that no save has filled yet still takes a battle's result.
+			var fresh = new Braveland.GameData.WorldMap();
+			fresh.NotifyEvent("10_1", "Battle", new JObject { { "win", true } });
+			Assert.True(fresh.data.Object("nodes").Object("10_1").Object("events").Object("Battle").Array("notifications")[0].Bool("win"));
 		}
 
 		[Fact]

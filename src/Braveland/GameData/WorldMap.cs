@@ -32,9 +32,7 @@ namespace Braveland.GameData
 				Debug.Log("Finish battle: node event is empty");
 			}
 
-			// Uses the field directly, so the data must be loaded first or this call fails with a
-			// null reference.
-			_data.EnsureObject("nodes").EnsureObject(node).EnsureObject("events").EnsureObject(nodeEvent).EnsureArray("notifications").Add(data);
+			this.data.EnsureObject("nodes").EnsureObject(node).EnsureObject("events").EnsureObject(nodeEvent).EnsureArray("notifications").Add(data);
 		}
 
 		public void SetEnabled(string node, bool value)
